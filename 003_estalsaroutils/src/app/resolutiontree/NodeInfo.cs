@@ -1,0 +1,18 @@
+namespace es.talsaro.utils.app.resolutiontree
+{
+    public class NodeInfo : NodeBase
+    {
+
+        internal NodeInfo(int id, int id_father, int id_root, string title, string text, bool is_final_node, bool is_optional_mode)
+            : base(id, id_father, id_root, ENodeType.Information, title, text, is_final_node, is_optional_mode)
+        {
+            // Always counts as answered, so it never blocks the next step.
+            InsertedValue = true;
+        }
+
+        public override NodeBase clone()
+        {
+            return null;
+        }
+    }
+}
