@@ -10,7 +10,8 @@ namespace es.talsaro.utils.app
     public enum EKeyValueTableMode
     {
         ByKey,
-        ByID
+        ByID,
+        CheckTableExist
     }
 
     /// <summary>

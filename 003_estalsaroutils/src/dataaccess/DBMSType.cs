@@ -7,6 +7,7 @@ namespace es.talsaro.utils.dataaccess
     {
         None,
         MySQL,
-        SQLite
+        SQLite,
+        SQLITE = SQLite
     }
 }

@@ -13,6 +13,16 @@ namespace es.talsaro.utils.dataaccess
         Like,
         Between,
         NotEqual,
-        In
+        In,
+        EQUAL = Equal,
+        IN = In,
+        /// <summary>
+        /// Not equal.
+        /// </summary>
+        Distinct = NotEqual,
+        /// <summary>
+        /// Equality AND-ed with the other filters.
+        /// </summary>
+        And = Equal
     }
 }

@@ -12,7 +12,11 @@ namespace es.talsaro.utils.dataaccess
         Int64,
         Boolean,
         DateTime,
-        ByteArray
+        ByteArray,
+        TEXT = String, Text = String, Varchar = String, STRING = String, PARAM_STRING = String,
+        Int = Int32, INT = Int32, INTEGER = Int32, Integer = Int32,
+        LONG = Int64, BigInt = Int64,
+        BOOLEAN = Boolean
     }
 
     /// <summary>

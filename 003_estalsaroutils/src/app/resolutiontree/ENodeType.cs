@@ -1,4 +1,3 @@
-using es.talsaro.utils.language;
 using System;
 
 namespace es.talsaro.utils.app.resolutiontree

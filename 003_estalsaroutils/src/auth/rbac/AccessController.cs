@@ -21,9 +21,7 @@ namespace es.talsaro.utils.auth.rbac
             if (cp.Type == DBMSType.SQLite)
             {
                 this._cp = new ConnectionParameters();
-                // The path is joined with a backslash, so the file name is only built correctly on
-                // Windows.
-                this._cp.File = new FileInfo(cp.File).Directory.FullName + "\\access.db";
+                this._cp.File = Path.Combine(new FileInfo(cp.File).Directory.FullName, "access.db");
                 this._cp.Type = DBMSType.SQLite;
             }
             else
