@@ -1,0 +1,102 @@
+// Stand-in for Rg.Plugins.Popup: popup pages shown as modal pages on the Forms navigation of the
+// application's main page.
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup
+{
+    public static class Popup
+    {
+        public static bool IsInitialized { get; private set; }
+
+        public static void Init(object context) => IsInitialized = true;
+    }
+}
+
+namespace Rg.Plugins.Popup.Contracts
+{
+    using Rg.Plugins.Popup.Pages;
+
+    public interface IPopupNavigation
+    {
+        Task PushAsync(PopupPage page, bool animate = true);
+        Task RemovePageAsync(PopupPage page, bool animate = true);
+    }
+}
+
+namespace Rg.Plugins.Popup.Interfaces.Animations
+{
+    public interface IPopupAnimation { }
+}
+
+namespace Rg.Plugins.Popup.Animations
+{
+    using Rg.Plugins.Popup.Interfaces.Animations;
+
+    public class ScaleAnimation : IPopupAnimation
+    {
+        public double ScaleIn { get; set; } = 0.8;
+        public double ScaleOut { get; set; } = 0.8;
+        public uint DurationIn { get; set; } = 200;
+        public uint DurationOut { get; set; } = 200;
+    }
+}
+
+namespace Rg.Plugins.Popup.Pages
+{
+    using Rg.Plugins.Popup.Interfaces.Animations;
+
+    public class PopupPage : ContentPage
+    {
+        public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty =
+            BindableProperty.Create(nameof(CloseWhenBackgroundIsClicked), typeof(bool), typeof(PopupPage), true);
+
+        public IPopupAnimation Animation { get; set; }
+
+        public bool CloseWhenBackgroundIsClicked
+        {
+            get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
+            set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
+        }
+
+        /// <summary>A tap outside the popup: closes it when CloseWhenBackgroundIsClicked.</summary>
+        public Task SendBackgroundClick() =>
+            CloseWhenBackgroundIsClicked ? Services.PopupNavigation.RemovePageAsync(this) : Task.CompletedTask;
+    }
+}
+
+namespace Rg.Plugins.Popup.Services
+{
+    using Rg.Plugins.Popup.Contracts;
+    using Rg.Plugins.Popup.Pages;
+
+    public static class PopupNavigation
+    {
+        static readonly IPopupNavigation instance = new PopupNavigationImplementation();
+
+        public static IPopupNavigation Instance => instance;
+
+        public static Task PushAsync(PopupPage page, bool animate = true) => instance.PushAsync(page, animate);
+
+        public static Task RemovePageAsync(PopupPage page, bool animate = true) => instance.RemovePageAsync(page, animate);
+
+        sealed class PopupNavigationImplementation : IPopupNavigation
+        {
+            static INavigation Navigation => Application.Current?.MainPage?.Navigation
+                ?? throw new InvalidOperationException("There is no main page to show the popup on.");
+
+            public Task PushAsync(PopupPage page, bool animate = true) =>
+                Device.InvokeOnMainThreadAsync(() => Navigation.PushModalAsync(page, animate));
+
+            public Task RemovePageAsync(PopupPage page, bool animate = true) =>
+                Device.InvokeOnMainThreadAsync(async () =>
+                {
+                    var stack = Navigation.ModalStack;
+                    if (stack.Count > 0 && stack[stack.Count - 1] == page) await Navigation.PopModalAsync(animate);
+                    else if (stack.Contains(page)) throw new InvalidOperationException("The popup is covered by another page.");
+                });
+        }
+    }
+}

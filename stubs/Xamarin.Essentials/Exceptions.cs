@@ -1,0 +1,22 @@
+// Stand-in for Xamarin.Essentials: the exception types the app catches.
+using System;
+
+namespace Xamarin.Essentials
+{
+    public class FeatureNotSupportedException : NotSupportedException
+    {
+        public FeatureNotSupportedException() { }
+        public FeatureNotSupportedException(string message) : base(message) { }
+    }
+
+    public class FeatureNotEnabledException : InvalidOperationException
+    {
+        public FeatureNotEnabledException() { }
+        public FeatureNotEnabledException(string message) : base(message) { }
+    }
+
+    public class PermissionException : UnauthorizedAccessException
+    {
+        public PermissionException(string message) : base(message) { }
+    }
+}
