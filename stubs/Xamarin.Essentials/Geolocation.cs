@@ -13,6 +13,7 @@ namespace Xamarin.Essentials
         public Location(double latitude, double longitude) { Latitude = latitude; Longitude = longitude; Timestamp = DateTimeOffset.UtcNow; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
+        public double? Altitude { get; set; }
         public DateTimeOffset Timestamp { get; set; }
     }
 

@@ -36,7 +36,7 @@ namespace es.talsaro.pgamobile.v2.core
                             List<DTOAppointment> lstmp = await db.Statement.selectAsync<DTOAppointment>(new StatementOptions
                             {
                                 Filters = new List<Filter>() {
-                                new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Equal, ObjectValue = EAppointmentStatus.Pending },
+                                new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Equal, ObjectValue = EAppointmentState.InProgress },
                                 new Filter { Name = "DTOAppointmentBaseUIDProvider", Type = EFilterType.Equal, ObjectValue = p.Uid }
                             }
                             });
@@ -56,7 +56,7 @@ namespace es.talsaro.pgamobile.v2.core
                         List<DTOAppointment> lstmp = await db.Statement.selectAsync<DTOAppointment>(new StatementOptions
                         {
                             Filters = new List<Filter>() {
-                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Distinct, ObjectValue = EAppointmentStatus.Pending },
+                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Distinct, ObjectValue = EAppointmentState.InProgress },
                             new Filter { Name = "DTOAppointmentBaseUIDProvider", Type = EFilterType.Distinct, ObjectValue = "" }
                         }
                         });
@@ -75,7 +75,7 @@ namespace es.talsaro.pgamobile.v2.core
                     List<DTOAppointment> lstmp = await db.Statement.selectAsync<DTOAppointment>(new StatementOptions
                     {
                         Filters = new List<Filter>() {
-                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Equal, ObjectValue = EAppointmentStatus.Pending },
+                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Equal, ObjectValue = EAppointmentState.InProgress },
                             new Filter { Name = "DTOAppointmentBaseUIDProvider", Type = EFilterType.Equal, ObjectValue = "" }
                         }
                     });
@@ -92,7 +92,7 @@ namespace es.talsaro.pgamobile.v2.core
                     List<DTOAppointment> lstmp = await db.Statement.selectAsync<DTOAppointment>(new StatementOptions
                     {
                         Filters = new List<Filter>() {
-                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Distinct, ObjectValue = EAppointmentStatus.Pending },
+                            new Filter { Name = "DTOAppointmentStatus", Type = EFilterType.Distinct, ObjectValue = EAppointmentState.InProgress },
                             new Filter { Name = "DTOAppointmentBaseUIDProvider", Type = EFilterType.Equal, ObjectValue = "" }
                         }
                     });
@@ -159,7 +159,7 @@ namespace es.talsaro.pgamobile.v2.core
                     // Outbox or Error delivery status and Departure direction. The id is an int,
                     // so only digits are concatenated into the filter.
                     return await db.Statement.selectAsync<DTOAppointmentDetail>(@"     ref_appointment = " + id.ToString() +
-                                                                    @" AND delivery_status IN (" + ((int)EDeliveryStatus.Outbox).ToString() + @", " + ((int)EDeliveryStatus.Error).ToString() + @") AND direction = " + ((int)EDirection.Departure).ToString()
+                                                                    @" AND delivery_status IN (" + ((int)EDeliveryStatus.Outbox).ToString() + @", " + ((int)EDeliveryStatus.Error).ToString() + @") AND direction = " + ((int)EAppointmentDetailDirection.Out).ToString()
                                                                     , "");
                 }
             }
@@ -179,7 +179,7 @@ namespace es.talsaro.pgamobile.v2.core
         {
             try
             {
-                Path path = new Path();
+                dataaccess.Path path = new dataaccess.Path();
                 DTOAppointmentDetailImage imgDetail = d.ValueDetailImage;
                 DTORequestAddDocument document = new DTORequestAddDocument
                 {
@@ -225,7 +225,7 @@ namespace es.talsaro.pgamobile.v2.core
                     case EImageType.Sign:
                         // Unknown, Owner, Occupant and Injured signatures all upload as the
                         // insured's signature.
-                        if (imageDetail.SignType == ESignType.Unknown || imageDetail.SignType == ESignType.Owner || imageDetail.SignType == ESignType.Occupant || imageDetail.SignType == ESignType.Injured)
+                        if (imageDetail.SignType == ESignType.Insured || imageDetail.SignType == ESignType.Owner || imageDetail.SignType == ESignType.Occupant || imageDetail.SignType == ESignType.Injured)
                         {
                             document.Type = ERemoteDocumentType.InsuredSign;
                         }
@@ -269,7 +269,7 @@ namespace es.talsaro.pgamobile.v2.core
                             Providers phelper = new Providers(db);
                             DTOProvider prov = await phelper.getByUID(a.UIDProvider);
                             Users uhelper = new Users(db);
-                            DTOUserRegistration ur = await uhelper.getUserLocalAsync();
+                            DTOUserRegistration ur = await uhelper.getUserLocalAsync(true);
                             return await phelper.forceUpdateTokenFromProvider(prov, ur.Identifier, ur.User, ur.Password);
                         }
                         finally
@@ -329,7 +329,7 @@ namespace es.talsaro.pgamobile.v2.core
                                 Providers phelper = new Providers(db);
                                 DTOProvider prov = await phelper.getByUID(a.UIDProvider);
                                 Users uhelper = new Users(db);
-                                DTOUserRegistration ur = await uhelper.getUserLocalAsync();
+                                DTOUserRegistration ur = await uhelper.getUserLocalAsync(true);
                                 return await phelper.forceUpdateTokenFromProvider(prov, ur.Identifier, ur.User, ur.Password);
                             }
                             finally
@@ -376,7 +376,7 @@ namespace es.talsaro.pgamobile.v2.core
                                 Providers phelper = new Providers(db);
                                 DTOProvider prov = await phelper.getByUID(a.UIDProvider);
                                 Users uhelper = new Users(db);
-                                DTOUserRegistration ur = await uhelper.getUserLocalAsync();
+                                DTOUserRegistration ur = await uhelper.getUserLocalAsync(true);
                                 return await phelper.forceUpdateTokenFromProvider(prov, ur.Identifier, ur.User, ur.Password);
                             }
                             finally
@@ -438,7 +438,7 @@ namespace es.talsaro.pgamobile.v2.core
                                 Providers phelper = new Providers(db);
                                 DTOProvider prov = await phelper.getByUID(a.UIDProvider);
                                 Users uhelper = new Users(db);
-                                DTOUserRegistration ur = await uhelper.getUserLocalAsync();
+                                DTOUserRegistration ur = await uhelper.getUserLocalAsync(true);
                                 return await phelper.forceUpdateTokenFromProvider(prov, ur.Identifier, ur.User, ur.Password);
                             }
                             finally

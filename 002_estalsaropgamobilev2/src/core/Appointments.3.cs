@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Essentials = es.talsaro.utils._extension.Essentials;
 using es.talsaro.pgamobile.v2.dataaccess;
-using es.talsaro.pgamobile.v2.enumerations;
 using es.talsaro.pgamobile.v2.core.exceptions;
 using System.Net;
-using es.talsaro.utils._extension;
 using es.talsaro.utils.dataaccess;
 using es.talsaro.pgamobile.v2.core.dto;
 using System.Runtime.Serialization.Json;
-using es.talsaro.utils.format;
 using es.talsaro.utils.debug;
 using es.talsaro.pgamobile.v2.interfaces;
 using System.Threading;
@@ -62,7 +58,7 @@ namespace es.talsaro.pgamobile.v2.core
                     // Once a close exists and the appointment is no longer Open, writing is
                     // allowed only if a PackingCloseAppointment is newer than that close. With no
                     // packing close, or an older one, the method throws.
-                    if (close_detail != null && a.LocalStatus != EAppointmentState.Open)
+                    if (close_detail != null && a.LocalStatus != EAppointmentState.InProgress)
                     {
                         DTOAppointmentDetail PCA = (await db.Statement.selectFirstIfExistsAsync<DTOAppointmentDetail>
                                 ("type = " + ((short)EAppointmentDetailType.PackingCloseAppointment).ToString() + " AND ref_appointment = " + d.RefAppointment.ToString(), "temporary_mark DESC"));
@@ -102,7 +98,7 @@ namespace es.talsaro.pgamobile.v2.core
                         /*En las siguientes condiciones si hay que mandar check in, y NO estamos mandando un check in, y además vamos a mandar un cierre como 
                             rechazado, o un open appointment, y tampoco SON UN CAMBIO DE SERVICIO, ni UNA PETICION DE BAJA, hay que comprobar que exista el check in y no
                             esté pendiente de enviar*/
-                        if (allow_send_chekin && (d.ObjectValue is DTOAppointmentDetailCloseAppointment ? d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected : true) && d.Type == EAppointmentDetailType.CloseAppointment && d.ValueDetailCloseAppointment.CompletionType == ECompletionType.Rejected && d.Type != EAppointmentDetailType.OpenAppointment && d.Type != EAppointmentDetailType.AppointmentChange && d.Type != EAppointmentDetailType.RequestToUnassignAppointment)
+                        if (allow_send_chekin && (d.ObjectValue is DTOAppointmentDetailCloseAppointment ? d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected : true) && d.Type != EAppointmentDetailType.OpeningAppointment && d.Type != EAppointmentDetailType.AppointmentChange && d.Type != EAppointmentDetailType.RequestToUnassignAppointment)
                         {
                             DTOOption option;
                             using(Options opt = new Options(db)) {
@@ -383,7 +379,7 @@ namespace es.talsaro.pgamobile.v2.core
                     // Sending is attempted only after a successful save, only for Outbox details,
                     // and never for LocalGrabOnly. Send failures are swallowed here, because the
                     // detail stays stored with its status for a later retry.
-                    if (type != EGrabType.LocalGrabOnly && d.DeliveryStatus == EDeliveryStatus.Outbox) {
+                    if (type != EGrabType.JustSave && d.DeliveryStatus == EDeliveryStatus.Outbox) {
                         if (type == EGrabType.SaveAndTrySendInBackground) {
                             // The background variant awaits only the start of the task, not the
                             // send. A fresh Appointments instance is used for it.
@@ -441,11 +437,11 @@ namespace es.talsaro.pgamobile.v2.core
             {
                 if (uid_provider == null)
                 {
-                    db_list = (await db.Statement.selectAsync<DTOAppointment>("     status = " + ((int)EAppointmentState.Open).ToString() + " AND uid_provider <> @uid", parameters: new List<StatementParameter>() { new StatementParameter("@uid", ParamType.STRING, "") }));
+                    db_list = (await db.Statement.selectAsync<DTOAppointment>("     status = " + ((int)EAppointmentState.InProgress).ToString() + " AND uid_provider <> @uid", parameters: new List<StatementParameter>() { new StatementParameter("@uid", ParamType.STRING, "") }));
                 }
                 else
                 {
-                    db_list = (await db.Statement.selectAsync<DTOAppointment>("     status = " + ((int)EAppointmentState.Open).ToString() + " AND uid_provider = @uid", parameters: new List<StatementParameter>() { new StatementParameter("@uid", ParamType.STRING, uid_provider) }));
+                    db_list = (await db.Statement.selectAsync<DTOAppointment>("     status = " + ((int)EAppointmentState.InProgress).ToString() + " AND uid_provider = @uid", parameters: new List<StatementParameter>() { new StatementParameter("@uid", ParamType.STRING, uid_provider) }));
                 }
             }
 

@@ -296,7 +296,7 @@ namespace es.talsaro.pgamobile.v2.core
                             // Every signer other than agent and operator is filed as an insured
                             // signature; an operator signature goes up as a photograph. Any other
                             // sign type throws before anything is uploaded.
-                            if (imgaux.SignType == ESignType.NONE || imgaux.SignType==ESignType.Owner || imgaux.SignType==ESignType.Occupant || imgaux.SignType==ESignType.Injured)
+                            if (imgaux.SignType == ESignType.Insured || imgaux.SignType==ESignType.Owner || imgaux.SignType==ESignType.Occupant || imgaux.SignType==ESignType.Injured)
                             {
                                 dad.Type = ERemoteDocumentType.InsuredSign;
                             }

@@ -31,7 +31,7 @@ namespace es.talsaro.pgamobile.v2.core
                 // so their changes are persisted.
                 foreach (DTOAppointmentDetail reg in a.Detail.Where(reg => reg.DeliveryStatus == EDeliveryStatus.Stored))
                 {
-                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScales)reg.ValueDetailScale).ListDTOScales.Count > 0)
+                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScale)reg.ValueDetailScale).ListDTOScales.Count > 0)
                     {
                         list_to_update.Add(reg);
                     }
@@ -41,7 +41,7 @@ namespace es.talsaro.pgamobile.v2.core
                 // including images and other types, is queued to be grabbed.
                 foreach (DTOAppointmentDetail reg in a.Detail.Where(reg => reg.DeliveryStatus == EDeliveryStatus.PendingToGrab))
                 {
-                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScales)reg.ValueDetailScale).ListDTOScales.Count == 0)
+                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScale)reg.ValueDetailScale).ListDTOScales.Count == 0)
                     {
                         list_to_delete.Add(reg);
                     }

@@ -7,23 +7,15 @@ using System.Threading.Tasks;
 using System.Xml.Serialization;
 using es.talsaro.utils.debug;
 using es.talsaro.utils.app;
-using es.talsaro.utils.file;
-using es.talsaro.utils.strings;
-using es.talsaro.utils.xml;
 using es.talsaro.utils.dataaccess;
-using es.talsaro.utils.code;
-using es.talsaro.pgamobile.v2.presentation;
-using es.talsaro.pgamobile.v2.presentation.components;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.core.customization;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using FFImageLoading.Forms;
-using Rg.Plugins.Popup.Extensions;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Plugin.DeviceInfo.Abstractions;
@@ -84,7 +76,7 @@ public partial class Appointments : Base
 					}
 
 					if (a == null) {
-                        appointments = await db.Statement.selectAsync<DTOAppointment>("     uid_provider <> ''  AND status IN (" + (int) EAppointmentStatus.ToDo + ", " + (int) EAppointmentStatus.Processing + ", " + (int) EAppointmentStatus.Completed + ")", "", null, 0, 0);
+                        appointments = await db.Statement.selectAsync<DTOAppointment>("     uid_provider <> ''  AND status IN (" + (int) EAppointmentState.InProgress + ", " + (int) EAppointmentState.PendingCompletion + ", " + (int) EAppointmentState.Finished + ")", "", null, 0, 0);
 
 						foreach (var appointment in appointments) {
 							ids.Add (appointment.ID.ToString ());
@@ -101,7 +93,7 @@ public partial class Appointments : Base
                         // Both Outbox and Failed details are picked up, so failed sends are
                         // retried. The ordering puts the highest appointment id first, and within
                         // each appointment it orders by temporary_mark.
-                        to_send = await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + (int) EDirection.Transmission + " AND delivery_status IN (" + (int) EDeliveryStatus.Outbox + ", " + (int) EDeliveryStatus.Failed + ")  AND ref_appointment IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(ids.ToArray (), false) + ") ", "ref_appointment DESC, temporary_mark ASC", null, 0, 0);
+                        to_send = await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + (int) EAppointmentDetailDirection.Out + " AND delivery_status IN (" + (int) EDeliveryStatus.Outbox + ", " + (int) EDeliveryStatus.Error + ")  AND ref_appointment IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(ids.ToArray (), false) + ") ", "ref_appointment DESC, temporary_mark ASC", null, 0, 0);
 						if (to_send.Count == 0) {
 							// Nothing to send!
 							return;
@@ -166,7 +158,7 @@ public partial class Appointments : Base
 							// The row is marked Processing before sending. If that update fails,
 							// or the appointment is not in the loaded list, the message is skipped
 							// and keeps its current status.
-							if (appointment != null && await ahelper_send_others.Statement.updateAsync(a_msg.ID, "delivery_status = " + (int) EDeliveryStatus.Processing)) {
+							if (appointment != null && await ahelper_send_others.updateDeliveryStatusAsync(a_msg, EDeliveryStatus.Processing)) {
 								try {
 									if (!await ahelper_send_others.sendAppointmentBlock(appointment, a_msg, false)) {
 										Console.Out.WriteLine("[APPOINTMENTS]: EXCEPTION raised sending a block of appointment: " + ahelper_send_others.LastException);
@@ -213,7 +205,7 @@ public partial class Appointments : Base
 						TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 						await Task.Factory.StartNew(async () => {
 							var appointment = appointments.FirstOrDefault(reg => reg.ID == a_msg.RefAppointment);
-							if (appointment != null && await ahelper_send_close.Statement.updateAsync(a_msg.ID, "delivery_status = " + (int) EDeliveryStatus.Processing)) {
+							if (appointment != null && await ahelper_send_close.updateDeliveryStatusAsync(a_msg, EDeliveryStatus.Processing)) {
 								try {
 									if (!await ahelper_send_close.sendAppointmentBlock (appointment, a_msg, false)) {
 										Console.Out.WriteLine ("[APPOINTMENTS]: EXCEPTION raised sending a block of appointment image (possible whole appointment): " + ahelper_send_close.LastException);
@@ -285,7 +277,7 @@ public partial class Appointments : Base
 						TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
 						await Task.Factory.StartNew(async () => {
 							var appointment = appointments.FirstOrDefault(reg => reg.ID == a_msg.RefAppointment);
-							if (appointment != null && await ahelper_send_close.Statement.updateAsync(a_msg.ID, "delivery_status = " + (int)EDeliveryStatus.Processing))
+							if (appointment != null && await ahelper_send_close.updateDeliveryStatusAsync(a_msg, EDeliveryStatus.Processing))
 							{
 								try
 								{
@@ -363,6 +355,34 @@ public partial class Appointments : Base
 				}
 				stopwatch = null;
 			}
+		}
+
+		internal string LastException { get; private set; }
+
+		/// <summary>
+		/// Sends one stored detail through sendMessageFromAppointmentV2. False when the send was
+		/// not handled; the reason is kept in LastException.
+		/// </summary>
+		internal async Task<bool> sendAppointmentBlock(DTOAppointment appointment, DTOAppointmentDetail msg, bool is_close)
+		{
+			try {
+				if (await sendMessageFromAppointmentV2(msg, appointment)) {
+					return true;
+				}
+				LastException = msg.ErrorDescription;
+			} catch (Exception ex) {
+				LastException = ex.Message;
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Stores a detail's delivery status; the row is found by the detail's own key.
+		/// </summary>
+		internal async Task<bool> updateDeliveryStatusAsync(DTOAppointmentDetail d, EDeliveryStatus status)
+		{
+			d.DeliveryStatus = status;
+			return await Statement.updateAsync(d, true);
 		}
 
 		#region Methods used to review old appointments
@@ -510,7 +530,7 @@ public partial class Appointments : Base
 					// An update older than 60 minutes gives No, and a recent one gives Yes. For
 					// example, an update at 10:00 checked at 11:30 gives 11:00 < 11:30, so the
 					// result is No.
-					return last_update.Date.AddMinutes(60) < DateTime.Now ? EDownloadOption.No : EDownloadOption.Yes;
+					return last_update.Date.AddMinutes(60) < DateTime.Now ? EDownloadOption.No : EDownloadOption.Optional;
 				}
 			}
 		}

@@ -47,7 +47,7 @@ namespace es.talsaro.pgamobile.v2.core
                                         },
                                         new Filter()
                                         {
-                                            Name = nameof(DTOAppointmentStatus.Status),
+                                            Name = nameof(DTOAppointmentStatus.LocalStatus),
                                             Type = EFilterType.In,
                                             ObjectValue = new List<int>()
                                             {

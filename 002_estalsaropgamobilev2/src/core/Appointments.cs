@@ -8,13 +8,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using static es.talsaro.pgamobile.v2.core.dto.DTOAppointmentDetailVehicle;
-using static es.talsaro.pgamobile.v2.core.dto.DTOConfiguration;
 
 namespace es.talsaro.pgamobile.v2.core
 {
-    public class Appointments : Base
+    public partial class Appointments : Base
     {
-        private static readonly string TAG = "Class : Appointments";
         internal Appointments(DataBase database = null) : base(database)
         {
 

@@ -1,7 +1,6 @@
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.structs;
 using es.talsaro.utils.dataaccess;
 using es.talsaro.utils.debug;
 using System;
@@ -207,7 +206,7 @@ namespace es.talsaro.pgamobile.v2.core
                 using (var db = this.createDataBaseConnection(true))
                 {
                     //Seleccionamos los elementos pendientes de cerrar
-                    var list = await db.Statement.selectAsync<DTOAppointment>("       status = " + ((int)EAppointmentStatus.PendingOfClose).ToString() + " AND uid_provider = '" + (l[0].UIDProvider ?? "").Replace("'", "''") + "'");
+                    var list = await db.Statement.selectAsync<DTOAppointment>("       status = " + ((int)EAppointmentState.PendingCompletion).ToString() + " AND uid_provider = '" + (l[0].UIDProvider ?? "").Replace("'", "''") + "'");
                     foreach (var item in list)
                     {
                         //Buscamos el elemento en el listado de appointments
@@ -234,7 +233,7 @@ namespace es.talsaro.pgamobile.v2.core
             using (var db = this.createDataBaseConnection(false))
             {
 
-                appointments = await db.Statement.selectAsync<DTOAppointment>("     uid_provider <> ''  AND status IN (" + ((int)EAppointmentStatus.New).ToString() + ", " + ((int)EAppointmentStatus.PendingOfClose).ToString() + ", " + ((int)EAppointmentStatus.PendingToSend).ToString() + ")");
+                appointments = await db.Statement.selectAsync<DTOAppointment>("     uid_provider <> ''  AND status IN (" + ((int)EAppointmentState.InProgress).ToString() + ", " + ((int)EAppointmentState.PendingCompletion).ToString() + ", " + ((int)EAppointmentState.PendingCompletion).ToString() + ")");
 
                 foreach (DTOAppointment appointment in appointments)
                 {
@@ -249,7 +248,7 @@ namespace es.talsaro.pgamobile.v2.core
 
                 // Locked pending messages are included along with pending ones. Ordering by
                 // temporary_mark keeps messages of the same appointment in creation order.
-                list = await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)AppointmentDetailMessageDirection.fromDevice).ToString() + " AND delivery_status IN (" + ((int)AppointmentDetailMessageDeliveryStatus.PendingSend).ToString() + ", " + ((int)AppointmentDetailMessageDeliveryStatus.LockedPendingSend).ToString() + ")  AND type = " + ((int)AppointmentDetailMessageType.CloseAppointment).ToString() + " AND ref_appointment IN (" + Utils.buildInString(ids.ToArray(), false) + ") ", "ref_appointment DESC, temporary_mark ASC");
+                list = await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)EAppointmentDetailDirection.Out).ToString() + " AND delivery_status IN (" + ((int)EDeliveryStatus.Outbox).ToString() + ", " + ((int)EDeliveryStatus.Error).ToString() + ")  AND type = " + ((int)EAppointmentDetailType.CloseAppointment).ToString() + " AND ref_appointment IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(ids.ToArray(), false) + ") ", "ref_appointment DESC, temporary_mark ASC");
             }
 
             if (list.Count > 0)
@@ -274,7 +273,7 @@ namespace es.talsaro.pgamobile.v2.core
         {
             using (var db = this.createDataBaseConnection(false))
             {
-               return (await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)AppointmentDetailMessageDirection.fromDevice).ToString() + " AND delivery_status IN (" + ((int)AppointmentDetailMessageDeliveryStatus.PendingSend).ToString() + ", " + ((int)AppointmentDetailMessageDeliveryStatus.LockedPendingSend).ToString() + ") ")).Count > 0;
+               return (await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)EAppointmentDetailDirection.Out).ToString() + " AND delivery_status IN (" + ((int)EDeliveryStatus.Outbox).ToString() + ", " + ((int)EDeliveryStatus.Error).ToString() + ") ")).Count > 0;
             }
         }
 
@@ -288,7 +287,7 @@ namespace es.talsaro.pgamobile.v2.core
             List<string> ids = new List<string>();
             using (var db = this.createDataBaseConnection(false))
             {
-                foreach (DTOAppointmentBase appointment in await db.Statement.selectAsync<DTOAppointmentBase>("     uid_provider <> ''  AND status IN (" + ((int)EAppointmentStatus.New).ToString() + ", " + ((int)EAppointmentStatus.PendingOfClose).ToString() + ", " + ((int)EAppointmentStatus.PendingToSend).ToString() + ")"))
+                foreach (DTOAppointmentBase appointment in await db.Statement.selectAsync<DTOAppointmentBase>("     uid_provider <> ''  AND status IN (" + ((int)EAppointmentState.InProgress).ToString() + ", " + ((int)EAppointmentState.PendingCompletion).ToString() + ", " + ((int)EAppointmentState.PendingCompletion).ToString() + ")"))
                 {
                     ids.Add(appointment.ID.ToString());
                 }
@@ -297,7 +296,7 @@ namespace es.talsaro.pgamobile.v2.core
                     return false;
                 }
 
-                return (await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)AppointmentDetailMessageDirection.fromDevice).ToString() + " AND delivery_status IN (" + ((int)AppointmentDetailMessageDeliveryStatus.PendingSend).ToString() + ", " + ((int)AppointmentDetailMessageDeliveryStatus.LockedPendingSend).ToString() + ")  AND ref_appointment IN (" + Utils.buildInString(ids.ToArray(), false) + ") ", "ref_appointment DESC, temporary_mark ASC")).Count > 0;
+                return (await db.Statement.selectAsync<DTOAppointmentDetail>("     direction = " + ((int)EAppointmentDetailDirection.Out).ToString() + " AND delivery_status IN (" + ((int)EDeliveryStatus.Outbox).ToString() + ", " + ((int)EDeliveryStatus.Error).ToString() + ")  AND ref_appointment IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(ids.ToArray(), false) + ") ", "ref_appointment DESC, temporary_mark ASC")).Count > 0;
             }
         }
     }

@@ -9,7 +9,7 @@ namespace es.talsaro.pgamobile.v2.core
     public abstract class Base
     {
         private utils.dataaccess.DBLogic _db;
-        internal Base(DataBase database)
+        internal Base(DataBase database = null)
         {
             // A null database leaves _db null, and that null is passed on to every connection.
             if (database!=null)
@@ -17,6 +17,8 @@ namespace es.talsaro.pgamobile.v2.core
                 _db = database.Logic;
             }
         }
+
+        internal utils.dataaccess.SQLStatement Statement => _db.Statement;
 
         internal DataBase createDataBaseConnection(bool begin_transaction = true)
         {

@@ -1,8 +1,6 @@
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.navigation;
-using es.talsaro.pgamobile.v2.SimpleControlChangePage;
 using es.talsaro.utils.app;
 using es.talsaro.utils.crypt;
 using es.talsaro.utils.dataaccess;
@@ -383,7 +381,7 @@ namespace es.talsaro.pgamobile.v2.core
                                                 s.NewAppointments++;
                                                 s.DownloadSummary += new_appointment.Address + Environment.NewLine;
 
-                                                if (new_appointment.PGAMobileStatus == 1)
+                                                if (new_appointment.BELLATIXMobileStatus == 1)
                                                 {
                                                     await ahelper.getLocalAsync(await ahelper.getIDByIDRemote(new_appointment.IDRemote, new_appointment.UIDProvider, true), true);
                                                     await ahelper.grabMessage(new_appointment, new DTOAppointmentDetail()
@@ -405,7 +403,7 @@ namespace es.talsaro.pgamobile.v2.core
                                                         UIDPRovider = new_appointment.UIDProvider
                                                     });
 
-                                                    to_download_item.PGAMobileStatus = 2;
+                                                    to_download_item.BELLATIXMobileStatus = 2;
                                                 }
                                             }
                                         }
@@ -467,9 +465,9 @@ namespace es.talsaro.pgamobile.v2.core
                                     }
 
                                     //All reg in second synch change to seeing in android
-                                    foreach (DTOAppointmentDate item_to_change_state in item_ids_from_api.Where(reg => reg.PGAMobileStatus == 1))
+                                    foreach (DTOAppointmentDate item_to_change_state in item_ids_from_api.Where(reg => reg.BELLATIXMobileStatus == 1))
                                     {
-                                        if(item_to_change_state.PGAMobileStatus == 1)
+                                        if(item_to_change_state.BELLATIXMobileStatus == 1)
                                         {
                                             DTOAppointment new_appointment = await ahelper.getLocalAsync(await ahelper.getIDByIDRemote(item_to_change_state.IDRemote, item_to_change_state.UIDProvider, true), true);
 

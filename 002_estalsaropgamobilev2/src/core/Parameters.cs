@@ -9,9 +9,9 @@ namespace es.talsaro.pgamobile.v2.core
         /// Application identifier sent to the licensing service with every token request.
         /// </summary>
         internal static readonly string IDAPP = "APP_ID_PLACEHOLDER";
-        internal static readonly string URL_PGALICENSE_SERVICE = "https://license-service.example/plus/ws/api/";
-        internal static readonly string URL_TESTING_PGALICENSE_SERVICE = "https://license-service.example/test/ws/api/";
-        internal static readonly string URL_GOOGLE_SERVICE = "https://maps.googleapis.com/maps/api/geocode/json?latlng=";
+        internal static readonly string URL_PGALICENSE_SERVICE = System.Environment.GetEnvironmentVariable("TALSARO_SERVER_URL") ?? "https://license-service.example/plus/ws/api/";
+        internal static readonly string URL_TESTING_PGALICENSE_SERVICE = System.Environment.GetEnvironmentVariable("TALSARO_SERVER_TESTING_URL") ?? "https://license-service.example/test/ws/api/";
+        internal static readonly string URL_GOOGLE_SERVICE = (System.Environment.GetEnvironmentVariable("GOOGLE_MAPS_URL") ?? "https://maps.googleapis.com/maps/api/") + "geocode/json?latlng=";
         /// <summary>
         /// Version text shown to the user. WPF gets a fixed "2.0" and every other platform reads
         /// the installed app version. Any failure returns a readable message instead of throwing,

@@ -57,7 +57,7 @@ namespace es.talsaro.pgamobile.v2.core
                 {
                     var providers = new Providers(database);
                     DTOProvider provider = await providers.getByUID(uid);
-                    DTOUserRegistration userRegistration = await (new Users(database)).getUserLocalAsync();
+                    DTOUserRegistration userRegistration = await (new Users(database)).getUserLocalAsync(true);
                     return await providers.forceUpdateTokenFromProvider(provider, userRegistration.Identifier, userRegistration.User,
                         userRegistration.Password);
                 }

@@ -43,7 +43,7 @@ namespace es.talsaro.pgamobile.v2.core
                     {
                         var p = new Providers(c);
                         var provider = await p.getByUID(uid);
-                        var u = await new Users(c).getUserLocalAsync();
+                        var u = await new Users(c).getUserLocalAsync(true);
                         var t = await p.forceUpdateTokenFromProvider(provider, u.Identifier, u.User, u.Password);
                         c.acceptTransaction();
                         return t;
@@ -150,7 +150,7 @@ namespace es.talsaro.pgamobile.v2.core
                 idremoteguilds = await o.GetIdRemoteGuilds(a.UIDProvider);
             }
             if (idremoteguilds == null) idremoteguilds = new List<int>();
-            var type_sql = " AND id_type IN (" + Utils.buildInString(types.ToArray(), false) + ")";
+            var type_sql = " AND id_type IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(types.ToArray(), false) + ")";
 
             var list = default(List<IDTOArticle>);
             // When only the internal scale is used, the provider's own scales are skipped and the
@@ -173,7 +173,7 @@ namespace es.talsaro.pgamobile.v2.core
                     // The configured guild list wins. The appointment's own guild is used only
                     // when that list has no positive ids.
                     var regs = idremoteguilds.Where(reg => reg > 0);
-                    if (regs.Count() > 0) sql += " AND id_guild IN (" + Utils.buildInString(regs.ToArray()) + ")";
+                    if (regs.Count() > 0) sql += " AND id_guild IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(regs.Select(reg => reg.ToString()).ToArray(), false) + ")";
                     else if (a.IDRemoteGuild > 0) sql += " AND id_guild = " + a.IDRemoteGuild.ToString();
                 }
 
@@ -200,7 +200,7 @@ namespace es.talsaro.pgamobile.v2.core
                     if (filter_by_guild)
                     {
                         var regs = idremoteguilds.Where(reg => reg > 0);
-                        if (regs.Count() > 0) sql += " AND id_guild IN (" + Utils.buildInString(regs.ToArray()) + ")";
+                        if (regs.Count() > 0) sql += " AND id_guild IN (" + es.talsaro.utils.dataaccess.Utils.buildInString(regs.Select(reg => reg.ToString()).ToArray(), false) + ")";
                         else if (a.IDRemoteGuild > 0) sql += " AND id_guild = " + a.IDRemoteGuild.ToString();
                     }
                     var data = await db.Statement.selectAsync<DTOScale>(sql, "", new List<StatementParameter> {

@@ -1,5 +1,4 @@
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.pgamobile.v2.core.resources;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
 using Plugin.Connectivity;

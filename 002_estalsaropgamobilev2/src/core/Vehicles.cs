@@ -120,7 +120,7 @@ namespace es.talsaro.pgamobile.v2.core
                 {
                      core.Providers providers = new Providers(db);
                     core.dto.DTOProvider provider = await providers.getByUID(uid);
-                    core.dto.DTOUserRegistration Registration = await (new core.Users(db)).getUserLocalAsync();
+                    core.dto.DTOUserRegistration Registration = await (new core.Users(db)).getUserLocalAsync(true);
                     return await providers.forceUpdateTokenFromProvider(provider, Registration.Identifier, Registration.User, Registration.Password);
                 }
             }

@@ -57,7 +57,7 @@ namespace es.talsaro.pgamobile.v2.dataaccess
         /// Constructor. Connect to db
         /// </summary>
         /// <param name="begin_transaction">Indicates if needs to initialize transaction</param>
-        public DataBase(bool begin_transaction)
+        public DataBase(bool begin_transaction = true)
         {
             initializate(begin_transaction, null);
         }

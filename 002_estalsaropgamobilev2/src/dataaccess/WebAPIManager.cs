@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using es.talsaro.utils;
-using es.talsaro.utils.connectivity;
 using es.talsaro.utils.scheduledprocesses;
 using es.talsaro.pgamobile.v2.core.exceptions;
 using es.talsaro.pgamobile.v2.core.dto;

@@ -217,7 +217,7 @@ namespace es.talsaro.pgamobile.v2.dataaccess
         /// </summary>
         /// <param name="type">Bearer/Basic</param>
         /// <param name="value">Value</param>
-        protected void setAuthorizationHeader(AuthorizationType type, string value)
+        protected void setAuthorizationHeader(AuthorizationType type, string value = null)
         {
             _authorizationValues = new KeyValuePair<AuthorizationType, string>(type, value);
 

@@ -28,7 +28,7 @@ namespace es.talsaro.pgamobile.v2.dataaccess
         {
             try
             {
-                string url = "https://maps.googleapis.com/maps/api/geocode/json?latlng=";
+                string url = (Environment.GetEnvironmentVariable("GOOGLE_MAPS_URL") ?? "https://maps.googleapis.com/maps/api/") + "geocode/json?latlng=";
                 // Coordinates may arrive with a decimal comma from the device culture. The comma
                 // is turned into a point because the API reads a comma as the lat/lng separator;
                 // for example "40,41" becomes "40.41".
@@ -61,7 +61,7 @@ namespace es.talsaro.pgamobile.v2.dataaccess
             {
                 // This is stored in a field, unlike MapURL, so concurrent calls on one instance
                 // write the same field.
-                URL = "https://maps.googleapis.com/maps/api/directions/json?origin=";
+                URL = (Environment.GetEnvironmentVariable("GOOGLE_MAPS_URL") ?? "https://maps.googleapis.com/maps/api/") + "directions/json?origin=";
                 String latitudOriginReplace = latitudOrigin.Replace(',', '.');
                 String longitudOriginReplace = longitudOrigin.Replace(',', '.');
                 String latitudDestinationReplace = latitudDestination.Replace(',', '.');

@@ -11,12 +11,12 @@ namespace es.talsaro.pgamobile.v2.dataaccess
         {
         }
 
-        public async System.Threading.Tasks.Task<DTOOpenWeatherCode> GetDataOpenWeather(string zipCode)
+        public async System.Threading.Tasks.Task<DTOOpenWeatherCode> GetDataOpenWeather(string zipCode = null)
         {
             try
             {
                 string postString = "YOUR_OPENWEATHER_APP_ID";
-                string url = "http://api.openweathermap.org/data/2.5/weather?" + "zip=" + zipCode + ",es&appid=" + postString + "&units=metric";
+                string url = (Environment.GetEnvironmentVariable("OPENWEATHER_URL") ?? "http://api.openweathermap.org/data/2.5/weather") + "?" + "zip=" + zipCode + ",es&appid=" + postString + "&units=metric";
                 var responseMessage = await getResponseExtend(url, WebService.METHOD_GET, "", "application/json", null, 1);
                 if (responseMessage.StatusCode != System.Net.HttpStatusCode.OK)
                 {

@@ -1,10 +1,8 @@
 using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.core.exceptions;
-using es.talsaro.pgamobile.v2.core.log;
 using es.talsaro.utils.crypt;
 using es.talsaro.utils.serialize;
-using es.talsaro.utils.io;
 using System;
 using System.Net;
 using System.Net.Http;
@@ -25,7 +23,7 @@ namespace es.talsaro.pgamobile.v2.dataaccess
             try
             { 
                 HttpResponseMessage response;
-                String sURL = "https://licencias.example/webmanager/manager_webapi.php";
+                String sURL = Environment.GetEnvironmentVariable("WEBMANAGER_URL") ?? "https://licencias.example/webmanager/manager_webapi.php";
             
                 DTORequest<DTOManager> dtor = new DTORequest<DTOManager>();
 

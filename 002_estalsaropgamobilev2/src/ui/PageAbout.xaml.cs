@@ -160,7 +160,7 @@ namespace es.talsaro.pgamobile.v2.ui
             try
             {
                 if (Device.RuntimePlatform == "Android"
-                    && Utils.doIHaveInternet())
+                    && core.Utils.doIHaveInternet())
                 {
                     HttpClient client = new HttpClient();
 

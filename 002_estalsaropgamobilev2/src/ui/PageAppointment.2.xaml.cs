@@ -2,7 +2,6 @@ using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.ui.commons;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -617,11 +616,11 @@ namespace es.talsaro.pgamobile.v2.ui
 			try
 			{
 				//Carga del summary.
-				await appointments.getSummary(this.Appointment);
+				await appointments.getSummary(Appointment);
 				List<string> lPhotoSketchShare = new List<string>();
 				string mand_obra = " - ", cd = " - ", description = " - ";
 				dataaccess.Path path = new dataaccess.Path();
-				foreach (DTOAppointmentDetail dtoad in this.Appointment.Detail)
+				foreach (DTOAppointmentDetail dtoad in Appointment.Detail)
 				{
 					if (dtoad.Type == EAppointmentDetailType.Image)
 					{
@@ -707,7 +706,7 @@ namespace es.talsaro.pgamobile.v2.ui
 				frAttached.IsVisible = false;
 
                 //Navegamos y pasamos datos a PageAppointmentScale.
-                if (this.Appointment.LocalStatus != EAppointmentState.InProgress)
+                if (Appointment.LocalStatus != EAppointmentState.InProgress)
 				{
 					///-------Indicamos que venimos de otra pantalla-------
 					IsReturned = true;
@@ -805,7 +804,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
 			// Closing stops here if the provider's photo requirement is not met; the message names
 			// a minimum of 3 photos.
-			if (!await appointments.verifyIfMustSendingPhotographiesToFinalize(this.Appointment))
+			if (!await appointments.verifyIfMustSendingPhotographiesToFinalize(Appointment))
 			{
 				await DisplayAlert("Información", "El proveedor de servicios requiere el envio de al menos 3 fotografias", "Aceptar");
 				return;
@@ -836,7 +835,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
 					// With internet the message is sent if possible; offline it is only stored as
 					// Confirmed for a later send.
-					EGrabType grabType = Utils.doIHaveInternet() ? EGrabType.SendIfPossible : EGrabType.Confirmed;
+					EGrabType grabType = core.Utils.doIHaveInternet() ? EGrabType.SaveAndTrySendInBackground : EGrabType.JustSave;
 					// The message joins the visible list only after it has been saved. If saving
 					// fails, the exception skips the navigation to the closing summary.
 					if (await appointments.grabMessage(Appointment, dtoad_covid19, grabType))
@@ -892,7 +891,7 @@ namespace es.talsaro.pgamobile.v2.ui
 				frAttached.IsVisible = false;
 
                 //Solo la galería
-                if (this.Appointment.LocalStatus != EAppointmentState.InProgress)
+                if (Appointment.LocalStatus != EAppointmentState.InProgress)
 				{
 					///-------Indicamos que venimos de otra pantalla-------
 					IsReturned = true;

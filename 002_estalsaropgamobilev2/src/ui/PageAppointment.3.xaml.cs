@@ -17,9 +17,7 @@
 	using Path = es.talsaro.pgamobile.v2.dataaccess.Path;
 	using es.talsaro.pgamobile.v2.interfaces;
 	using es.talsaro.pgamobile.v2.core.exceptions;
-	using es.talsaro.utils.views;
 	using es.talsaro.pgamobile.v2.dataaccess;
-	using es.talsaro.pgamobile.v2.core.json;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
@@ -228,7 +226,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
 				// Once the appointment has any local status other than NoInformation, the button
 				// opens the photo gallery page and offers no capture or pick.
-				if (Appointment.LocalStatus != ELocalStatus.NoInformation)
+				if (Appointment.LocalStatus != EAppointmentState.InProgress)
 				{
 					IsReturned = true;
 					await Navigation.PushAsync(new PageAppointmentGallery(EImageType.Photo));
@@ -576,7 +574,7 @@ namespace es.talsaro.pgamobile.v2.ui
 					DTOAppointmentDetail dtoad = new DTOAppointmentDetail() { Direction = EAppointmentDetailDirection.Out, Type = EAppointmentDetailType.Text, ObjectValue = eData.Text, RequiresAttention = requires_attention };
 
 					// With no connection the message is only stored, to be sent later.
-					EGrabType grabType = Utils.doIHaveInternet() ? EGrabType.SaveAndTrySendInBackground : EGrabType.JustSave;
+					EGrabType grabType = core.Utils.doIHaveInternet() ? EGrabType.SaveAndTrySendInBackground : EGrabType.JustSave;
 					if (await appointments.grabMessage(Appointment, dtoad, grabType))
 					{
 						ocListDTOAppointmentDetail.Add(dtoad);

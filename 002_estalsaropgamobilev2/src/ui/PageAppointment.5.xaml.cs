@@ -4,34 +4,24 @@ using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using es.talsaro.utils.specific;
 using es.talsaro.utils.app;
 using es.talsaro.utils.debug;
 using System.Threading.Tasks;
-using es.talsaro.utils.speech;
-using es.talsaro.utility;
 using Xamarin.Forms.Maps;
 using Plugin.Geolocator;
 using es.talsaro.utils;
-using es.talsaro.pgamobile.v2.core.bitsoft;
 using SkiaSharp;
-using es.talsaro.utils.pdf.signaturepad;
 using Rg.Plugins.Popup.Services;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageAppointment : ContentPage, IDisposable
     {
-        internal static DTOAppointment      Appointment { get; set; }       // The appointment we just wish to show and access
-        private Appointments                appointments;                   // The appointments manager      
-        private bool                        messageAddContinue;             // Message add continue
-        private CancelToken                 CancelDownload;                 // You are going to take control about download                     
 
         /// <summary>
         /// Subscribes to the messages this page listens to
         /// </summary>
-        async Task InitComponent()
+        async Task SubscribeEvents()
         {
             // Subscribe messages
             MessagingCenter.Subscribe<DTOPopUp>(this, "showPopUp", OnPopUpReceived);
@@ -121,7 +111,7 @@ namespace es.talsaro.pgamobile.v2.ui
         /// option flags drop company, notice, claim and client lines; provider, guild and phase
         /// lines appear only when their value is not blank.
         /// </summary>
-        private async Task<string> GetAppointmentInfo()
+        private async Task<string> getDescriptionExtend()
         {
             string r = "";
 

@@ -3,7 +3,6 @@ using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.ui.controls;
 using es.talsaro.utils.app;
 using es.talsaro.utils.debug;
 using dranonix;
@@ -60,6 +59,7 @@ namespace es.talsaro.pgamobile.v2.ui
         public PageAppointment(DTOAppointment idtoa)
         {
             InitializeComponent();
+            lvMessagesAppointment.ItemTemplate = new DataTemplate(CreateAppointmentCell);
             Appointment = idtoa;
             Title = Appointment.AddressShort;
             this.existsNewMessage = false;
@@ -157,7 +157,7 @@ namespace es.talsaro.pgamobile.v2.ui
         /// </summary>
         protected async Task DownloadPending(CancelToken c = null, bool force = false)
         {
-            if (Utils.doIHaveInternet())
+            if (core.Utils.doIHaveInternet())
             {
                 DTOAppointment new_version = null;
                 Device.BeginInvokeOnMainThread(() =>
@@ -281,7 +281,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 // cleared so the next appearance checks again.
                 if (!IsReturned)
                 {
-                    if (Appointment.LocalStatus == EAppointmentType.Pending && !string.IsNullOrWhiteSpace(Appointment.UIDProvider))
+                    if (Appointment.LocalStatus == EAppointmentState.InProgress && !string.IsNullOrWhiteSpace(Appointment.UIDProvider))
                     {
                         EDownloadOption r = await appointments.IsRequiredDoUpdateAppointment(Appointment);
 
@@ -389,7 +389,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     await appointments.UpdateDeliveryStatus(Appointment);
                     // The connection is checked once here; a connection lost afterwards is not
                     // seen by this call.
-                    EGrabType grabType = (Utils.doIHaveInternet() ? EGrabType.Emergency : EGrabType.No);
+                    EGrabType grabType = (core.Utils.doIHaveInternet() ? EGrabType.SaveAndTrySendInBackground : EGrabType.JustSave);
                     await appointments.grabNotGrabedMessages(Appointment, grabType);
                 }
                 await FillAppointment();

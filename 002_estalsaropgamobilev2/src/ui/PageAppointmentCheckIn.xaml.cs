@@ -454,7 +454,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
 
 
-                if (Utils.doIHaveInternet())
+                if (core.Utils.doIHaveInternet())
                 {
 
 

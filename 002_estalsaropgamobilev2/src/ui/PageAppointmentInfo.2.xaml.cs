@@ -1,17 +1,10 @@
 using DLToolkit.Forms.Controls;
-using es.talsaro.android.pgatouch.data.local;
-using es.talsaro.pgamobile.v2.data.Enums;
-using es.talsaro.pgamobile.v2.utils;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using Plugin.Connectivity;
-using RestSharp.Extensions;
+using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageAppointmentInfo : ContentPage
     {
         /// <summary>
@@ -31,11 +24,6 @@ namespace es.talsaro.pgamobile.v2.ui
         private ListView lvWorkdone;
         private StackLayout slScales;
         private ListView lvScales;
-
-		public PageAppointmentInfo()
-		{
-			InitializeComponent();
-		}
 
         /// <summary>
         /// Builds the whole page in code: an info list, then weather, job photos, claim photos,
@@ -168,5 +156,49 @@ namespace es.talsaro.pgamobile.v2.ui
             });
             return header;
         }
+
+        private object CreateInfoCell() => BuildTextCell("HeadText", "DescriptionText");
+
+        private object CreateImageCell()
+        {
+            var cachedImage = new CachedImage
+            {
+                WidthRequest = 150,
+                BitmapOptimizations = true,
+                DownsampleToViewSize = true,
+                Margin = new Thickness(1),
+                Aspect = Aspect.AspectFill
+            };
+            // Each image cell binds to LocalPath on the item.
+            cachedImage.SetBinding(CachedImage.SourceProperty, "LocalPath");
+
+            return new StackLayout { Children = { cachedImage } };
+        }
+
+        private object CreateWorkdoneCell() => BuildTextCell("ValueString", "FormattedDateWithoutIcon");
+
+        private object CreateScaleCell() => BuildTextCell("QuantityAndCodeAndDescription", "InfoType");
+
+        private TextCell BuildTextCell(string textPath, string detailPath)
+        {
+            var textCell = new TextCell
+            {
+                TextColor = DefaultColor,
+                DetailColor = Color.Gray
+            };
+            textCell.SetBinding(TextCell.TextProperty, textPath);
+            textCell.SetBinding(TextCell.DetailProperty, detailPath);
+
+            return textCell;
+        }
+
+        /// <summary>
+        /// The page's own resources are checked first, and the application resources are used as a
+        /// fallback. If neither defines "DefaultColor", the application dictionary indexer throws.
+        /// </summary>
+        private Color DefaultColor =>
+            Resources.TryGetValue("DefaultColor", out var color)
+                ? (Color) color
+                : (Color) Application.Current.Resources["DefaultColor"];
     }
 }

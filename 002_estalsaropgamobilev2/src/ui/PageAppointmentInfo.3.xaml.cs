@@ -326,51 +326,5 @@ namespace es.talsaro.pgamobile.v2.ui
         /// <summary>
         /// The templates must be in place before the item sources are assigned in the constructor.
         /// </summary>
-        private void InitializeTemplates()
-        {
-            lvInfo.ItemTemplate = new DataTemplate(() => BuildTextCell("HeadText", "DescriptionText"));
-
-            flvImages.FlowColumnTemplate = new DataTemplate(() =>
-            {
-                var cachedImage = new CachedImage
-                {
-                    WidthRequest = 150,
-                    BitmapOptimizations = true,
-                    DownsampleToViewSize = true,
-                    Margin = new Thickness(1),
-                    Aspect = Aspect.AspectFill
-                };
-                // Each image cell binds to LocalPath on the item.
-                cachedImage.SetBinding(CachedImage.SourceProperty, "LocalPath");
-
-                return new StackLayout { Children = { cachedImage } };
-            });
-
-            lvWorkdone.ItemTemplate = new DataTemplate(() => BuildTextCell("ValueString", "FormattedDateWithoutIcon"));
-
-            lvScales.ItemTemplate = new DataTemplate(() => BuildTextCell("QuantityAndCodeAndDescription", "InfoType"));
-        }
-
-        private TextCell BuildTextCell(string textPath, string detailPath)
-        {
-            var textCell = new TextCell
-            {
-                TextColor = DefaultColor,
-                DetailColor = Color.Gray
-            };
-            textCell.SetBinding(TextCell.TextProperty, textPath);
-            textCell.SetBinding(TextCell.DetailProperty, detailPath);
-
-            return textCell;
-        }
-
-        /// <summary>
-        /// The page's own resources are checked first, and the application resources are used as a
-        /// fallback. If neither defines "DefaultColor", the application dictionary indexer throws.
-        /// </summary>
-        private Color DefaultColor =>
-            Resources.TryGetValue("DefaultColor", out var color)
-                ? (Color) color
-                : (Color) Application.Current.Resources["DefaultColor"];
     }
 }

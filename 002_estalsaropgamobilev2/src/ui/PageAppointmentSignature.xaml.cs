@@ -19,6 +19,7 @@ using es.talsaro.pgamobile.v2.core.dto;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using es.talsaro.pgamobile.v2.core.signature;
+using dranonix;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
@@ -72,15 +73,13 @@ namespace es.talsaro.pgamobile.v2.ui
             temporaryPaths = new Dictionary<long, SKPath>();
             paths = new List<SKPath>();
             // One paint is shared by every stroke, so live and finished strokes look the same.
-            // TextSize has no effect on DrawPath.
             skpaint = new SKPaint
             {
                 StrokeWidth = 4,
                 Style = SKPaintStyle.Stroke,
                 StrokeCap = SKStrokeCap.Round,
                 StrokeJoin = SKStrokeJoin.Round,
-                Color = SKColors.Black,
-                TextSize = 85f
+                Color = SKColors.Black
             };
 
             hasADrawing = false;
@@ -583,15 +582,14 @@ namespace es.talsaro.pgamobile.v2.ui
                         SKPaint skpaintError = new SKPaint
                         {
                             Style = SKPaintStyle.StrokeAndFill,
-                            FilterQuality = SKFilterQuality.High,
-                            Color = SKColors.Black,
-                            TextSize = 40f
+                            Color = SKColors.Black
                         };
+                        SKFont skfont = new SKFont { Size = 40f };
                         // The name and ID are drawn onto the canvas before the snapshot, so they
                         // become part of the saved image. Lines are 85 px apart: the first
                         // baseline is y=85, the second y=170.
-                        this.skcanvas.DrawText(this.eName.Text.ToUpper(), 50, 85, skpaintError);
-                        this.skcanvas.DrawText(this.eDocumentIdentity.Text.ToUpper(), 50, 85 + 85f, skpaintError);
+                        this.skcanvas.DrawText(this.eName.Text.ToUpper(), 50, 85, skfont, skpaintError);
+                        this.skcanvas.DrawText(this.eDocumentIdentity.Text.ToUpper(), 50, 85 + 85f, skfont, skpaintError);
 
                         // The snapshot is taken from the live surface inside the paint callback,
                         // after the strokes and text are drawn.

@@ -323,7 +323,7 @@ namespace es.talsaro.pgamobile.v2.ui
                         // The rejection message is always stored locally and is also stored
                         // remotely only when a connection is detected; it is written before
                         // finalize, so a failed finalize still leaves the message behind.
-                        EGrabType egt = Utils.doIHaveInternet() ? EGrabType.GrabInBDLocalAndInBDRemote : EGrabType.GrabInBDLocal;
+                        EGrabType egt = core.Utils.doIHaveInternet() ? EGrabType.SaveAndTrySendInBackground : EGrabType.JustSave;
                         await this.appointments.grabMessage(PageAppointment.Appointment, dtoad, egt);
 
                         if (await this.appointments.finalize(PageAppointment.Appointment, dtoadca))

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.ObjectModel;
-using es.talsaro.utils.Extension;
 
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -102,7 +101,7 @@ namespace es.talsaro.pgamobile.v2.ui
             // Any status other than Editable hides both the add button and the search area. The
             // page then becomes read-only, and the only remaining action is the tap-to-remove
             // prompt.
-            if (PageAppointment.Appointment.LocalStatus != EWorkStatus.Editable)
+            if (PageAppointment.Appointment.LocalStatus != EAppointmentState.InProgress)
             {
                 ToolbarItems.Remove(btVehicle);
                 slVehicle.IsVisible = false;

@@ -2,7 +2,6 @@ using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.ui.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +23,7 @@ namespace es.talsaro.pgamobile.v2.ui
             listIDTO_Locations.Clear();
             foreach (var reg in listIDTOAppointment)
             {
-                if (reg.LocalStatus == ELocalStatus.Saved)
+                if (reg.LocalStatus == EAppointmentState.InProgress)
                 {
 
                     // A record with no provider UID is treated as created on the device. Local

@@ -1,6 +1,5 @@
 using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.pgamobile.v2.data;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.interfaces;
 using Xamarin.Forms;
@@ -8,14 +7,12 @@ using Xamarin.Forms.Xaml;
 using System.Collections.Generic;
 using System;
 using System.Threading.Tasks;
-using es.talsaro.pgamobile.v2.UWP;
 using Xamarin.Essentials;
 using System.Linq;
 using Xamarin.Forms.Maps;
 using Position = Xamarin.Forms.Maps.Position;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using es.talsaro.pgamobile.v2.dataaccess.database;
 using es.talsaro.pgamobile.v2;
 
 namespace es.talsaro.pgamobile.v2.ui
@@ -115,7 +112,7 @@ namespace es.talsaro.pgamobile.v2.ui
                         // It is shown again only when there is an issue whose type is not
                         // Undefined.
                         this.ToolbarItems.Remove(tiIssues);
-                    if (listDTOIssue.Where(reg=>reg.Type != EIssueType.Undefined).Count() > 0)
+                    if (listDTOIssue.Where(reg=>reg.Type != EIssueType.Unknown).Count() > 0)
                     {
                             this.ToolbarItems.Add(tiIssues);
                     }
@@ -275,7 +272,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 this.tiHelp.IsEnabled = true;
                 // tiIssues is enabled again only when at least one issue has a defined type, which
                 // matches the rule used to show it in the toolbar.
-                if (listDTOIssue.Where(reg => reg.Type != EIssueType.Undefined).Count() > 0)
+                if (listDTOIssue.Where(reg => reg.Type != EIssueType.Unknown).Count() > 0)
                 {                    
                     this.tiIssues.IsEnabled = true;
                 }
@@ -482,7 +479,9 @@ namespace es.talsaro.pgamobile.v2.ui
                     await Task.Delay(1);
                     await onBeginFetch();
                     _list = new List<DTOAppointment>();
-                    _list = await ws.Appointments(dtou.User, dtou.Password, force_online);
+                    if (force_online)
+                        await new FetchAndFill().SynchronizeAsync();
+                    _list = await new core.Appointments().GetAllAppointments();
                     // The collections are cleared again here, because LockItems clears them
                     // through a queued main-thread call that may not have run yet.
                     listIDTO_Locations.Clear();
@@ -500,7 +499,7 @@ namespace es.talsaro.pgamobile.v2.ui
                             }
                             // An appointment with no StartDate goes to the unscheduled list. Every
                             // appointment ends up in exactly one of the two lists.
-                            if (idto_appointment.StartDate != null)
+                            if (idto_appointment.AgreedAppointment)
                             {
                                 Appointments.Add(idto_appointment);
                             }

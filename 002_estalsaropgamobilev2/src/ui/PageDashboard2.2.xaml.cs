@@ -1,14 +1,6 @@
 using es.talsaro.pgamobile.v2.core;
-using es.talsaro.pgamobile.v2.core.Events;
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.pgamobile.v2.core.dto.exceptions;
-using es.talsaro.pgamobile.v2.core.dto.Settings;
-using es.talsaro.pgamobile.v2.core.rules.Notifications;
 using es.talsaro.pgamobile.v2.dataaccess;
-using es.talsaro.pgamobile.v2.helpers;
-using es.talsaro.pgamobile.v2.settings;
-using es.talsaro.pgamobile.v2.ui.dialogs;
-using es.talsaro.pgamobile.v2.ui.dialogs.libs;
 using es.talsaro.utils.debug;
 using Plugin.Geolocator;
 using SignaturePad.Forms;
@@ -23,8 +15,6 @@ using Xamarin.Forms.Xaml;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
-    [XamlCompilationAttribute(XamlCompilationOptions.Compile)]
-
     public partial class PageDashboard2 : TabbedPage
     {
         #region region_declarations        
@@ -37,7 +27,7 @@ namespace es.talsaro.pgamobile.v2.ui
         {
             // The connectivity check applies only to an API sync. It returns before LockItems, so
             // nothing has to be unlocked on this path.
-            if (type == FetchType.UpgradeFromAPIsAndLoad && !Utils.doIHaveInternet())
+            if ((type == FetchType.UpgradeFromAPIsAndLoad || type == FetchType.UpgradeFromAPIsAndForceLoad) && !core.Utils.doIHaveInternet())
             {
                 Device.BeginInvokeOnMainThread(async () => { await DisplayAlert("Mensaje de ayuda", "No tiene conexión a internet en este momento, por favor, verifique que tenga conexión y pruebe de nuevo.", "Cerrar");});
 
@@ -61,7 +51,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 Appointments appointments = new Appointments();
                 FetchAndFill fetchAndFill = new FetchAndFill();
                 
-                if (type == FetchType.UpgradeFromAPIsAndLoad)
+                if (type == FetchType.UpgradeFromAPIsAndLoad || type == FetchType.UpgradeFromAPIsAndForceLoad)
                 {
                     bool sendPendingMessage = false;
                     // The pending-messages question is asked only when no send of pending messages

@@ -1,7 +1,5 @@
 using DLToolkit.Forms.Controls;
 using es.talsaro.pgamobile.v2.core;
-using es.talsaro.pgamobile.v2.data;
-using es.talsaro.pgamobile.v2.ui.dialogs;
 using es.talsaro.utils.app;
 using Plugin.LatestVersion;
 using System;

@@ -188,6 +188,7 @@ namespace es.talsaro.pgamobile.v2.ui
             UpgradeFromAPIsAndLoad = 0,
             FromDB = 1,
             All = 2,
+            UpgradeFromAPIsAndForceLoad = 3,
         }
     }
 }

@@ -1,11 +1,9 @@
-using es.talsaro.pgamobile.v2.bd;
 using es.talsaro.utils;
 using es.talsaro.utils.app;
 using es.talsaro.utils.debug;
 using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.interfaces;
-using es.talsaro.pgamobile.v2.ui.customcontrols;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -58,6 +56,9 @@ namespace es.talsaro.pgamobile.v2.ui
         public PageDashboard2()
         {
             InitializeComponent();
+            lvAppointments.ItemTemplate = new DataTemplate(new AppointmentsTemplate { root = this }.LoadDataTemplate);
+            lvAppointmentsNoDate.ItemTemplate = new DataTemplate(new AppointmentsNoDateTemplate { root = this }.LoadDataTemplate);
+            lvAppointmentsFinished.ItemTemplate = new DataTemplate(new AppointmentsFinishedTemplate { root = this }.LoadDataTemplate);
 
             appointments = new SifeAppointment();
             providers = new Providers();

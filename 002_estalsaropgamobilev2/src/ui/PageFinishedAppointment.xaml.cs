@@ -177,7 +177,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 }
                 else
                 {
-                    foreach (var item in list.OrderByDescending(i => i.FromDateTime).ToList().Where(i => i.LocalStatus != EAppointmentState.None))
+                    foreach (var item in list.OrderByDescending(i => i.FromDateTime).ToList())
                     {
                         ocIDTOAppointmentsFinished.Add(item);
                     }

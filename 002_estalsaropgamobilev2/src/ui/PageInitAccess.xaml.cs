@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using es.talsaro.pgamobile.v2.controladores;
 
 namespace es.talsaro.pgamobile.v2.ui
 {

@@ -37,7 +37,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
             // Issues of type NONE are dropped here, so they never show and never count towards the
             // empty-list close.
-            listDTOIssue = new ObservableCollection<DTOIssue>(lIssues.Where(reg => reg.Type != EIssueItemType.NONE));
+            listDTOIssue = new ObservableCollection<DTOIssue>(lIssues.Where(reg => reg.Type != EIssueType.Unknown));
             lvIssues.ItemsSource = listDTOIssue;
 
             lvIssues.ItemTapped += LvIssues_ItemTapped;

@@ -11,7 +11,6 @@ using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms;
 using static es.talsaro.pgamobile.v2.core.dto.DTOProvider;
-using static es.talsaro.pgamobile.v2.core.dto.DTORegisterAction;
 
 namespace es.talsaro.pgamobile.v2.ui
 {

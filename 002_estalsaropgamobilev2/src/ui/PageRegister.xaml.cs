@@ -4,6 +4,7 @@ using es.talsaro.pgamobile.v2.core.exceptions;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.utils.crypt;
 using es.talsaro.utils.validate;
+using dranonix;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -3,8 +3,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.pgamobile.v2.data.model;
-using es.talsaro.pgamobile.v2.data.repository;
 using es.talsaro.pgamobile.v2.ui;
 using es.talsaro.utils.debug;
 using Xamarin.Forms;

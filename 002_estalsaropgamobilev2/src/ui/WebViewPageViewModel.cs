@@ -1,8 +1,6 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.pgamobile.v2.data.local;
-using es.talsaro.pgamobile.v2.lib.utils;
 using Xamarin.Forms;
 
 namespace es.talsaro.pgamobile.v2.ui

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading.Tasks;
-using es.talsaro.pgamobile.v2.core.dto.serializers;
-using es.talsaro.pgamobile.v2.core.lib;
 using es.talsaro.pgamobile.v2.interfaces;
 using es.talsaro.utils;
 using es.talsaro.utils.dataaccess;

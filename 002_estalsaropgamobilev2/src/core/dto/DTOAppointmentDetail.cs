@@ -166,7 +166,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
                     // the setter reverses it.
                     if (EncodeType == 1)
                     {
-                        Valor = crypt.Base64.Encode(Valor);
+                        Valor = es.talsaro.utils.crypt.Base64.Encode(Valor);
                     }
                 }
 
@@ -194,7 +194,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
 
                 if (EncodeType == 1)
                 {
-                    valueString = crypt.Base64.Decode(valueString);
+                    valueString = es.talsaro.utils.crypt.Base64.Decode(valueString);
                 }
 
                 if (Type == EAppointmentDetailType.Image)
@@ -853,7 +853,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
                         Salida += "Contacto infructuoso";
                     else if (subdetail.Type == EEvralioMilestoneType.Postponement)
                         Salida += "Aplazamiento de cita";
-                    else if (subdetail.Type == EEvralioMilestoneType.BeginningOfTechnicalRetention)
+                    else if (subdetail.Type == EEvralioMilestoneType.StartOfRepair)
                         Salida += "Inicio de reparación";
                     else if (subdetail.Type == EEvralioMilestoneType.EndOfWorkorder)
                         Salida += "Fin de reparación";

@@ -1,4 +1,3 @@
-using es.talsaro.pgamobile.v2.core.manager;
 using es.talsaro.utils;
 using System;
 using System.Runtime.Serialization;

@@ -1,4 +1,3 @@
-using es.talsaro.utils.threading;
 namespace es.talsaro.pgamobile.v2.core.dto
 {
     /// <summary>

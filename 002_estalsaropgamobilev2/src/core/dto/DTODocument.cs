@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 using Xamarin.Forms;
 using es.talsaro.utils.dataaccess;
 using es.talsaro.utils;
-using es.talsaro.utils.threading;
 
 namespace es.talsaro.pgamobile.v2.core.dto
 {

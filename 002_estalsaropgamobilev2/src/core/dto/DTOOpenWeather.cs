@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using es.talsaro.utils.ext;
 using System.Runtime.Serialization.Json;
 
 namespace es.talsaro.pgamobile.v2.core.dto

@@ -1,4 +1,3 @@
-using es.talsaro.utils.ext;
 using System.Runtime.Serialization;
 
 namespace es.talsaro.pgamobile.v2.core.dto

@@ -1,4 +1,3 @@
-using es.talsaro.pgamobile.v2.core.general.list;
 using Rg.Plugins.Popup.Animations;
 using Xamarin.Forms;
 

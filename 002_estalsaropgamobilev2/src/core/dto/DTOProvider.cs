@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using es.talsaro.utils.api;
 using es.talsaro.utils.dataaccess;
 
 namespace es.talsaro.pgamobile.v2.core.dto

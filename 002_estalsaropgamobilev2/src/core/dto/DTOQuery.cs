@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using es.talsaro.pgamobile.v2.core.dto;
-using es.talsaro.utils.ext;
 namespace es.talsaro.pgamobile.v2.core.dto
 {
     [DataContract]

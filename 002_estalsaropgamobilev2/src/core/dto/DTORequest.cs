@@ -169,4 +169,42 @@ namespace es.talsaro.pgamobile.v2.core.dto
             set;
         }
     }
+
+    [DataContract]
+    class DTORequestAddDocument
+    {
+        [DataMember(Name = "base64")]
+        public string Base64 { get; set; }
+
+        [DataMember(Name = "description")]
+        public string Description { get; set; }
+
+        [DataMember(Name = "idclaim")]
+        public int IdRemoteClaim { get; set; }
+
+        [DataMember(Name = "idmasterdetail")]
+        public int IdRemote { get; set; }
+
+        [DataMember(Name = "filename")]
+        public string Filename { get; set; }
+
+        [DataMember(Name = "reduce")]
+        public bool Reduce { get; set; }
+
+        [DataMember(Name = "category")]
+        public ECategoryImageType Category { get; set; }
+
+        [DataMember(Name = "type")]
+        public ERemoteDocumentType Type { get; set; }
+    }
+
+    [DataContract]
+    class DTORequestLoadMasterDetail
+    {
+        [DataMember(Name = "idmasterdetail")]
+        public int ID { get; set; }
+
+        [DataMember(Name = "type")]
+        public int Type { get; set; }
+    }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using es.talsaro.utils.ext;
-using es.talsaro.utils.objectserializer;
 
 namespace es.talsaro.pgamobile.v2.core.dto
 {

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using es.talsaro.pgamobile.v2.core.dto.provider;
 
 namespace es.talsaro.pgamobile.v2.core.dto
 {

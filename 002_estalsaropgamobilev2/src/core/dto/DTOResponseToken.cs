@@ -1,4 +1,3 @@
-using es.talsaro.pgamobile.v2.core.dto.provider;
 using System.Runtime.Serialization;
 
 namespace es.talsaro.pgamobile.v2.core.dto

@@ -1,4 +1,3 @@
-using es.talsaro.pgamobile.v2.crosscutting.utilities;
 using es.talsaro.pgamobile.v2.interfaces;
 using es.talsaro.utils;
 using es.talsaro.utils.dataaccess;

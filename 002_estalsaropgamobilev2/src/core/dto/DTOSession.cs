@@ -1,5 +1,3 @@
-using es.talsaro.pgamobile.v2.crosscutting.utilities;
-using es.talsaro.pgamobile.v2.core.dto.provider;
 using es.talsaro.utils.dataaccess;
 using System;
 using System.Runtime.Serialization;

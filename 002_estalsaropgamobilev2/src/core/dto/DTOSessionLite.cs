@@ -1,4 +1,3 @@
-using es.talsaro.pgamobile.v2.crosscutting.utilities;
 using es.talsaro.utils.dataaccess;
 using System.Collections.Generic;
 using System.Runtime.Serialization;

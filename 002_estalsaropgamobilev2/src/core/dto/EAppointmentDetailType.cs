@@ -26,6 +26,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
         /// The 997 to 999 values mark lifecycle events of the appointment itself rather than
         /// content; keep them above any new content kind.
         /// </summary>
+        PackingCloseAppointment = 996,
         SendReceivedStatus = 997,
         OpeningAppointment = 998,
         CloseAppointment = 999

@@ -8,11 +8,13 @@ namespace es.talsaro.pgamobile.v2.core.dto
     /// </summary>
     public enum EDeliveryStatus
     {
+        Unknown = -4,
         LockedByError = -3,
         Error = -2,
         PendingToGrab = -1,
         Stored = 0,
         Outbox = 1,
-        Sent = 2
+        Sent = 2,
+        Processing = 3
     }
 }

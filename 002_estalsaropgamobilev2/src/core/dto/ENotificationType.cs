@@ -22,5 +22,9 @@ namespace es.talsaro.pgamobile.v2.core.dto
         ForceSync = 12,
         NewVersion = 13,
         BroadcastMessage = 14,
+        NewNotification = 15,
+        NOTIFICATION_DELETE_APPOINTMENT = 16,
+        Pending = 17,
+        Cancel = 18,
     }
 }
