@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms.Maps: the map view (region, pins, map type), positions and distances,
 // and the geocoder, which asks the Google geocoding service the app already uses. Its address is the
-// setting GOOGLE_MAPS_URL (scheme and host, e.g. http://127.0.0.1:5000/google), else https://maps.googleapis.com.
+// setting GOOGLE_MAPS_URL (the app's `…/maps/api/` base, e.g. http://127.0.0.1:5080/google/), else Google's.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -159,8 +159,8 @@ namespace Xamarin.Forms.Maps
         static async Task<List<JsonElement>> QueryAsync(string query)
         {
             string baseUrl = Environment.GetEnvironmentVariable("GOOGLE_MAPS_URL");
-            if (string.IsNullOrWhiteSpace(baseUrl)) baseUrl = "https://maps.googleapis.com";
-            string url = baseUrl.TrimEnd('/') + "/maps/api/geocode/json?" + query + "&key=" + GoogleKey;
+            if (string.IsNullOrWhiteSpace(baseUrl)) baseUrl = "https://maps.googleapis.com/maps/api/";
+            string url = baseUrl.TrimEnd('/') + "/geocode/json?" + query + "&key=" + GoogleKey;
             using var response = await http.GetAsync(url);
             response.EnsureSuccessStatusCode();
             using var doc = JsonDocument.Parse(await response.Content.ReadAsStringAsync());
