@@ -115,6 +115,24 @@ namespace Program.Tests.App
         }
 
         [Fact]
+        public async Task GrabMessage_ForcedCheckInComesBeforeAnyMessageAndMustBeDelivered()
+        {
+            await Provider("FCK", Parameters.MINOR_API_VERSION_FOR_SEND_CHECKIN);
+            using (var o = new Options())
+            {
+                var force = await o.getOptionAsync(Options.FORCE_CHECKIN + "_FCK");
+                force.ValueBool = true;
+                await o.modifyAsync(force);
+            }
+            var a = await Appointment("FCK", 801);
+            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().grabMessage(a, Text("antes"), EGrabType.JustSave));
+            Assert.True(await new Appointments().grabMessage(a, new DTOAppointmentDetail { Type = EAppointmentDetailType.CheckIn, ObjectValue = new DTOAppointmentDetailCheckin {
+                Location = new DTOAppointmentDetailLocation { CompleteAddress = "Calle 1" }, Image = new DTOAppointmentDetailImage { Name = "c.jpg" } } }, EGrabType.JustSave));
+            // the check-in still waits in the outbox
+            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().grabMessage(a, Text("despues"), EGrabType.JustSave));
+        }
+
+        [Fact]
         public async Task GrabMessage_RefusedAfterLocalFinalize()
         {
             var a = await Appointment();
