@@ -18,6 +18,7 @@ using Android.Host;
 using Android.OS;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using AppCompat = Xamarin.Forms.PlatformConfiguration.AndroidSpecific.AppCompat.Application;
 using Xamarin.Forms.Platform.Android;
 
 [assembly: Xamarin.Forms.Dependency(typeof(ResourcesProvider))]
@@ -64,7 +65,7 @@ namespace Xamarin.Forms.Platform.Android
         public static int ToolbarResource { get; set; }
 
         Xamarin.Forms.Application application;
-        bool started, sleeping;
+        bool started, sleeping, paused;
 
         protected void LoadApplication(Xamarin.Forms.Application application)
         {
@@ -83,7 +84,8 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnResume();
             if (sleeping) { sleeping = false; application?.SendResume(); }
-            Screen.SetShown(application, true);
+            if (application != null && (!paused || AppCompat.GetSendAppearingEventOnResume(application))) Screen.SetShown(application, true);
+            paused = false;
         }
 
         protected override void OnStop()
@@ -93,7 +95,13 @@ namespace Xamarin.Forms.Platform.Android
             application?.SendSleep();
         }
 
-        protected override void OnPause() => base.OnPause();
+        /// <summary>As on AppCompat: the pages get Disappearing on pause and Appearing on resume, unless the app turns it off.</summary>
+        protected override void OnPause()
+        {
+            base.OnPause();
+            paused = true;
+            if (application != null && AppCompat.GetSendDisappearingEventOnPause(application)) Screen.SetShown(application, false);
+        }
         protected override void OnActivityResult(int requestCode, global::Android.App.Result resultCode, Intent data) => base.OnActivityResult(requestCode, resultCode, data);
 
         /// <summary>Back closes an open dialog, else goes to the top page; the activity finishes when no page takes it.</summary>
@@ -450,10 +458,17 @@ namespace Android.Host
             app.ModalPopped += (s, e) => Poke();
         }
 
+        /// <summary>On: the visible pages appear. Off: they get Disappearing, and Appearing again when shown next.</summary>
         internal static void SetShown(Application app, bool on)
         {
             if (app != application) return;
             visible = on;
+            if (!on)
+            {
+                List<Page> gone;
+                lock (gate) { gone = shown.AsEnumerable().Reverse().ToList(); shown = new List<Page>(); }
+                foreach (var p in gone) p.SendDisappearing();
+            }
             Update();
         }
 

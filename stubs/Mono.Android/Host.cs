@@ -164,8 +164,10 @@ namespace Android.Host
         public string[] Permissions { get; }
         public int RequestCode { get; }
         public bool IsAnswered { get; private set; }
+        /// <summary>The dialog covers the activity on screen: it is paused while the dialog shows and resumed after.</summary>
+        internal bool Covers { get; set; }
 
-        /// <summary>Grants or denies all the permissions asked; the activity gets OnRequestPermissionsResult.</summary>
+        /// <summary>Grants or denies all the permissions asked; the activity gets OnRequestPermissionsResult (then OnResume).</summary>
         public void Answer(bool grant)
         {
             lock (this) { if (IsAnswered) return; IsAnswered = true; }
@@ -173,6 +175,7 @@ namespace Android.Host
             Phone.Remove(this);
             var results = Permissions.Select(p => Phone.IsGranted(p) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied).ToArray();
             MainThread.Post(() => Activity.OnRequestPermissionsResult(RequestCode, Permissions, results));
+            MainThread.Post(() => { if (Covers && Phone.InForeground && Activity == Phone.CurrentActivity) Activity.PerformResume(); });
         }
 
         public override string ToString() => string.Join(", ", Permissions);
@@ -363,6 +366,7 @@ namespace Android.Host
         internal static void RequestPermissions(Activity activity, string[] permissions, int requestCode)
         {
             var request = new PermissionRequest(activity, permissions, requestCode);
+            MainThread.Post(() => { if (InForeground && activity == CurrentActivity) { request.Covers = true; activity.PerformPause(); } });
             lock (gate) permissionRequests.Add(request);
             PermissionsRequested?.Invoke(null, request);
             switch (Settings.Get("PERMISSIONS", "grant").ToLowerInvariant())

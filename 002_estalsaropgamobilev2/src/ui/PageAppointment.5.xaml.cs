@@ -17,7 +17,6 @@ namespace es.talsaro.pgamobile.v2.ui
 {
     public partial class PageAppointment : ContentPage, IDisposable
     {
-
         /// <summary>
         /// Subscribes to the messages this page listens to
         /// </summary>
@@ -63,7 +62,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 if (Device.RuntimePlatform == Device.iOS && p.IsTapped)
                     messageAddContinue = true;
 
-                if (p.Type == ENotificationType.NewMessage || p.Type == ENotificationType.UpdateData)
+                if (p.Type == ENotificationType.NewMessage || p.Type == ENotificationType.AppointmentModified)
                 {
                     // If a download is still running it is asked to give up control and this
                     // handler blocks, polling every 500 ms, until it reports finished, so the

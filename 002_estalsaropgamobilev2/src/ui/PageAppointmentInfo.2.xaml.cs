@@ -144,7 +144,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 Margin = new Thickness(5d, 0d, 0d, 0d),
                 TextColor = Color.White,
                 IsVisible = Device.RuntimePlatform != Device.WPF,
-                FontFamily = (string)Application.Current.Resources["FontForPlaftform"],
+                FontFamily = (OnPlatform<string>)Application.Current.Resources["FontForPlaftform"],
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             });
             header.Children.Add(new Label

@@ -126,7 +126,7 @@ namespace es.talsaro.pgamobile.v2.ui
         private void CheckStackLayout()
         {
             // The entry form is offered only while the appointment is still pending to grab.
-            if(PageAppointment.Appointment.LocalStatus != EAppointmentStatus.PendingToGrab)
+            if(PageAppointment.Appointment.LocalStatus != EAppointmentState.InProgress)
             {
                 slInjuredNew.IsVisible = false;
             }

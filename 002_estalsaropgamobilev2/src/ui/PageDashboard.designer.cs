@@ -32,7 +32,7 @@ namespace es.talsaro.pgamobile.v2.ui
         {
             var resources = Application.Current.Resources;
             Color defaultColor = (Color)resources["DefaultColor"];
-            string iconFont = (string)resources["FontForPlaftform"];
+            string iconFont = (OnPlatform<string>)resources["FontForPlaftform"];
             bool isIOS = Device.RuntimePlatform == Device.iOS;
             Color tabIconColor = Device.RuntimePlatform == Device.Android ? Color.White : defaultColor;
             bool showFilterIcon = Device.RuntimePlatform != Device.UWP;

@@ -242,7 +242,7 @@ namespace es.talsaro.pgamobile.v2.ui
                             {
                                 // Send errors are swallowed here; the finally block still hides
                                 // the progress bars so the UI never stays stuck showing a send.
-                                await appointments.sendStoredMessagesAsync(CancelSendPending, pbSendData1, pbSendData2);
+                                await appointments.sendStoredMessagesAsync(CancelSendPending, new ProgressBar[] { pbSendData1, pbSendData2 });
                             }
                             catch { }
                             finally
@@ -421,14 +421,14 @@ namespace es.talsaro.pgamobile.v2.ui
                 DTOPushParameters msg = sender;
                 if (msg != null)
                 {
-                    if (msg.Type == ENotificationType.Assignment
+                    if (msg.Type == ENotificationType.NewAppointment
                         || msg.Type == ENotificationType.DesignatedAppointment
                         || msg.Type == ENotificationType.NewMessage)
                     {
                         // For assignment and designated-appointment notifications the sender's own
                         // synchronization is turned off, since this page refetches the lists
                         // itself.
-                        if (msg.Type == ENotificationType.Assignment || msg.Type == ENotificationType.DesignatedAppointment)
+                        if (msg.Type == ENotificationType.NewAppointment || msg.Type == ENotificationType.DesignatedAppointment)
                         {
                             msg.DoSynchronization = false;
                         }

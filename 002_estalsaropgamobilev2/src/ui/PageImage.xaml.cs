@@ -2,9 +2,11 @@ using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace es.talsaro.pgamobile.v2.ui
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PageImage : ContentPage
     {
         private string pathImage;

@@ -6,7 +6,6 @@ using AndroidX.Core.App;
 using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
-using es.talsaro.pgamobile.v2.dataaccess.dao;
 using Firebase.Messaging;
 using Xamarin.Forms;
 
@@ -62,7 +61,7 @@ namespace dranonix.Droid
 
             // Only new and deleted appointments trigger a sync, and for those the notification is
             // replaced by the sync run.
-            dtoPushParameters.DoSynchronization = dtoPushParameters.Type == ENotificationType.NOTIFICATION_NEW_APPOINTMENT ||
+            dtoPushParameters.DoSynchronization = dtoPushParameters.Type == ENotificationType.NewAppointment ||
                                                     dtoPushParameters.Type == ENotificationType.NOTIFICATION_DELETE_APPOINTMENT;
 
             // MessagingCenter delivers synchronously, so subscribers see ShowNotification still
@@ -72,7 +71,7 @@ namespace dranonix.Droid
             if (dtoPushParameters.DoSynchronization)
             {
 
-                if (dtoPushParameters.Type == ENotificationType.NOTIFICATION_NEW_APPOINTMENT ||
+                if (dtoPushParameters.Type == ENotificationType.NewAppointment ||
                     dtoPushParameters.Type == ENotificationType.NOTIFICATION_DELETE_APPOINTMENT)
                 {
                     dtoPushParameters.ShowNotification = false;

@@ -70,7 +70,7 @@ namespace dranonix.Droid
         {
             FileHelper fHelper = new FileHelper();
             String baseDataPath = fHelper.getDataStoragePath() + "/";
-            await TextFile.set( Utils.buildInString(messages, false), baseDataPath + "debugBootCompleted.txt");
+            await TextFile.set( es.talsaro.utils.dataaccess.Utils.buildInString(messages, false), baseDataPath + "debugBootCompleted.txt");
         }
     }
 }

@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using Plugin.Permissions;
 using Android.Content;
 using Java.IO;
-using ByteArrayFileStream = es.talsaro.pgamobile.v2.Droid.ByteArrayFileStream;
 using Android.Provider;
 using AndroidX.Core.App;
 using Firebase.Iid;

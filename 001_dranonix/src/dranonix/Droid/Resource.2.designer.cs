@@ -6,6 +6,7 @@ namespace dranonix.Droid {
 
         public class Drawable {
             public const int icon = 2131165493;
+            public const int icon1 = 2131165563;
             public const int ic_arrow_down_24dp = 2131165305;
             public const int ic_audiotrack_dark = 2131165306;
             public const int ic_audiotrack_light = 2131165307;

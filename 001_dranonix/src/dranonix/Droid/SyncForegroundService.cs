@@ -8,7 +8,6 @@ using AndroidX.Core.App;
 using es.talsaro.pgamobile.v2.core;
 using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
-using es.talsaro.pgamobile.v2.dataaccess.dao;
 using es.talsaro.pgamobile.v2.Droid.dependency;
 using es.talsaro.utils.app;
 using Xamarin.Forms;

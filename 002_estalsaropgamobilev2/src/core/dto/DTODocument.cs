@@ -12,6 +12,10 @@ namespace es.talsaro.pgamobile.v2.core.dto
     /// </summary>
     public class DTODocument
     {
+        public DTODocument() { }
+
+        public DTODocument(string base64) { Base64 = base64; }
+
         [DataMember(Name = "id")]
         public int ID { get; set; }
         /// <summary>

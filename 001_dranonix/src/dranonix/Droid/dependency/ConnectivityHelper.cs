@@ -7,6 +7,7 @@ using Android.Net.Wifi;
 using es.talsaro.pgamobile.v2.interfaces;
 using es.talsaro.pgamobile.v2.core.dto;
 
+[assembly: Xamarin.Forms.Dependency(typeof(dranonix.Droid.dependency.ConnectivityHelper))]
 namespace dranonix.Droid.dependency
 {
     public class ConnectivityHelper : IConnectivityHelper
@@ -63,7 +64,7 @@ namespace dranonix.Droid.dependency
         /// </summary>
         public ESignalStrength GetSignalStrength()
         {
-            ESignalStrength strength = ESignalStrength.None;
+            ESignalStrength strength = ESignalStrength.NoneOrUnknown;
             TelephonyManager tel = GetTelephonyManager(Application.Context);
 
             int len = 0, sum = 0;
@@ -125,7 +126,7 @@ namespace dranonix.Droid.dependency
                 case NetworkType.Edge:
                 case NetworkType.Iden:
                 case NetworkType.Gsm:
-                    result = EDataNetworkType.GPRS;
+                    result = EDataNetworkType.TwoG;
                     break;
 
                 case NetworkType.Umts:
@@ -140,19 +141,19 @@ namespace dranonix.Droid.dependency
                 case NetworkType.Ehrpd:
                 case NetworkType.Hspap:
                 case NetworkType.TdScdma:
-                    result = EDataNetworkType.TGPRS;
+                    result = EDataNetworkType.ThreeG;
                     break;
 
                 case NetworkType.Lte:
-                    result = EDataNetworkType.Lte;
+                    result = EDataNetworkType.FourG;
                     break;
 
                 case NetworkType.Nr:
-                    result = EDataNetworkType.NrNsa;
+                    result = EDataNetworkType.FiveG;
                     break;
 
                 case NetworkType.Iwlan:
-                    result = EDataNetworkType.Iwlan;
+                    result = EDataNetworkType.Wifi;
                     break;
 
                 default:

@@ -7,6 +7,7 @@ using es.talsaro.pgamobile.v2.interfaces;
 using Java.Util;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(dranonix.Droid.dependency.Share))]
 namespace dranonix.Droid.dependency
 {
     public class Share : IShare
@@ -33,7 +34,7 @@ namespace dranonix.Droid.dependency
                 {
                     // The authority must match the FileProvider declared in the manifest, which
                     // here is the package name plus ".fileprovider".
-                    Android.Net.Uri uriForFile = FileProvider.GetUriForFile(global::Android.App.Application.Context, $"{global::Android.App.Application.Context.PackageName}.fileprovider", file);
+                    Android.Net.Uri uriForFile = FileProvider.GetUriForFile(global::Android.App.Application.Context, $"{(global::Android.App.Application.Context.PackageName)}.fileprovider", file);
                     files.Add(uriForFile);
                 }
             }

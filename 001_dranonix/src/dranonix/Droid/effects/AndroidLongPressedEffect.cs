@@ -4,6 +4,8 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ResolutionGroupName("Talsaro")]
+[assembly: ExportEffect(typeof(dranonix.Droid.effects.AndroidLongPressedEffect), "LongPressedEffect")]
 namespace dranonix.Droid.effects
 {
     public class AndroidLongPressedEffect : PlatformEffect, IEffectLongPressed
@@ -48,7 +50,7 @@ namespace dranonix.Droid.effects
         /// Async void because it is an event handler. An exception thrown by the awaited callback
         /// is not caught here. With no callback set, a long press only logs.
         /// </summary>
-        async void Control_LongClick(object sender, View.LongClickEventArgs e)
+        async void Control_LongClick(object sender, Android.Views.View.LongClickEventArgs e)
         {
             Console.WriteLine("Invoking long click command");
             if (OnLongPressedClick != null)

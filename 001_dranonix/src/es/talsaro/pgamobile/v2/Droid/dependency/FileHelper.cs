@@ -3,6 +3,7 @@ using es.talsaro.pgamobile.v2.interfaces;
 using Java.IO;
 using AndroidOS = Android.OS;
 
+[assembly: Xamarin.Forms.Dependency(typeof(es.talsaro.pgamobile.v2.Droid.dependency.FileHelper))]
 namespace es.talsaro.pgamobile.v2.Droid.dependency
 {
     /// <summary>

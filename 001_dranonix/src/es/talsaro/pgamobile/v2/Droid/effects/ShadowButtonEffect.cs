@@ -2,6 +2,7 @@ using Android.Animation;
 using Android.Widget;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(es.talsaro.pgamobile.v2.Droid.effects.ShadowButtonEffect), "ButtonShadowEffect")]
 namespace es.talsaro.pgamobile.v2.Droid.effects
 {
     class ShadowButtonEffect : PlatformEffect {

@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace Program.Tests.Droid
+{
+    /// <summary>Runs the app as ./start does: the server stand-in (once per test run, on a free port) and a phone fed with commands.</summary>
+    static class Phone
+    {
+        static readonly string root = Root();
+        static readonly string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
+        static readonly Lazy<string> server = new Lazy<string>(StartServer);
+
+        static string Root()
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "Program.sln"))) dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        static string Program(string name) => Path.Combine(root, "stubs", name, "bin", configuration, "net10.0", name + ".dll");
+
+        public static string Url => server.Value;
+
+        static string StartServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var start = new ProcessStartInfo("dotnet", "\"" + Program("Server") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
+            start.Environment["SERVER_PORT"] = port.ToString();
+            var process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill(true); } catch { } };
+            for (int i = 0; i < 300; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return "http://127.0.0.1:" + port; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new TimeoutException("the server stand-in did not start");
+        }
+
+        /// <summary>A fresh storage folder: the phone as it comes out of the box.</summary>
+        public static string NewStorage() => Directory.CreateTempSubdirectory().FullName;
+
+        /// <summary>Runs the phone on <paramref name="storage"/> with one command a line and returns what its screen printed.</summary>
+        public static string Run(string storage, string commands, params (string name, string value)[] settings)
+        {
+            var start = new ProcessStartInfo("dotnet", "\"" + Program("Device") + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+            start.Environment["DEVICE_STORAGE"] = storage;
+            start.Environment["TALSARO_SERVER_URL"] = Url + "/licence/";
+            start.Environment["TALSARO_SERVER_TESTING_URL"] = Url + "/licencetest/";
+            start.Environment["WEBMANAGER_URL"] = Url + "/webmanager/manager_webapi.php";
+            start.Environment["OPENWEATHER_URL"] = Url + "/openweather/weather";
+            start.Environment["GOOGLE_MAPS_URL"] = Url + "/google/";
+            foreach (var (name, value) in settings) start.Environment[name] = value;
+            using (var device = Process.Start(start))
+            {
+                device.StandardInput.Write(commands.Replace("\r", "") + "\nquit\n");
+                device.StandardInput.Close();
+                _ = device.StandardError.ReadToEndAsync();
+                string screen = device.StandardOutput.ReadToEnd();
+                if (!device.WaitForExit(180_000)) device.Kill(true);
+                return screen;
+            }
+        }
+    }
+}
