@@ -50,6 +50,11 @@ namespace Program.Tests.Droid
         /// <summary>A fresh storage folder: the phone as it comes out of the box.</summary>
         public static string NewStorage() => Directory.CreateTempSubdirectory().FullName;
 
+        /// <summary>Commands that take a new phone through the first-run settings and register <paramref name="email"/>, which signs it in.</summary>
+        public static string Register(string email, string password = "Secreto1$") =>
+            "toggle cbRead\ntap btNext\ntap btPageRegister\ntype eName Ana\ntype eSurnames Ruiz\ntype ePhone 600111222\ntype eEmail " + email +
+            "\npick pkQuestion 0\ntype eQuestion Madrid\ntype ePassword " + password + "\ntype eRepassword " + password + "\ntoggle sCheckLOPD\ntap tiRegister\nanswer Aceptar\n";
+
         /// <summary>Runs the phone on <paramref name="storage"/> with one command a line and returns what its screen printed.</summary>
         public static string Run(string storage, string commands, params (string name, string value)[] settings)
         {
