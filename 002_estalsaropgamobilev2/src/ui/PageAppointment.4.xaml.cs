@@ -9,9 +9,9 @@ namespace es.talsaro.pgamobile.v2.ui
     {
         private void CheckToolbarItem()
         {
-            // The snapshot is taken before clearing, so every item that was in the toolbar is
-            // examined once and kept only if its rule allows it.
-            listToolbarItems = new List<ToolbarItem>(ToolbarItems);
+            // The snapshot of the page's items is taken once, before the first clearing, so a call
+            // after the options are loaded can bring back an item an earlier call left out.
+            listToolbarItems ??= new List<ToolbarItem>(ToolbarItems);
             ToolbarItems.Clear();
 
             foreach(ToolbarItem item in listToolbarItems)
