@@ -74,7 +74,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
         public string DetailInfo
         {
             // Fields are joined with " - ", and null parts show as empty.
-            get { return IdentityCard + " - " + Address + " - " + Phone + " - " + Phone; }
+            get { return IdentityCard + " - " + Address + " - " + Phone + " - " + Mobile; }
         }
 
     }

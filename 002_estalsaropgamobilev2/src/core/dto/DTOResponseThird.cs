@@ -26,6 +26,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
         /// <summary>
         /// Referencia al appointment en el que está siendo usado
         /// </summary>
+        [DBFilter(Name = FilterRefAppointment)]
         [DBForeignKey(Name = "thirds_ref_appointment_to_appoinments")]
         [DBField(FieldName = "ref_appointment", Type = ParamType.Int32, IsPrimaryKey = true)]
         public int RefAppointment { get; set; }
