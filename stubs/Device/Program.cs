@@ -139,6 +139,7 @@ namespace Handset
                 return;
             }
             var item = Named(what);
+            if (item.Target is NavigationPage nav) { nav.PopAsync(); return; }
             if (item.Target is Page tab) { ((MultiPage<Page>)tab.Parent).CurrentPage = tab; return; }
             if (item.Target is ToolbarItem ti) { if (ti.IsEnabled) ((IMenuItemController)ti).Activate(); return; }
             if (item.Target is ValueTuple<ListView, int> row) { TapRow(row.Item1, row.Item2); return; }

@@ -50,6 +50,8 @@ namespace Handset
             foreach (var tabs in chain.OfType<MultiPage<Page>>())
                 foreach (var child in tabs.Children)
                     items.Add(new Item { Target = child, Kind = "tab", Text = child.Title, Extra = child == tabs.CurrentPage ? "(selected)" : null });
+            if (chain.OfType<NavigationPage>().LastOrDefault() is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(nav.CurrentPage))
+                items.Add(new Item { Target = nav, Kind = "toolbar", Name = "up", Text = "\u2190" });
             foreach (var ti in chain.SelectMany(p => p.ToolbarItems).OrderBy(t => t.Order == ToolbarItemOrder.Secondary))
                 items.Add(new Item { Target = ti, Kind = ti.Order == ToolbarItemOrder.Secondary ? "menu" : "toolbar", Name = Name(ti), Text = ti.Text, Extra = ti.IsEnabled ? null : "(disabled)" });
             if (page is ContentPage cp && cp.Content != null) Walk(cp.Content, 1, items, Name);

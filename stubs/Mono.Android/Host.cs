@@ -153,7 +153,8 @@ namespace Android.Host
             Answer(Result.Ok, data);
         }
 
-        public override string ToString() => Target + (Intent != Target ? " (chooser)" : "") + (ExpectsResult ? " for result " + RequestCode : "");
+        public override string ToString() => Target + (Target.GetStringExtra(Intent.ExtraSubject) is string s ? " subject: " + s : "")
+            + (Target.Extras?.Get(Intent.ExtraStream) is Java.Util.ArrayList f ? " files: " + f.Size() : "") + (Intent != Target ? " (chooser)" : "") + (ExpectsResult ? " for result " + RequestCode : "");
     }
 
     /// <summary>A runtime permission dialog.</summary>

@@ -422,6 +422,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
 
                        
+                    appointment.isLocal = string.IsNullOrWhiteSpace(appointment.UIDProvider);
                     await this.Navigation.PushAsync(new PageAppointment(appointment));
                 }
             }
