@@ -373,13 +373,14 @@ namespace Android.Host
         public IEnumerable<string> Options => new[] { Destruction }.Concat(Buttons).Concat(new[] { Cancel, Accept }).Where(o => o != null);
 
         /// <summary>
-        /// Alert and action sheet: presses the button with this text (case ignored). Prompt: types the text and presses
+        /// Alert and action sheet: presses the button with this text (case ignored), else the first that starts with it. Prompt: types the text and presses
         /// the accept button.
         /// </summary>
         public void Answer(string text)
         {
             if (Kind == DialogKind.Prompt) { Close(() => prompt.SetResult(text)); return; }
             string button = Options.FirstOrDefault(o => string.Equals(o, text, StringComparison.OrdinalIgnoreCase))
+                ?? Options.FirstOrDefault(o => o.StartsWith(text, StringComparison.OrdinalIgnoreCase))
                 ?? throw new ArgumentException($"No button '{text}'; buttons: {string.Join(", ", Options)}");
             if (Kind == DialogKind.Alert) Close(() => alert.SetResult(button == Accept));
             else Close(() => sheet.SetResult(button));

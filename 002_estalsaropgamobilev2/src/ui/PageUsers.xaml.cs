@@ -587,6 +587,8 @@ namespace es.talsaro.pgamobile.v2.ui
                     Phone = ePhone.Text,
                     Password = ePassword.Text
                 });
+                // The photo actions save this record whole, so it takes the saved data.
+                dtoUserRegistration = await users.getUserLocalAsync(false);
             }
             catch (Exception ex)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -13,6 +14,7 @@ namespace Program.Tests.Droid
         static readonly string root = Root();
         static readonly string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
         static readonly Lazy<string> server = new Lazy<string>(StartServer);
+        static readonly ConcurrentQueue<string> console = new ConcurrentQueue<string>();
 
         static string Root()
         {
@@ -25,6 +27,9 @@ namespace Program.Tests.Droid
 
         public static string Url => server.Value;
 
+        /// <summary>What the server stand-in printed on its console so far (it prints there what the real server e-mails).</summary>
+        public static string ServerConsole => string.Join("\n", console);
+
         static string StartServer()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -34,7 +39,7 @@ namespace Program.Tests.Droid
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Server") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
             start.Environment["SERVER_PORT"] = port.ToString();
             var process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) console.Enqueue(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
