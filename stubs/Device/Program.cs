@@ -23,7 +23,7 @@ namespace Handset
         static readonly object gate = new object();
         static Page lastPage;
 
-        const string Help = "commands: screen | tap NAME|TEXT | type NAME TEXT | pick NAME INDEX|TEXT | toggle NAME | row LIST INDEX | longpress NAME | "
+        const string Help = "commands: screen | tap NAME|TEXT | type NAME TEXT | pick NAME INDEX|TEXT | toggle NAME | toggle LIST ROW | row LIST INDEX | longpress NAME | "
             + "draw NAME x,y x,y... | answer TEXT | back | wait SECONDS | notifications | sleep | resume | boot | push KEY=VALUE|KEY=\"VALUE\"... | quit";
 
         public static int Main(string[] args)
@@ -121,7 +121,10 @@ namespace Handset
                     string name = rest.Substring(0, cut), value = rest.Substring(cut + 1).Trim();
                     MainThread.Invoke(() => Set(cmd, name, value));
                     break;
-                case "toggle": MainThread.Invoke(() => Set(cmd, rest, null)); break;
+                case "toggle":
+                    int at = rest.IndexOf(' ');
+                    MainThread.Invoke(() => Set(cmd, at < 0 ? rest : rest.Substring(0, at), at < 0 ? null : rest.Substring(at + 1).Trim()));
+                    break;
                 default: Print(Help); return true;
             }
             Settle();
@@ -191,6 +194,8 @@ namespace Handset
                 case ("pick", TimePicker t): t.Time = TimeSpan.Parse(value, CultureInfo.InvariantCulture); return;
                 case ("toggle", Switch s): s.IsToggled = !s.IsToggled; return;
                 case ("toggle", CheckBox c): c.IsChecked = !c.IsChecked; return;
+                case ("toggle", ListView lv) when value != null && TextScreen.Row(lv, int.Parse(value)).Cell is ViewCell row && row.View.Descendants().OfType<Switch>().FirstOrDefault() is Switch rs:
+                    rs.IsToggled = !rs.IsToggled; return;
                 case ("row", ListView lv): TapRow(lv, int.Parse(value)); return;
                 case ("draw", View v): Draw(v, value); return;
             }

@@ -92,7 +92,7 @@ namespace Handset
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; item.Text = "working..."; break;
                 case ProgressBar pb: item.Text = Math.Round(pb.Progress * 100) + "%"; break;
                 case ListView lv: item.Extra = RowCount(lv) + " rows"; break;
-                case WebView wv: item.Text = (wv.Source as UrlWebViewSource)?.Url; break;
+                case WebView wv: item.Text = (Screen.NativeView(wv) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control?.Url ?? (wv.Source as UrlWebViewSource)?.Url; break;
                 case ImageButton _: break;
                 case Image img: if (name == null && !tappable) return null; item.Text = Source(img.Source); break;
                 case Layout _ when e.GetType().Namespace == "Xamarin.Forms":

@@ -48,6 +48,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     Device.RuntimePlatform != "UWP")
                 {
                     await CheckVersionPGAMobile();
+                    await CheckBetaVersion();
                 }
             }
             catch (Exception ex)
@@ -174,7 +175,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
                     var formContent = new FormUrlEncodedContent(dict);
 
-                    HttpResponseMessage response = await client.PostAsync("http://beta.updates.example/", formContent);
+                    HttpResponseMessage response = await client.PostAsync(Environment.GetEnvironmentVariable("BETA_URL") ?? "http://beta.updates.example/", formContent);
 
                     string stringResponse = await response.Content.ReadAsStringAsync();
 

@@ -65,6 +65,7 @@ namespace Program.Tests.Droid
             start.Environment["WEBMANAGER_URL"] = Url + "/webmanager/manager_webapi.php";
             start.Environment["OPENWEATHER_URL"] = Url + "/openweather/weather";
             start.Environment["GOOGLE_MAPS_URL"] = Url + "/google/";
+            start.Environment["BETA_URL"] = Url + "/beta/";
             foreach (var (name, value) in settings) start.Environment[name] = value;
             using (var device = Process.Start(start))
             {
