@@ -28,7 +28,6 @@ namespace es.talsaro.pgamobile.v2.core.dto
         /// </summary>
         [DBFilter(Name = FilterRefAppointment)]
         [DBForeignKey(Name = "thirds_ref_appointment_to_appoinments")]
-        [DBFilter(Name = FilterRefAppointment)]
         [DBField(FieldName = "ref_appointment", Type = ParamType.Int32, IsPrimaryKey = true)]
         public int RefAppointment { get; set; }
         #endregion
