@@ -50,6 +50,8 @@ namespace Handset
             foreach (var tabs in chain.OfType<MultiPage<Page>>())
                 foreach (var child in tabs.Children)
                     items.Add(new Item { Target = child, Kind = "tab", Text = child.Title, Extra = child == tabs.CurrentPage ? "(selected)" : null });
+            if (chain.OfType<NavigationPage>().LastOrDefault() is NavigationPage nav && nav.Navigation.NavigationStack.Count > 1 && NavigationPage.GetHasBackButton(nav.CurrentPage))
+                items.Add(new Item { Target = nav, Kind = "toolbar", Name = "up", Text = "\u2190" });
             foreach (var ti in chain.SelectMany(p => p.ToolbarItems).OrderBy(t => t.Order == ToolbarItemOrder.Secondary))
                 items.Add(new Item { Target = ti, Kind = ti.Order == ToolbarItemOrder.Secondary ? "menu" : "toolbar", Name = Name(ti), Text = ti.Text, Extra = ti.IsEnabled ? null : "(disabled)" });
             if (page is ContentPage cp && cp.Content != null) Walk(cp.Content, 1, items, Name);
@@ -92,7 +94,7 @@ namespace Handset
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; item.Text = "working..."; break;
                 case ProgressBar pb: item.Text = Math.Round(pb.Progress * 100) + "%"; break;
                 case ListView lv: item.Extra = RowCount(lv) + " rows"; break;
-                case WebView wv: item.Text = (wv.Source as UrlWebViewSource)?.Url; break;
+                case WebView wv: item.Text = (Screen.NativeView(wv) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control?.Url ?? (wv.Source as UrlWebViewSource)?.Url; break;
                 case ImageButton _: break;
                 case Image img: if (name == null && !tappable) return null; item.Text = Source(img.Source); break;
                 case Layout _ when e.GetType().Namespace == "Xamarin.Forms":
