@@ -100,6 +100,7 @@ namespace Handset
                 default:
                     if (!(e is View) || (name == null && !tappable && e.GetType().Namespace == "Xamarin.Forms")) return null;
                     if (e.GetType().GetProperty("IsBlank")?.GetValue(e) is bool blank) item.Text = blank ? "blank" : "signed";
+                    if (e.GetType().GetProperty("Pins")?.GetValue(e) is IList pins) item.Text = pins.Count + " pins" + string.Concat(pins.Cast<object>().Select(p => " | " + p.GetType().GetProperty("Label")?.GetValue(p)));
                     break;
             }
             if (e is VisualElement ve && !ve.IsEnabled) item.Extra = (item.Extra + " (disabled)").Trim();

@@ -69,7 +69,7 @@ namespace Server
             ["types"] = new JsonArray(type)
         };
 
-        /// <summary>geocode: the data file's address nearest the point (within 25 km), as street address, premise, postal code and locality results. directions: one straight step.</summary>
+        /// <summary>geocode: by address, the data file's address whose street (else postal code) the text holds; by latlng, the data file's address nearest the point (within 25 km), as street address, premise, postal code and locality results. directions: one straight step.</summary>
         public static (int, string) Google(Req r, string[] s)
         {
             if (s.Contains("directions"))
@@ -79,6 +79,17 @@ namespace Server
                 var step = new JsonObject { ["start_location"] = new JsonObject { ["lat"] = la1, ["lng"] = ln1 }, ["end_location"] = new JsonObject { ["lat"] = la2, ["lng"] = ln2 } };
                 var leg = new JsonObject { ["steps"] = new JsonArray(step), ["distance"] = new JsonObject { ["value"] = (int)Metres(la1, ln1, la2, ln2) } };
                 return (200, Text(new JsonObject { ["routes"] = new JsonArray(new JsonObject { ["legs"] = new JsonArray(leg) }), ["status"] = "OK" }));
+            }
+            string q = r.Query["address"].ToString();
+            if (q != "")
+            {
+                var all = Arr(Data, "addresses").OfType<JsonObject>();
+                Func<JsonObject, string, bool> has = (x, k) => !string.IsNullOrEmpty(Str(x[k])) && q.Contains(Str(x[k]), StringComparison.OrdinalIgnoreCase);
+                JsonObject street = all.FirstOrDefault(x => has(x, "address")), zone = street ?? all.FirstOrDefault(x => has(x, "postalcode"));
+                if (zone == null) return (200, Text(new JsonObject { ["results"] = new JsonArray(), ["status"] = "ZERO_RESULTS" }));
+                return (200, Text(new JsonObject { ["results"] = new JsonArray(street != null
+                    ? Result(zone, "street_address", $"{Str(zone["address"])}, {Str(zone["postalcode"])} {Str(zone["city"])}, {Str(zone["province"])}, {Str(zone["country"])}")
+                    : Result(zone, "postal_code", $"{Str(zone["postalcode"])} {Str(zone["city"])}, {Str(zone["country"])}")), ["status"] = "OK" }));
             }
             if (!Point(r.Query["latlng"], out double lat, out double lng))
                 return (200, Text(new JsonObject { ["results"] = new JsonArray(), ["status"] = "INVALID_REQUEST", ["error_message"] = "Invalid latlng" }));
