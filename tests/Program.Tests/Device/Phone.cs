@@ -10,9 +10,9 @@ namespace Program.Tests.Droid
     /// <summary>Runs the app as ./start does: the server stand-in (once per test run, on a free port) and a phone fed with commands.</summary>
     static class Phone
     {
-        static readonly string root = Root();
+        internal static readonly string root = Root();
         static readonly string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
-        static readonly Lazy<string> server = new Lazy<string>(StartServer);
+        static readonly Lazy<string> server = new Lazy<string>(() => StartServer());
 
         static string Root()
         {
@@ -25,7 +25,8 @@ namespace Program.Tests.Droid
 
         public static string Url => server.Value;
 
-        static string StartServer()
+        /// <summary>Starts a server stand-in on a free port, on the data file <paramref name="data"/> (default: its own), and returns its address.</summary>
+        public static string StartServer(string data = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -33,6 +34,7 @@ namespace Program.Tests.Droid
             listener.Stop();
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Server") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
             start.Environment["SERVER_PORT"] = port.ToString();
+            if (data != null) start.Environment["SERVER_DATA"] = data;
             var process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { };
             process.ErrorDataReceived += (s, e) => { };
@@ -56,15 +58,18 @@ namespace Program.Tests.Droid
             "\npick pkQuestion 0\ntype eQuestion Madrid\ntype ePassword " + password + "\ntype eRepassword " + password + "\ntoggle sCheckLOPD\ntap tiRegister\nanswer Aceptar\n";
 
         /// <summary>Runs the phone on <paramref name="storage"/> with one command a line and returns what its screen printed.</summary>
-        public static string Run(string storage, string commands, params (string name, string value)[] settings)
+        public static string Run(string storage, string commands, params (string name, string value)[] settings) => RunOn(Url, storage, commands, settings);
+
+        /// <summary>As Run, against the server stand-in at <paramref name="url"/>.</summary>
+        public static string RunOn(string url, string storage, string commands, params (string name, string value)[] settings)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Device") + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["DEVICE_STORAGE"] = storage;
-            start.Environment["TALSARO_SERVER_URL"] = Url + "/licence/";
-            start.Environment["TALSARO_SERVER_TESTING_URL"] = Url + "/licencetest/";
-            start.Environment["WEBMANAGER_URL"] = Url + "/webmanager/manager_webapi.php";
-            start.Environment["OPENWEATHER_URL"] = Url + "/openweather/weather";
-            start.Environment["GOOGLE_MAPS_URL"] = Url + "/google/";
+            start.Environment["TALSARO_SERVER_URL"] = url + "/licence/";
+            start.Environment["TALSARO_SERVER_TESTING_URL"] = url + "/licencetest/";
+            start.Environment["WEBMANAGER_URL"] = url + "/webmanager/manager_webapi.php";
+            start.Environment["OPENWEATHER_URL"] = url + "/openweather/weather";
+            start.Environment["GOOGLE_MAPS_URL"] = url + "/google/";
             foreach (var (name, value) in settings) start.Environment[name] = value;
             using (var device = Process.Start(start))
             {
