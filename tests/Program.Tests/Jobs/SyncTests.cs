@@ -23,11 +23,11 @@ namespace Program.Tests.Droid
             added["idmasterdetail"] = 5004;
             added["insuredaddress"] = "Calle Mayor 1";
             orders.Add(added);
-            orders.First(w => (int)w["idmasterdetail"] == 5001)["appointmentdate"] = "20/12/2026";
+            orders.First(w => (int)w["idmasterdetail"] == 5002)["appointmentdate"] = "20/12/2026";
             File.WriteAllText(data, d.ToJsonString());
 
-            string second = Phone.RunOn(url, storage, "screen\ntap Finalizados\npick pkSeePartByDateFinished Partes desasignados\nscreen\n");
-            Assert.Contains("Calle De Alcalá 12, 2ºA, 28014, Madrid, Madrid | Aviso: CI-7001   Fecha: 20/12/2026", second);
+            string second = Phone.RunOn(url, storage, "screen\ntap Sin citar\nscreen\ntap Finalizados\npick pkSeePartByDateFinished Partes desasignados\nscreen\n");
+            Assert.Contains("Fecha: 20/12/2026 (Sin citar)", second);
             Assert.Contains("row 1: Calle Mayor 1, 28014, Madrid, Madrid | Fecha: 17/12/2026", second);
             Assert.Contains("row 0: Calle Del Prado 5, 28014, Madrid, Madrid / Estado: Desasignado", second);
         }
