@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -13,6 +14,7 @@ namespace Program.Tests.Droid
         internal static readonly string root = Root();
         static readonly string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
         static readonly Lazy<string> server = new Lazy<string>(() => StartServer());
+        static readonly ConcurrentQueue<string> console = new ConcurrentQueue<string>();
 
         static string Root()
         {
@@ -25,6 +27,9 @@ namespace Program.Tests.Droid
 
         public static string Url => server.Value;
 
+        /// <summary>What the server stand-in printed on its console so far (it prints there what the real server e-mails).</summary>
+        public static string ServerConsole => string.Join("\n", console);
+
         /// <summary>Starts a server stand-in on a free port, on the data file <paramref name="data"/> (default: its own), and returns its address.</summary>
         public static string StartServer(string data = null)
         {
@@ -36,7 +41,7 @@ namespace Program.Tests.Droid
             start.Environment["SERVER_PORT"] = port.ToString();
             if (data != null) start.Environment["SERVER_DATA"] = data;
             var process = Process.Start(start);
-            process.OutputDataReceived += (s, e) => { };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) console.Enqueue(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
@@ -70,6 +75,7 @@ namespace Program.Tests.Droid
             start.Environment["WEBMANAGER_URL"] = url + "/webmanager/manager_webapi.php";
             start.Environment["OPENWEATHER_URL"] = url + "/openweather/weather";
             start.Environment["GOOGLE_MAPS_URL"] = url + "/google/";
+            start.Environment["BETA_URL"] = url + "/beta/";
             foreach (var (name, value) in settings) start.Environment[name] = value;
             using (var device = Process.Start(start))
             {
