@@ -98,7 +98,7 @@ namespace es.talsaro.pgamobile.v2.core
                         /*En las siguientes condiciones si hay que mandar check in, y NO estamos mandando un check in, y además vamos a mandar un cierre como 
                             rechazado, o un open appointment, y tampoco SON UN CAMBIO DE SERVICIO, ni UNA PETICION DE BAJA, hay que comprobar que exista el check in y no
                             esté pendiente de enviar*/
-                        if (allow_send_chekin && (d.ObjectValue is DTOAppointmentDetailCloseAppointment ? d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected : true) && d.Type != EAppointmentDetailType.OpeningAppointment && d.Type != EAppointmentDetailType.AppointmentChange && d.Type != EAppointmentDetailType.RequestToUnassignAppointment)
+                        if (allow_send_chekin && (d.ObjectValue is DTOAppointmentDetailCloseAppointment ? d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected : true) && d.Type == EAppointmentDetailType.CloseAppointment && d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected && d.Type != EAppointmentDetailType.OpeningAppointment && d.Type != EAppointmentDetailType.AppointmentChange && d.Type != EAppointmentDetailType.RequestToUnassignAppointment)
                         {
                             DTOOption option;
                             using(Options opt = new Options(db)) {

@@ -115,7 +115,7 @@ namespace Program.Tests.App
         }
 
         [Fact]
-        public async Task GrabMessage_ForcedCheckInComesBeforeAnyMessageAndMustBeDelivered()
+        public async Task Finalize_ForcedCheckInMustBeSentAndDeliveredBeforeTheClose()
         {
             await Provider("FCK", Parameters.MINOR_API_VERSION_FOR_SEND_CHECKIN);
             using (var o = new Options())
@@ -125,11 +125,13 @@ namespace Program.Tests.App
                 await o.modifyAsync(force);
             }
             var a = await Appointment("FCK", 801);
-            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().grabMessage(a, Text("antes"), EGrabType.JustSave));
+            Assert.True(await new Appointments().grabMessage(a, Text("antes"), EGrabType.JustSave));
+            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().finalize(a, new DTOAppointmentDetailCloseAppointment { CompletionType = ECompletionType.Normal }));
             Assert.True(await new Appointments().grabMessage(a, new DTOAppointmentDetail { Type = EAppointmentDetailType.CheckIn, ObjectValue = new DTOAppointmentDetailCheckin {
                 Location = new DTOAppointmentDetailLocation { CompleteAddress = "Calle 1" }, Image = new DTOAppointmentDetailImage { Name = "c.jpg" } } }, EGrabType.JustSave));
-            // the check-in still waits in the outbox
-            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().grabMessage(a, Text("despues"), EGrabType.JustSave));
+            // the check-in still waits in the outbox; a rejection needs none
+            await Assert.ThrowsAnyAsync<Exception>(() => new Appointments().finalize(a, new DTOAppointmentDetailCloseAppointment { CompletionType = ECompletionType.Normal }));
+            Assert.True(await new Appointments().finalize(a, new DTOAppointmentDetailCloseAppointment { CompletionType = ECompletionType.Rejected }));
         }
 
         [Fact]
