@@ -7,6 +7,7 @@ using es.talsaro.pgamobile.v2.core.dto;
 using es.talsaro.pgamobile.v2.dataaccess;
 using es.talsaro.pgamobile.v2.core.exceptions;
 using Xamarin.Forms;
+using es.talsaro.utils.scheduledprocesses;
 using debug = es.talsaro.utils.debug;
 
 namespace es.talsaro.pgamobile.v2.core
@@ -589,6 +590,18 @@ namespace es.talsaro.pgamobile.v2.core
                 setText("Arrancando servicios...");
                 setIsVisible(true);
             });
+
+            // One manager per process runs the scheduled processes over the app database.
+            if (Processes == null)
+            {
+                Processes = new ManagerScheduledProcesses();
+                Processes.CreateStatement = () => new es.talsaro.utils.dataaccess.DBLogic(es.talsaro.utils.dataaccess.DBMSType.SQLITE, es.talsaro.utils.dataaccess.DBLogic.createStringConnection(es.talsaro.utils.dataaccess.DBMSType.SQLITE, path.DataBasePath, "", "", "", 0), dranonix.App.DBConnector, false);
+                Processes.DisposeStatement = (db) => { db.Dispose(); return true; };
+                Processes.addProcess(new scheduledprocesses.SendFCMToken());
+                Processes.start();
+            }
         }
+
+        static ManagerScheduledProcesses Processes { get; set; }
     }
 }

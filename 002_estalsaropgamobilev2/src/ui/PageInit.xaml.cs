@@ -150,12 +150,27 @@ namespace es.talsaro.pgamobile.v2.ui
 
                     ((NavigationPage)Application.Current.MainPage).Popped += PageInit_Popped;
 
+                    // A tapped notification opens its work order over the dashboard.
+                    if (this.PushParamters != null && this.PushParamters.IDRemote > 0)
+                    {
+                        openPushedAppointment(this.PushParamters, Application.Current.MainPage.Navigation);
+                    }
+
                     this.PushParamters = null;
                 });
             }
             catch (Exception ex)
             {
                 await Log.WriteAsync(ETypeLog.Error, "PageInit", "PageInit.goToDashboard: " + ex.Message, true);
+            }
+        }
+
+        private async void openPushedAppointment(DTOPushParameters push, INavigation navigation)
+        {
+            DTOAppointment appointment = await new Appointments().getByIdRemote(push.IDRemote, push.UIDprovider);
+            if (appointment != null)
+            {
+                await navigation.PushAsync(new PageAppointment(appointment));
             }
         }
 

@@ -1,8 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace Program.Tests.Droid
@@ -54,6 +57,14 @@ namespace Program.Tests.Droid
         public static string Register(string email, string password = "Secreto1$") =>
             "toggle cbRead\ntap btNext\ntap btPageRegister\ntype eName Ana\ntype eSurnames Ruiz\ntype ePhone 600111222\ntype eEmail " + email +
             "\npick pkQuestion 0\ntype eQuestion Madrid\ntype ePassword " + password + "\ntype eRepassword " + password + "\ntoggle sCheckLOPD\ntap tiRegister\nanswer Aceptar\n";
+
+        /// <summary>The messages the WebManager stand-in received from <paramref name="user"/>, one a line.</summary>
+        public static string ManagerLog(string user)
+        {
+            using (var http = new HttpClient())
+                return string.Join("\n", JsonNode.Parse(http.GetStringAsync(Url + "/webmanager/manager_webapi.php").Result).AsArray()
+                    .Where(l => (string)l["user"] == user).Select(l => (string)l["message"]));
+        }
 
         /// <summary>Runs the phone on <paramref name="storage"/> with one command a line and returns what its screen printed.</summary>
         public static string Run(string storage, string commands, params (string name, string value)[] settings)
