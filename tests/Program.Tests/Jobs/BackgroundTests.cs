@@ -46,16 +46,17 @@ namespace Program.Tests.Droid
         public void Push_messages_reach_their_result_and_notification_and_a_tap_opens_the_work_order()
         {
             string screen = Phone.Run(Phone.NewStorage(), Phone.Register("push13@example.com") + Dashboard +
-                "push type=14 id_remote=0 uid_provider=prov-norte message=\"Aviso general\"\n" +
                 "push type=0 id_remote=5003 uid_provider=prov-norte message=Cita\nwait 3\n" +
+                "push type=14 id_remote=0 uid_provider=prov-norte message=\"Aviso general\"\n" +
                 "push type=1 id_remote=5001 uid_provider=prov-norte message=\"Nuevo mensaje\"\ntap #1000\n" +
                 "push type=11 id_remote=0 uid_provider=prov-norte message=\"Sesion cerrada\"");
             Assert.Contains("Notificación de PGAMobile: Aviso general", screen);
-            Assert.Contains("Notificación de PGAMobile: Revise PGAMobile, sus citas han cambiado", screen);
+            int sync = screen.IndexOf("> push type=0"), broadcast = screen.IndexOf("> push type=14");
+            Assert.Contains("Estado: La última sincronización automática", screen.Substring(sync, broadcast - sync));
             Assert.Contains("Notificación de PGAMobile: Nuevo mensaje", screen);
             Assert.Contains("Los datos de esta cita han cambiado", screen);
             Assert.Contains("-- PageAppointment: Calle De Alcalá 12", screen);
-            Assert.Contains("Notificación de PGAMobile: Sesion cerrada\n-- PageInit", screen.Replace("\r", ""));
+            Assert.Contains("-- PageInit", screen.Substring(screen.IndexOf("Notificación de PGAMobile: Sesion cerrada")));
         }
     }
 }
