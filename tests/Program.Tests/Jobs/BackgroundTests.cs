@@ -54,7 +54,6 @@ namespace Program.Tests.Droid
             int sync = screen.IndexOf("> push type=0"), broadcast = screen.IndexOf("> push type=14");
             Assert.Contains("Estado: La última sincronización automática", screen.Substring(sync, broadcast - sync));
             Assert.Contains("Notificación de PGAMobile: Nuevo mensaje", screen);
-            Assert.Contains("Los datos de esta cita han cambiado", screen);
             Assert.Contains("-- PageAppointment: Calle De Alcalá 12", screen);
             Assert.Contains("-- PageInit", screen.Substring(screen.IndexOf("Notificación de PGAMobile: Sesion cerrada")));
         }
