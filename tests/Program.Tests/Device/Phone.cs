@@ -2,8 +2,11 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
 
 namespace Program.Tests.Droid
@@ -11,9 +14,9 @@ namespace Program.Tests.Droid
     /// <summary>Runs the app as ./start does: the server stand-in (once per test run, on a free port) and a phone fed with commands.</summary>
     static class Phone
     {
-        static readonly string root = Root();
+        internal static readonly string root = Root();
         static readonly string configuration = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)).Parent.Name;
-        static readonly Lazy<string> server = new Lazy<string>(StartServer);
+        static readonly Lazy<string> server = new Lazy<string>(() => StartServer());
         static readonly ConcurrentQueue<string> console = new ConcurrentQueue<string>();
 
         static string Root()
@@ -30,7 +33,8 @@ namespace Program.Tests.Droid
         /// <summary>What the server stand-in printed on its console so far (it prints there what the real server e-mails).</summary>
         public static string ServerConsole => string.Join("\n", console);
 
-        static string StartServer()
+        /// <summary>Starts a server stand-in on a free port, on the data file <paramref name="data"/> (default: its own), and returns its address.</summary>
+        public static string StartServer(string data = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -38,6 +42,7 @@ namespace Program.Tests.Droid
             listener.Stop();
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Server") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
             start.Environment["SERVER_PORT"] = port.ToString();
+            if (data != null) start.Environment["SERVER_DATA"] = data;
             var process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { if (e.Data != null) console.Enqueue(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
@@ -60,17 +65,28 @@ namespace Program.Tests.Droid
             "toggle cbRead\ntap btNext\ntap btPageRegister\ntype eName Ana\ntype eSurnames Ruiz\ntype ePhone 600111222\ntype eEmail " + email +
             "\npick pkQuestion 0\ntype eQuestion Madrid\ntype ePassword " + password + "\ntype eRepassword " + password + "\ntoggle sCheckLOPD\ntap tiRegister\nanswer Aceptar\n";
 
+        /// <summary>The messages the WebManager stand-in received from <paramref name="user"/>, one a line.</summary>
+        public static string ManagerLog(string user)
+        {
+            using (var http = new HttpClient())
+                return string.Join("\n", JsonNode.Parse(http.GetStringAsync(Url + "/webmanager/manager_webapi.php").Result).AsArray()
+                    .Where(l => (string)l["user"] == user).Select(l => (string)l["message"]));
+        }
+
         /// <summary>Runs the phone on <paramref name="storage"/> with one command a line and returns what its screen printed.</summary>
-        public static string Run(string storage, string commands, params (string name, string value)[] settings)
+        public static string Run(string storage, string commands, params (string name, string value)[] settings) => RunOn(Url, storage, commands, settings);
+
+        /// <summary>As Run, against the server stand-in at <paramref name="url"/>.</summary>
+        public static string RunOn(string url, string storage, string commands, params (string name, string value)[] settings)
         {
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Device") + "\"") { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             start.Environment["DEVICE_STORAGE"] = storage;
-            start.Environment["TALSARO_SERVER_URL"] = Url + "/licence/";
-            start.Environment["TALSARO_SERVER_TESTING_URL"] = Url + "/licencetest/";
-            start.Environment["WEBMANAGER_URL"] = Url + "/webmanager/manager_webapi.php";
-            start.Environment["OPENWEATHER_URL"] = Url + "/openweather/weather";
-            start.Environment["GOOGLE_MAPS_URL"] = Url + "/google/";
-            start.Environment["BETA_URL"] = Url + "/beta/";
+            start.Environment["TALSARO_SERVER_URL"] = url + "/licence/";
+            start.Environment["TALSARO_SERVER_TESTING_URL"] = url + "/licencetest/";
+            start.Environment["WEBMANAGER_URL"] = url + "/webmanager/manager_webapi.php";
+            start.Environment["OPENWEATHER_URL"] = url + "/openweather/weather";
+            start.Environment["GOOGLE_MAPS_URL"] = url + "/google/";
+            start.Environment["BETA_URL"] = url + "/beta/";
             foreach (var (name, value) in settings) start.Environment[name] = value;
             using (var device = Process.Start(start))
             {
