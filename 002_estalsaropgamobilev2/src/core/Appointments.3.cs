@@ -588,8 +588,7 @@ namespace es.talsaro.pgamobile.v2.core
             msg.AttemptToSend++;
 
             // A handled close marks the appointment Finished. Any handled message ends as Sent
-            // unless a branch above locked it. Locked messages are overwritten with Sent too, so
-            // the check for LockedByError below only sees messages that were not handled.
+            // unless a branch above locked it; a locked one opens an issue below.
             if (send) {
                 await Log.WriteAsync(ETypeLog.OK, GetType().Name, "Sent message type '" + msg.Type.ToString() + "' from workorder: " + a.Address, true);
 
@@ -603,7 +602,7 @@ namespace es.talsaro.pgamobile.v2.core
                     await Log.WriteAsync(ETypeLog.OK, GetType().Name, "Workorder from: " + a.Address + " change her status to Finished", true);
                 }
 
-                msg.DeliveryStatus = EDeliveryStatus.Sent;
+                if (msg.DeliveryStatus != EDeliveryStatus.LockedByError) msg.DeliveryStatus = EDeliveryStatus.Sent;
             }
 
             using (DataBase db = createDataBaseConnection(true)) {

@@ -31,7 +31,7 @@ namespace es.talsaro.pgamobile.v2.ui
             {
                 Device.BeginInvokeOnMainThread(async () => { await DisplayAlert("Mensaje de ayuda", "No tiene conexión a internet en este momento, por favor, verifique que tenga conexión y pruebe de nuevo.", "Cerrar");});
 
-                return;
+                type = FetchType.FromDB;
             }
 
             LockItems();
