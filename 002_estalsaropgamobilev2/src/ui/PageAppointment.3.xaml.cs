@@ -539,8 +539,7 @@ namespace es.talsaro.pgamobile.v2.ui
 				Size size = await DependencyService.Get<IImageHelper>().GetDimensions(bytes);
 
 				// Height decides the target. For example, a height of 2000 gives 1920x1080, a
-				// height of 900 gives 1280x720, and a height of 600 passes 600 for both
-				// dimensions.
+				// height of 900 gives 1280x720, and a smaller one keeps its own size.
 				if (size.Height > 1080)
 				{
 					File.WriteAllBytes(filePath, await DependencyService.Get<IImageHelper>().ResizeImage(bytes.ToArray(), 1920, 1080, idto));
@@ -551,10 +550,10 @@ namespace es.talsaro.pgamobile.v2.ui
 				}
 				else
 				{
-					float valueWidth = Convert.ToSingle(size.Height);
+					float valueWidth = Convert.ToSingle(size.Width);
 					float valueHeigth = Convert.ToSingle(size.Height);
 
-					File.WriteAllBytes(filePath, await DependencyService.Get<IImageHelper>().ResizeImage(bytes.ToArray(), valueHeigth, valueWidth, idto));
+					File.WriteAllBytes(filePath, await DependencyService.Get<IImageHelper>().ResizeImage(bytes.ToArray(), valueWidth, valueHeigth, idto));
 				}
 			}
 			catch (Exception)
