@@ -94,7 +94,7 @@ namespace Handset
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; item.Text = "working..."; break;
                 case ProgressBar pb: item.Text = Math.Round(pb.Progress * 100) + "%"; break;
                 case ListView lv: item.Extra = RowCount(lv) + " rows"; break;
-                case WebView wv: item.Text = (wv.Source as UrlWebViewSource)?.Url; break;
+                case WebView wv: item.Text = (Screen.NativeView(wv) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control?.Url ?? (wv.Source as UrlWebViewSource)?.Url; break;
                 case ImageButton _: break;
                 case Image img: if (name == null && !tappable) return null; item.Text = Source(img.Source); break;
                 case Layout _ when e.GetType().Namespace == "Xamarin.Forms":
@@ -102,6 +102,7 @@ namespace Handset
                 default:
                     if (!(e is View) || (name == null && !tappable && e.GetType().Namespace == "Xamarin.Forms")) return null;
                     if (e.GetType().GetProperty("IsBlank")?.GetValue(e) is bool blank) item.Text = blank ? "blank" : "signed";
+                    if (e.GetType().GetProperty("Pins")?.GetValue(e) is IList pins) item.Text = pins.Count + " pins" + string.Concat(pins.Cast<object>().Select(p => " | " + p.GetType().GetProperty("Label")?.GetValue(p)));
                     break;
             }
             if (e is VisualElement ve && !ve.IsEnabled) item.Extra = (item.Extra + " (disabled)").Trim();
