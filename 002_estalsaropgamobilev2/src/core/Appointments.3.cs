@@ -55,7 +55,7 @@ namespace es.talsaro.pgamobile.v2.core
                     // The newest CloseAppointment detail by temporary_mark. It is reused below by
                     // the forced check-in rule, so this query must stay ahead of that block.
                     close_detail = await db.Statement.selectFirstIfExistsAsync<DTOAppointmentDetail>("type = " + ((short)EAppointmentDetailType.CloseAppointment).ToString() + " AND ref_appointment = " + d.RefAppointment.ToString(), "temporary_mark DESC");
-                    // Once a close exists and the appointment is no longer Open, writing is
+                    // Once a close exists and the appointment is no longer InProgress, writing is
                     // allowed only if a PackingCloseAppointment is newer than that close. With no
                     // packing close, or an older one, the method throws.
                     if (close_detail != null && a.LocalStatus != EAppointmentState.InProgress)
@@ -95,7 +95,7 @@ namespace es.talsaro.pgamobile.v2.core
                         if(p.APIVersion >= Parameters.MINOR_API_VERSION_FOR_SEND_CHECKIN)
                             allow_send_chekin = true;
 
-                        /*En las siguientes condiciones si hay que mandar check in, y NO estamos mandando un check in, y además vamos a mandar un cierre como 
+                        /*En las siguientes condiciones si hay que mandar check in, y NO estamos mandando un check in, y además vamos a mandar un cierre NO 
                             rechazado, o un open appointment, y tampoco SON UN CAMBIO DE SERVICIO, ni UNA PETICION DE BAJA, hay que comprobar que exista el check in y no
                             esté pendiente de enviar*/
                         if (allow_send_chekin && (d.ObjectValue is DTOAppointmentDetailCloseAppointment ? d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected : true) && d.Type == EAppointmentDetailType.CloseAppointment && d.ValueDetailCloseAppointment.CompletionType != ECompletionType.Rejected && d.Type != EAppointmentDetailType.OpeningAppointment && d.Type != EAppointmentDetailType.AppointmentChange && d.Type != EAppointmentDetailType.RequestToUnassignAppointment)
@@ -377,7 +377,7 @@ namespace es.talsaro.pgamobile.v2.core
                 #region Grab & Send
                 if (result) {
                     // Sending is attempted only after a successful save, only for Outbox details,
-                    // and never for LocalGrabOnly. Send failures are swallowed here, because the
+                    // and never for JustSave. Send failures are swallowed here, because the
                     // detail stays stored with its status for a later retry.
                     if (type != EGrabType.JustSave && d.DeliveryStatus == EDeliveryStatus.Outbox) {
                         if (type == EGrabType.SaveAndTrySendInBackground) {

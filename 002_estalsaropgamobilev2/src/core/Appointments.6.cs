@@ -527,7 +527,7 @@ public partial class Appointments : Base
 				{
 					return EDownloadOption.Optional;
 				} else {
-					// An update older than 60 minutes gives No, and a recent one gives Yes. For
+					// An update older than 60 minutes gives No, and a recent one gives Optional. For
 					// example, an update at 10:00 checked at 11:30 gives 11:00 < 11:30, so the
 					// result is No.
 					return last_update.Date.AddMinutes(60) < DateTime.Now ? EDownloadOption.No : EDownloadOption.Optional;

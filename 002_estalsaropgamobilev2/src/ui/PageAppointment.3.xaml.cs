@@ -224,7 +224,7 @@ namespace es.talsaro.pgamobile.v2.ui
 				string result = "";
 				string categoria = "";
 
-				// Once the appointment has any local status other than NoInformation, the button
+				// Once the appointment has any local status other than InProgress, the button
 				// opens the photo gallery page and offers no capture or pick.
 				if (Appointment.LocalStatus != EAppointmentState.InProgress)
 				{

@@ -1,4 +1,5 @@
 using es.talsaro.utils.app;
+using es.talsaro.utils.app.config;
 using es.talsaro.utils.app.resolutiontree;
 using es.talsaro.utils.auth.rbac;
 using es.talsaro.utils.crypt;
@@ -44,6 +45,24 @@ namespace Program.Tests.Utils
                 Log.Write(ETypeLog.ERROR, "t", "never throws");
                 Log.DBHost = null;
                 Log.OnWriteCompleted = null;
+            }
+        }
+
+        [Fact]
+        public void ConfigFile_WrittenShorterReadsBack()
+        {
+            using (var t = new TempDb())
+            {
+                var path = Path.Combine(t.Dir, "app.config");
+                var config = new ConfigFile(path);
+                config.Read();
+                config.Sections = new[] { new ConfigFileSection { Name = "server" }, new ConfigFileSection { Name = "display" } };
+                config.Write();
+                config.Sections = new[] { new ConfigFileSection { Name = "server" } };
+                config.Write();
+                var read = new ConfigFile(path);
+                read.Read();
+                Assert.Equal(new[] { "server" }, read.Sections.Select(s => s.Name));
             }
         }
 

@@ -67,7 +67,7 @@ namespace es.talsaro.utils.dataaccess.file
         public static bool setNotAsync(string data, string filepath)
         {
             var r = false;
-            using (var fs = new FileStream(filepath, FileMode.OpenOrCreate))
+            using (var fs = new FileStream(filepath, FileMode.Create))
             {
                 using (var writer = new StreamWriter(fs))
                 {
