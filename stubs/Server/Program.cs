@@ -34,10 +34,12 @@ namespace Server
                 builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             }
             State.DataPath = FindData();
+            State.StatePath = Path.GetFullPath(Environment.GetEnvironmentVariable("SERVER_STATE") is string state && state != "" ? state : Path.Combine(AppContext.BaseDirectory, "serverstate.json"));
+            State.Load();
             var app = builder.Build();
             app.Run(Serve);
             await app.StartAsync();
-            Console.WriteLine("listening on " + string.Join(", ", app.Urls) + ", data file " + State.DataPath);
+            Console.WriteLine("listening on " + string.Join(", ", app.Urls) + ", data file " + State.DataPath + ", state file " + State.StatePath);
             await app.WaitForShutdownAsync();
         }
 
@@ -73,6 +75,7 @@ namespace Server
                 {
                     State.Refresh();
                     (status, body) = Dispatch(r);
+                    State.Save();
                 }
                 catch (Exception e)
                 {

@@ -1,5 +1,6 @@
 // Stands in for the servers' stores: the provider back office (the data file, read again when it
-// changes) and what the app has sent (users, sessions, tokens, messages, documents...), kept in memory.
+// changes) and what the app has sent (users, sessions, tokens, messages, documents...), kept in the
+// state file: read at start, written when it changes.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,6 +12,7 @@ using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.Json.Serialization;
 
 namespace Server
 {
@@ -35,32 +37,75 @@ namespace Server
         public bool Locked;
     }
 
+    /// <summary>What the state file keeps: what the app has sent, the last id handed out and the data file's work orders as last read.</summary>
+    internal class Kept
+    {
+        public Dictionary<string, JsonObject> Users = new Dictionary<string, JsonObject>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, (string Value, DateTime Expires)> PasswordTokens = new Dictionary<string, (string, DateTime)>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, Session> Sessions = new Dictionary<string, Session>();
+        public Dictionary<string, Token> Tokens = new Dictionary<string, Token>();
+        public List<JsonNode> Reports = new List<JsonNode>();
+        public Dictionary<string, JsonObject> Overrides = new Dictionary<string, JsonObject>();
+        public Dictionary<string, List<JsonObject>> Messages = new Dictionary<string, List<JsonObject>>();
+        public List<JsonObject> Documents = new List<JsonObject>();
+        public Dictionary<int, TmpDetail> Tmp = new Dictionary<int, TmpDetail>();
+        public List<JsonObject> Locations = new List<JsonObject>();
+        public List<JsonObject> ManagerLog = new List<JsonObject>();
+        public int LastId = 100000;
+        public Dictionary<string, string> FileOrders = new Dictionary<string, string>();
+    }
+
     internal static class State
     {
         public static readonly object Gate = new object();
         public static string DataPath;
         public static JsonObject Data = new JsonObject();
         static DateTime loadedAt;
-        static Dictionary<string, string> fileOrders = new Dictionary<string, string>();
 
-        public static readonly Dictionary<string, JsonObject> Users = new Dictionary<string, JsonObject>(StringComparer.OrdinalIgnoreCase);
-        public static readonly Dictionary<string, (string Value, DateTime Expires)> PasswordTokens = new Dictionary<string, (string, DateTime)>(StringComparer.OrdinalIgnoreCase);
-        public static readonly Dictionary<string, Session> Sessions = new Dictionary<string, Session>();
-        public static readonly Dictionary<string, Token> Tokens = new Dictionary<string, Token>();
-        public static readonly List<JsonNode> Reports = new List<JsonNode>();
-        public static readonly Dictionary<string, JsonObject> Overrides = new Dictionary<string, JsonObject>();
-        public static readonly Dictionary<string, List<JsonObject>> Messages = new Dictionary<string, List<JsonObject>>();
-        public static readonly List<JsonObject> Documents = new List<JsonObject>();
-        public static readonly Dictionary<int, TmpDetail> Tmp = new Dictionary<int, TmpDetail>();
-        public static readonly List<JsonObject> Locations = new List<JsonObject>();
-        public static readonly List<JsonObject> ManagerLog = new List<JsonObject>();
-        static int lastId = 100000;
+        public static Dictionary<string, JsonObject> Users => kept.Users;
+        public static Dictionary<string, (string Value, DateTime Expires)> PasswordTokens => kept.PasswordTokens;
+        public static Dictionary<string, Session> Sessions => kept.Sessions;
+        public static Dictionary<string, Token> Tokens => kept.Tokens;
+        public static List<JsonNode> Reports => kept.Reports;
+        public static Dictionary<string, JsonObject> Overrides => kept.Overrides;
+        public static Dictionary<string, List<JsonObject>> Messages => kept.Messages;
+        public static List<JsonObject> Documents => kept.Documents;
+        public static Dictionary<int, TmpDetail> Tmp => kept.Tmp;
+        public static List<JsonObject> Locations => kept.Locations;
+        public static List<JsonObject> ManagerLog => kept.ManagerLog;
+        public static string StatePath;
+        static Kept kept = new Kept();
+        static string saved;
+        static readonly JsonSerializerOptions Keep = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            PreferredObjectCreationHandling = JsonObjectCreationHandling.Populate,
+            Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping
+        };
 
         static readonly JsonSerializerOptions Out = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        public static int NextId() => ++lastId;
+        public static int NextId() => ++kept.LastId;
 
         public static string Text(JsonNode n) => n == null ? "null" : n.ToJsonString(Out);
+
+        /// <summary>Reads the state file, when there is one.</summary>
+        public static void Load()
+        {
+            if (!File.Exists(StatePath)) return;
+            saved = File.ReadAllText(StatePath);
+            kept = JsonSerializer.Deserialize<Kept>(saved, Keep);
+        }
+
+        /// <summary>Writes the state file when the state has changed.</summary>
+        public static void Save()
+        {
+            string text = JsonSerializer.Serialize(kept, Keep);
+            if (text == saved) return;
+            File.WriteAllText(StatePath + ".tmp", text);
+            File.Move(StatePath + ".tmp", StatePath, true);
+            saved = text;
+        }
 
         /// <summary>Reads the data file when it is new or has changed; the app's changes to a work order are dropped when the file changes that work order.</summary>
         public static void Refresh()
@@ -86,10 +131,10 @@ namespace Server
                 {
                     string key = Key(Str(p["uid"]), Int(w["idmasterdetail"]));
                     orders[key] = w.ToJsonString();
-                    if (fileOrders.TryGetValue(key, out string old) && old != orders[key]) Overrides.Remove(key);
+                    if (kept.FileOrders.TryGetValue(key, out string old) && old != orders[key]) Overrides.Remove(key);
                 }
             }
-            fileOrders = orders;
+            kept.FileOrders = orders;
             Console.WriteLine("data file read: " + DataPath);
         }
 

@@ -33,17 +33,25 @@ namespace Program.Tests.Droid
         /// <summary>What the server stand-in printed on its console so far (it prints there what the real server e-mails).</summary>
         public static string ServerConsole => string.Join("\n", console);
 
-        /// <summary>Starts a server stand-in on a free port, on the data file <paramref name="data"/> (default: its own), and returns its address.</summary>
-        public static string StartServer(string data = null)
+        static readonly ConcurrentDictionary<string, Process> servers = new ConcurrentDictionary<string, Process>();
+
+        /// <summary>Starts a server stand-in on <paramref name="port"/> (default: a free one), on the data file <paramref name="data"/>
+        /// (default: its own) and the state file <paramref name="state"/> (default: a new one), and returns its address.</summary>
+        public static string StartServer(string data = null, string state = null, int port = 0)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            if (port == 0)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            }
             var start = new ProcessStartInfo("dotnet", "\"" + Program("Server") + "\"") { RedirectStandardOutput = true, RedirectStandardError = true, WorkingDirectory = root };
             start.Environment["SERVER_PORT"] = port.ToString();
+            start.Environment["SERVER_STATE"] = state ?? Path.Combine(NewStorage(), "serverstate.json");
             if (data != null) start.Environment["SERVER_DATA"] = data;
             var process = Process.Start(start);
+            servers["http://127.0.0.1:" + port] = process;
             process.OutputDataReceived += (s, e) => { if (e.Data != null) console.Enqueue(e.Data); };
             process.ErrorDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
@@ -55,6 +63,14 @@ namespace Program.Tests.Droid
                 catch (SocketException) { Thread.Sleep(100); }
             }
             throw new TimeoutException("the server stand-in did not start");
+        }
+
+        /// <summary>Stops the server stand-in at <paramref name="url"/>; its state file stays.</summary>
+        public static void StopServer(string url)
+        {
+            servers.TryRemove(url, out Process process);
+            process.Kill(true);
+            process.WaitForExit();
         }
 
         /// <summary>A fresh storage folder: the phone as it comes out of the box.</summary>

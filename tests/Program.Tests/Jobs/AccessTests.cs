@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -30,16 +31,19 @@ namespace Program.Tests.Droid
         }
 
         [Fact]
-        public void Start_asks_permissions_and_each_later_start_checks_the_session_or_runs_on_local_data()
+        public void Start_asks_permissions_and_each_later_start_checks_the_session_kept_by_a_restarted_server_or_runs_on_local_data()
         {
-            string phone = Phone.NewStorage();
-            string first = Phone.Run(phone, Phone.Register("start@example.com"));
+            string phone = Phone.NewStorage(), state = Path.Combine(Phone.NewStorage(), "serverstate.json"), url = Phone.StartServer(state: state);
+            string first = Phone.RunOn(url, phone, Phone.Register("start@example.com") + "answer De acuerdo\nwait 3\n");
             Assert.Contains("permission prompt: android.permission.CAMERA", first);
             Assert.Contains("-- PageInitAccess", first);
-            string again = Phone.Run(phone, "");
+            Phone.StopServer(url);
+            url = Phone.StartServer(state: state, port: new Uri(url).Port);
+            string again = Phone.RunOn(url, phone, "");
             Assert.DoesNotContain("-- PageInitialSettings", again);
             Assert.DoesNotContain("-- PageInitAccess", again);
-            Assert.Contains("-- ContentPage: Citados", again);
+            Assert.Contains("[ContentPage] Citados (3)", again);
+            Phone.StopServer(url);
             string offline = Phone.Run(phone, "", ("TALSARO_SERVER_URL", "http://127.0.0.1:1/licence/"));
             Assert.Contains("-- ContentPage: Citados", offline);
         }
