@@ -377,12 +377,15 @@ public partial class Appointments : Base
 		}
 
 		/// <summary>
-		/// Stores a detail's delivery status; the row is found by the detail's own key.
+		/// Stores a detail's delivery status; the row is found by the detail's own key. Only the
+		/// stored row changes: the detail in memory keeps its own status.
 		/// </summary>
 		internal async Task<bool> updateDeliveryStatusAsync(DTOAppointmentDetail d, EDeliveryStatus status)
 		{
+			var kept = d.DeliveryStatus;
 			d.DeliveryStatus = status;
-			return await Statement.updateAsync(d, true);
+			try { return await Statement.updateAsync(d, true); }
+			finally { d.DeliveryStatus = kept; }
 		}
 
 		#region Methods used to review old appointments

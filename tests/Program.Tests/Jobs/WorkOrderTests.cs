@@ -84,6 +84,25 @@ namespace Program.Tests.Droid
         }
 
         [Fact]
+        public void A_text_a_server_error_refuses_is_sent_by_a_later_send_once_the_server_accepts_it()
+        {
+            string storage = Phone.NewStorage(), state = Path.Combine(Phone.NewStorage(), "serverstate.json"), open = "tap Calle Del Prado 5, 28014\nanswer No\nwait 1\n";
+            string url = Phone.StartServer(state: state);
+            int port = new Uri(url).Port;
+            Phone.RunOn(url, storage, Start("wo-refused@example.com"));
+            Phone.RunOn(url, storage, "wait 1\nanswer Cerrar\n" + open + "type eData Presupuesto aceptado\ntap btSendText\n", ("DEVICE_OFFLINE", "1"));
+            Phone.StopServer(url);
+            url = Phone.StartServer(port: port);
+            string refused = Phone.RunOn(url, storage, "wait 5\n");
+            Phone.StopServer(url);
+            url = Phone.StartServer(state: state, port: port);
+            string screen = Phone.RunOn(url, storage, "wait 1\nanswer Enviarlos\nwait 6\n" + open + "screen\n");
+            Phone.StopServer(url);
+            Assert.Contains("-- PageInitAccess", refused);
+            Assert.Matches("Presupuesto aceptado \\| Hoy, [0-9:]+ " + Sent, screen);
+        }
+
+        [Fact]
         public void A_forced_check_in_unlocks_the_work_and_reaches_the_provider_with_its_photo_address_and_observations()
         {
             const string email = "wo-checkin@example.com";
