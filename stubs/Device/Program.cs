@@ -23,7 +23,7 @@ namespace Handset
         static readonly object gate = new object();
         static Page lastPage;
 
-        const string Help = "commands: screen | tap NAME|TEXT | type NAME TEXT | pick NAME INDEX|TEXT | toggle NAME | toggle LIST ROW | row LIST INDEX | longpress NAME | "
+        const string Help = "commands: screen | tap NAME|TEXT|outside | type NAME TEXT | pick NAME INDEX|TEXT | toggle NAME | toggle LIST ROW | row LIST INDEX | longpress NAME | "
             + "draw NAME x,y x,y... | answer TEXT | back | wait SECONDS | notifications | sleep | resume | boot | push KEY=VALUE|KEY=\"VALUE\"... | quit";
 
         public static int Main(string[] args)
@@ -141,6 +141,7 @@ namespace Handset
                 Phone.Tap(note);
                 return;
             }
+            if (what == "outside" && Screen.Popups.LastOrDefault() is Rg.Plugins.Popup.Pages.PopupPage popup) { popup.SendBackgroundClick(); return; }
             var item = Named(what);
             if (item.Target is NavigationPage nav) { nav.PopAsync(); return; }
             if (item.Target is Page tab) { ((MultiPage<Page>)tab.Parent).CurrentPage = tab; return; }

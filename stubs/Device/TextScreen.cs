@@ -23,11 +23,11 @@ namespace Handset
 
     static class TextScreen
     {
-        /// <summary>The pages shown, from the top page through navigation, tabs and flyout (main thread).</summary>
+        /// <summary>The pages shown, from the top popup or the top page through navigation, tabs and flyout (main thread).</summary>
         static List<Page> Chain()
         {
             var chain = new List<Page>();
-            for (Page p = Screen.TopPage; p != null; p = p is FlyoutPage f ? f.Detail : (p as IPageContainer<Page>)?.CurrentPage)
+            for (Page p = Screen.Popups.LastOrDefault() ?? Screen.TopPage; p != null; p = p is FlyoutPage f ? f.Detail : (p as IPageContainer<Page>)?.CurrentPage)
                 chain.Add(p);
             return chain;
         }

@@ -104,10 +104,11 @@ namespace Xamarin.Forms.Platform.Android
         }
         protected override void OnActivityResult(int requestCode, global::Android.App.Result resultCode, Intent data) => base.OnActivityResult(requestCode, resultCode, data);
 
-        /// <summary>Back closes an open dialog, else goes to the top page; the activity finishes when no page takes it.</summary>
+        /// <summary>Back closes an open dialog, else the top popup, else goes to the top page; the activity finishes when no page takes it.</summary>
         public override void OnBackPressed()
         {
             if (Screen.Dialog is Dialog dialog) { dialog.Dismiss(); return; }
+            if (Screen.Popups.LastOrDefault() is Page popup) { Screen.HidePopup(popup); return; }
             if (Screen.TopPage?.SendBackButtonPressed() == true) return;
             base.OnBackPressed();
         }
@@ -411,6 +412,7 @@ namespace Android.Host
         static readonly object gate = new object();
         static readonly object subscriber = new object();
         static readonly List<Dialog> dialogs = new List<Dialog>();
+        static readonly List<Page> popups = new List<Page>();
         static readonly HashSet<Page> busy = new HashSet<Page>();
         static readonly ConditionalWeakTable<Page, object> realized = new ConditionalWeakTable<Page, object>();
         static List<Page> shown = new List<Page>();
@@ -424,8 +426,10 @@ namespace Android.Host
         public static IReadOnlyList<Page> ModalStack => application?.MainPage?.Navigation.ModalStack ?? new List<Page>();
         /// <summary>The top modal page, else the main page.</summary>
         public static Page TopPage => ModalStack.LastOrDefault() ?? MainPage;
-        /// <summary>The page the user sees: the top page, through navigation, tabbed and flyout pages.</summary>
-        public static Page VisiblePage => Chain().LastOrDefault();
+        /// <summary>The page the user sees: the top popup, else the top page through navigation, tabbed and flyout pages.</summary>
+        public static Page VisiblePage => Popups.LastOrDefault() ?? Chain().LastOrDefault();
+        /// <summary>Popups drawn over the pages, oldest first.</summary>
+        public static IReadOnlyList<Page> Popups { get { lock (gate) return popups.ToList(); } }
         public static bool IsBusy { get { lock (gate) return busy.Any(p => shown.Contains(p)); } }
 
         /// <summary>Open dialogs, oldest first.</summary>
@@ -471,6 +475,22 @@ namespace Android.Host
                 foreach (var p in gone) p.SendDisappearing();
             }
             Update();
+        }
+
+        /// <summary>Draws a popup over the pages (main thread): the popup appears, and the pages under it stay shown.</summary>
+        public static void ShowPopup(Page popup)
+        {
+            lock (gate) popups.Add(popup);
+            Enable(popup);
+            popup.SendAppearing();
+        }
+
+        /// <summary>Takes a popup off the screen (main thread): the popup disappears, and the pages under it do not appear again.</summary>
+        public static void HidePopup(Page popup)
+        {
+            bool shown;
+            lock (gate) shown = popups.Remove(popup);
+            if (shown) popup.SendDisappearing();
         }
 
         /// <summary>Runs the page lifecycle when navigation happened off the main thread.</summary>

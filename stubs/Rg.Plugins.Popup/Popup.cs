@@ -1,5 +1,5 @@
-// Stand-in for Rg.Plugins.Popup: popup pages shown as modal pages on the Forms navigation of the
-// application's main page.
+// Stand-in for Rg.Plugins.Popup: popup pages drawn over the current page on the phone's screen
+// (Android.Host.Screen), without navigating away from it: the page under a popup stays shown.
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -69,6 +69,7 @@ namespace Rg.Plugins.Popup.Pages
 
 namespace Rg.Plugins.Popup.Services
 {
+    using Android.Host;
     using Rg.Plugins.Popup.Contracts;
     using Rg.Plugins.Popup.Pages;
 
@@ -84,19 +85,15 @@ namespace Rg.Plugins.Popup.Services
 
         sealed class PopupNavigationImplementation : IPopupNavigation
         {
-            static INavigation Navigation => Application.Current?.MainPage?.Navigation
-                ?? throw new InvalidOperationException("There is no main page to show the popup on.");
-
             public Task PushAsync(PopupPage page, bool animate = true) =>
-                Device.InvokeOnMainThreadAsync(() => Navigation.PushModalAsync(page, animate));
+                Device.InvokeOnMainThreadAsync(() =>
+                {
+                    page.Parent = Application.Current;
+                    Screen.ShowPopup(page);
+                });
 
             public Task RemovePageAsync(PopupPage page, bool animate = true) =>
-                Device.InvokeOnMainThreadAsync(async () =>
-                {
-                    var stack = Navigation.ModalStack;
-                    if (stack.Count > 0 && stack[stack.Count - 1] == page) await Navigation.PopModalAsync(animate);
-                    else if (stack.Contains(page)) throw new InvalidOperationException("The popup is covered by another page.");
-                });
+                Device.InvokeOnMainThreadAsync(() => Screen.HidePopup(page));
         }
     }
 }

@@ -84,6 +84,18 @@ namespace Program.Tests.Droid
         }
 
         [Fact]
+        public void A_gallery_pick_of_two_photos_sends_both_with_popups_over_the_work_order_that_still_takes_a_push()
+        {
+            const string email = "wo-popups@example.com";
+            string pictures = Phone.NewStorage(), gallery = Jpeg(pictures, 1200, 900) + Path.PathSeparator + Jpeg(pictures, 800, 600);
+            string screen = Phone.Run(Phone.NewStorage(), Start(email) + "tap Calle Del Prado 5, 28014\nanswer No\nwait 1\ntap btattached\ntap btPhoto\n" +
+                "answer Seleccionar varias desde la galería\nanswer Fin\nwait 1\nscreen\nwait 8\npush type=1 id_remote=5003 uid_provider=prov-norte message=Hola\n", ("DEVICE_GALLERY", gallery));
+            Assert.Contains("[PopupAnimationPage]", screen);
+            Assert.Contains("Existe información nueva relativa a este parte", screen.Substring(screen.LastIndexOf("> push")));
+            Assert.Equal(2, Messages(email, "prov-norte", 5003).Count(m => (int)m["type"] == 2));
+        }
+
+        [Fact]
         public void A_text_a_server_error_refuses_is_sent_by_a_later_send_once_the_server_accepts_it()
         {
             string storage = Phone.NewStorage(), state = Path.Combine(Phone.NewStorage(), "serverstate.json"), open = "tap Calle Del Prado 5, 28014\nanswer No\nwait 1\n";
