@@ -1,7 +1,5 @@
 // Stand-in for Rg.Plugins.Popup: popup pages drawn over the current page on the phone's screen
 // (Android.Host.Screen), without navigating away from it: the page under a popup stays shown.
-using System;
-using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
