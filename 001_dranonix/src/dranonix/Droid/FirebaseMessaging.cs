@@ -102,7 +102,7 @@ namespace dranonix.Droid
             stackBuilder.AddNextIntent(intent);
 
             const int pendingIntentId = 0;
-            PendingIntent resultPendingIntent = stackBuilder.GetPendingIntent(pendingIntentId, (int)PendingIntentFlags.Immutable);
+            PendingIntent resultPendingIntent = stackBuilder.GetPendingIntent(pendingIntentId, (int)(PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent));
 
             var notificationBuilder = new NotificationCompat.Builder(this, "es.talsaro.pgamobile.x2.Android")
                       .SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification))
