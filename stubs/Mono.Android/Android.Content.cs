@@ -128,6 +128,14 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         public abstract void OnReceive(Context context, Intent intent);
+
+        /// <summary>The phone does not end a receiver's process, so a broadcast kept pending needs nothing more.</summary>
+        public PendingResult GoAsync() => new PendingResult();
+
+        public class PendingResult : Java.Lang.Object
+        {
+            public void Finish() { }
+        }
     }
 
     /// <summary>Reads file, FileProvider and media-store Uris of the phone's storage.</summary>

@@ -23,10 +23,11 @@ namespace dranonix.Droid
     public class InitBackgroundProcessReceiver : BroadcastReceiver
     {
 
-        // Because this is async void, OnReceive returns at the first await, and the system treats
-        // the broadcast as handled before the work ends.
+        // GoAsync keeps the broadcast pending until the work ends; Finish is called once the log
+        // is written.
         public async override void OnReceive(Context context, Intent intent)
         {
+            PendingResult pendingResult = GoAsync();
             List<string> steps = new List<string>();
             FileHelper fHelper = new FileHelper();
             String baseDataPath = fHelper.getDataStoragePath() + "/";
@@ -53,11 +54,22 @@ namespace dranonix.Droid
                 steps.Add("Schedule Send Pending Jobs");
                 ShowMessagesOnScreen(context, steps[steps.Count - 1]);
             }
+            catch (Exception ex)
+            {
+                steps.Add("Error: " + ex.Message);
+            }
             finally
             {
                 // The log is written in finally, so after a failure it lists only the steps that
                 // completed.
-                await AddMessageToLogFile(steps.ToArray());
+                try
+                {
+                    await AddMessageToLogFile(steps.ToArray());
+                }
+                catch (Exception)
+                {
+                }
+                pendingResult.Finish();
             }
 
         }
