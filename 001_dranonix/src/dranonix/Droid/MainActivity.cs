@@ -123,9 +123,9 @@ namespace dranonix.Droid
             // Ver si hay algún diálogo de petición de permisos visible
             MessagingCenter.Subscribe<DTOPermissionsParameters>(this, "promptpermissionsinprogess", (sender) =>
             {
-                // This sets the property to the inverse of the in-progress flag, so it reads true
-                // when no request is pending.
-                sender.PermissionsPromptedInProgress = !_doing_permission_request;
+                // This sets the property to the in-progress flag, so it reads true while a request
+                // is pending.
+                sender.PermissionsPromptedInProgress = _doing_permission_request;
             });
 
             MessagingCenter.Subscribe<DTOPermissionsParameters>(this, "allpermissionsgranted", (sender) =>
@@ -234,8 +234,8 @@ namespace dranonix.Droid
             {
                 if (requestCode == PickImageId)
                 {
-                    // A cancelled pick resolves both completion sources with null; whichever one
-                    // was not set up throws, and the outer catch logs it.
+                    // A cancelled pick resolves both completion sources with null; one that was
+                    // not set up or is already completed is skipped.
                     if ((resultCode == Result.Ok) && (intent != null))
                     {
                        if(isOnePhoto)
@@ -314,8 +314,8 @@ namespace dranonix.Droid
                     }
                     else
                     {
-                        PickImageTaskCompletionSource.SetResult(null);
-                        PickListImageTaskCompletionSource.SetResult(null);
+                        PickImageTaskCompletionSource?.TrySetResult(null);
+                        PickListImageTaskCompletionSource?.TrySetResult(null);
                     }
                 }
             }
@@ -333,9 +333,8 @@ namespace dranonix.Droid
 
                 string path = new es.talsaro.pgamobile.v2.Droid.dependency.FileHelper().getDataStoragePath() + "/tmp/gallerytmp" + id + ".jpg";
 
-                // OpenOrCreate does not truncate, so a shorter image copied over an older, longer
-                // temp file leaves old bytes at the end.
-                using (var writeStream = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate))
+                // Create truncates any older temp file with the same name before copying.
+                using (var writeStream = new System.IO.FileStream(path, System.IO.FileMode.Create))
                 {
                     /* Using 1k buffer size; change as required */
                     var buffer = new byte[1024];
@@ -476,7 +475,7 @@ namespace dranonix.Droid
             {
                 StartService(sendlocationserviceintent);
                 // The service is both started and bound; the connection object is replaced on
-                // every resume and never unbound here.
+                // every resume and unbound in OnPause.
                 BindService(sendlocationserviceintent, SendLocationServiceConnection, Bind.AutoCreate);
             }
             catch
@@ -492,6 +491,17 @@ namespace dranonix.Droid
         protected override void OnPause()
         {
             base.OnPause();
+            if (SendLocationServiceConnection != null)
+            {
+                try
+                {
+                    UnbindService(SendLocationServiceConnection);
+                }
+                catch
+                {
+                }
+                SendLocationServiceConnection = null;
+            }
         }
 
         protected override void OnStop()
