@@ -62,7 +62,7 @@ namespace dranonix.Droid
              new NotificationCompat.Builder(this, "es.talsaro.pgamobile.x2.Android.Status")
                 .SetContentTitle("Estado")
                 .SetContentText("")
-                .SetSmallIcon(2131165493)
+                .SetSmallIcon(Resource.Drawable.icon)
                 .SetPriority(NotificationCompat.PriorityLow)
                 .SetContentIntent(pendingIntentForBackgroundServiceTask)
                 .SetOngoing(true);
