@@ -52,7 +52,7 @@ namespace dranonix.Droid
                 catch (System.Net.WebException)
                 {
                 }
-            }).Wait();
+            });
 
 
 
