@@ -79,7 +79,7 @@ namespace dranonix.Droid
             StartForeground(SYNC_FOREGROUND_NOTIFICATION_ID, notification_builder.Build());
 
 
-            // Wait blocks until the sync ends, so StopForeground runs only afterwards.
+            // The continuation runs StopForeground only after the sync ends.
             Task.Run(async () =>
             {
                 CancelToken.Renew();
@@ -113,9 +113,7 @@ namespace dranonix.Droid
                     StatusNotificationManager.Notify(SYNC_FOREGROUND_NOTIFICATION_ID, notification_builder.Build());
                 }
 
-            }).Wait();
-
-            StopForeground(true);
+            }).ContinueWith(t => StopForeground(true));
 
             // Sticky lets the system restart the service with a null intent, and the intent is
             // never read.
