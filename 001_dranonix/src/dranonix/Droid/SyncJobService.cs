@@ -49,51 +49,64 @@ namespace dranonix.Droid
              new NotificationCompat.Builder(this, "es.talsaro.pgamobile.x2.Android.Status")
                 .SetContentTitle("Estado")
                 .SetContentText("")
-                .SetSmallIcon(2131165493)
+                .SetSmallIcon(Resource.Drawable.icon)
                 .SetPriority(NotificationCompat.PriorityLow)
                 .SetContentIntent(pendingIntentForBackgroundServiceTask)
                 .SetOngoing(true);
 
             Task.Run(async () =>
             {
-                // Renew comes before TakeControl so a token left over from a finished run can be
-                // claimed again.
-                cancelToken.Renew();
-                // If another run holds control, this run skips the sync and goes straight to
-                // JobFinished.
-                if (await cancelToken.TakeControl())
+                try
                 {
-                    FetchAndFill helper = new FetchAndFill();
-                    DTOFetchAndFillStats stats = new DTOFetchAndFillStats();
-
-                    // Pending messages are left out because SendPendingMessagesService sends them
-                    // under its own token.
-                    await helper.SynchronizeAsync(new DTOFetchAndFillOptions { Cancellation = cancelToken, NotFetchCompleteSync = true, SendPendingMessages = false }, stats);
-                    if (stats.NewAppointments > 0)
+                    // Renew comes before TakeControl so a token left over from a finished run can be
+                    // claimed again.
+                    cancelToken.Renew();
+                    // If another run holds control, this run skips the sync and goes straight to
+                    // JobFinished.
+                    if (await cancelToken.TakeControl())
                     {
-                        StatusNotificationBuilder = new NotificationCompat.Builder(this, "es.talsaro.pgamobile.x2.Android")
-                            .SetContentTitle("Notificación de PGAMobile")
-                            .SetContentText("Revise PGAMobile, sus citas han cambiado")
-                            .SetAutoCancel(true)
-                            .SetSmallIcon(2131165493);
+                        try
+                        {
+                            FetchAndFill helper = new FetchAndFill();
+                            DTOFetchAndFillStats stats = new DTOFetchAndFillStats();
 
-                        Notification notification = StatusNotificationBuilder.Build();
-                        StatusNotificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
-                        // Uses the same id as FirebaseMessaging, so this replaces its notification
-                        // rather than adding a second one.
-                        StatusNotificationManager.Notify(FirebaseMessaging.NOTIFICATION_ID, notification);
+                            // Pending messages are left out because SendPendingMessagesService sends them
+                            // under its own token.
+                            await helper.SynchronizeAsync(new DTOFetchAndFillOptions { Cancellation = cancelToken, NotFetchCompleteSync = true, SendPendingMessages = false }, stats);
+                            if (stats.NewAppointments > 0)
+                            {
+                                StatusNotificationBuilder = new NotificationCompat.Builder(this, "es.talsaro.pgamobile.x2.Android")
+                                    .SetContentTitle("Notificación de PGAMobile")
+                                    .SetContentText("Revise PGAMobile, sus citas han cambiado")
+                                    .SetAutoCancel(true)
+                                    .SetSmallIcon(Resource.Drawable.icon);
+
+                                Notification notification = StatusNotificationBuilder.Build();
+                                StatusNotificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
+                                // Uses the same id as FirebaseMessaging, so this replaces its notification
+                                // rather than adding a second one.
+                                StatusNotificationManager.Notify(FirebaseMessaging.NOTIFICATION_ID, notification);
+                            }
+
+                            // Refreshes the task log shown in the ongoing status notification with id
+                            // 10001, the same id SendPendingMessagesService updates.
+                            TasksLauncher.UpdateListTask(99_999_997);
+                            NotificationManager mNotificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
+                            notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
+                            mNotificationManager.Notify(10001, notification_builder.Build());
+                        }
+                        catch (Exception)
+                        {
+                            await cancelToken.RemoveControl();
+                        }
                     }
-
-                    // Refreshes the task log shown in the ongoing status notification with id
-                    // 10001, the same id SendPendingMessagesService updates.
-                    TasksLauncher.UpdateListTask(99_999_997);
-                    NotificationManager mNotificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
-                    notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
-                    mNotificationManager.Notify(10001, notification_builder.Build());
                 }
-                // Called with false, so no reschedule is asked for. An exception thrown above
-                // would skip this call.
-                JobFinished(@params, false);
+                finally
+                {
+                    // Called with false, so no reschedule is asked for. This runs even when the
+                    // sync throws.
+                    JobFinished(@params, false);
+                }
             });
             return true;
         }
