@@ -41,8 +41,7 @@ namespace dranonix.Droid
             CreateNotificationStatusChannel();
         }
         /// <summary>
-        /// Wait blocks the main thread until the whole sync is done, which risks an ANR on a long
-        /// sync.
+        /// The sync runs on a background task so the main thread is not blocked while it runs.
         /// </summary>
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
@@ -64,7 +63,7 @@ namespace dranonix.Droid
                             .SetContentTitle("Revise el estado de PGA Mobile")
                             .SetContentText("Tiene nuevas citas")
                             .SetAutoCancel(true)
-                            .SetSmallIcon(2131165493);
+                            .SetSmallIcon(Resource.Drawable.icon);
 
                         Notification notification = StatusNotificationBuilder.Build();
                         StatusNotificationManager = GetSystemService(NotificationService) as NotificationManager;
@@ -73,7 +72,7 @@ namespace dranonix.Droid
                         StatusNotificationManager.Notify(1, notification);
                     }
                 }
-            }).Wait();
+            });
 
             return StartCommandResult.NotSticky;
         }
