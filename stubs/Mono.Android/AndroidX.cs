@@ -163,6 +163,8 @@ namespace AndroidX.Work
         }
     }
 
+    public enum ExistingPeriodicWorkPolicy { Keep }
+
     /// <summary>
     /// Keeps the enqueued requests. Once Start() is called (the phone's scheduler), each request runs on a
     /// background thread: one-time at once, periodic at once and then every interval; cancelling stops it.
@@ -175,6 +177,7 @@ namespace AndroidX.Work
         readonly object gate = new object();
         readonly List<WorkRequest> requests = new List<WorkRequest>();
         readonly Dictionary<WorkRequest, Timer> timers = new Dictionary<WorkRequest, Timer>();
+        readonly Dictionary<string, WorkRequest> unique = new Dictionary<string, WorkRequest>();
         bool started;
 
         public event EventHandler<WorkRequest> Enqueued;
@@ -188,6 +191,17 @@ namespace AndroidX.Work
         {
             lock (gate) { requests.Add(request); if (started) Schedule(request, TimeSpan.Zero); }
             Enqueued?.Invoke(this, request);
+        }
+
+        /// <summary>Keep: while a request enqueued under the name is still enqueued or running, the new one is not added.</summary>
+        public void EnqueueUniquePeriodicWork(string uniqueWorkName, ExistingPeriodicWorkPolicy existingPeriodicWorkPolicy, PeriodicWorkRequest request)
+        {
+            lock (gate)
+            {
+                if (unique.TryGetValue(uniqueWorkName, out var existing) && (existing.State == WorkState.Enqueued || existing.State == WorkState.Running)) return;
+                unique[uniqueWorkName] = request;
+            }
+            Enqueue(request);
         }
 
         public void CancelAllWorkByTag(string tag) => Cancel(r => r.Tags.Contains(tag));

@@ -110,13 +110,13 @@ namespace dranonix.Droid
 
         public void ScheduleSync()
         {
-            // Enqueue is not unique work, so each call adds another 30-minute periodic request.
+            // Enqueued as unique work, so repeated calls keep the one existing 30-minute periodic request.
             // OnStop calls this every time the app goes to the background.
             var myWorkRequest = PeriodicWorkRequest.Builder.From<SyncWorker>(TimeSpan.FromMinutes(30))
                 .AddTag("SYNC_WORK")
                 .Build();
 
-            WorkManager.Instance.Enqueue(myWorkRequest);
+            WorkManager.Instance.EnqueueUniquePeriodicWork("SYNC_WORK", ExistingPeriodicWorkPolicy.Keep, (PeriodicWorkRequest)myWorkRequest);
         }
 
         public void ScheduleSendPending()
@@ -125,8 +125,8 @@ namespace dranonix.Droid
                 .AddTag("SEND_PENDING_WORK")
                 .Build();
 
-            // Each call adds one more periodic request, one per MainActivity.OnCreate.
-            WorkManager.Instance.Enqueue(myWorkRequest);
+            // Unique work: repeated calls, one per MainActivity.OnCreate, keep a single periodic request.
+            WorkManager.Instance.EnqueueUniquePeriodicWork("SEND_PENDING_WORK", ExistingPeriodicWorkPolicy.Keep, (PeriodicWorkRequest)myWorkRequest);
         }
 
         public void LaunchSendPending()
