@@ -52,7 +52,7 @@ namespace dranonix.Droid.dependency
             Network network = cm.ActiveNetwork;
             NetworkInfo networkInfo = cm.GetNetworkInfo(network);
 
-            if (networkInfo.Type == ConnectivityType.Mobile) // Mobile data connection
+            if (networkInfo != null && networkInfo.Type == ConnectivityType.Mobile) // Mobile data connection
             {
                 return networkInfo.IsConnected; // Connected to mobile data
             }
@@ -113,10 +113,10 @@ namespace dranonix.Droid.dependency
                     sum += cellInfo.CellSignalStrength.Level;
                 }
             }
-            // Divides by the count of registered cells, so with none registered this throws
-            // DivideByZeroException before the switch is reached.
-            int average = sum / len;
-            int dBmsignalStrength = tel.AllCellInfo[0].CellSignalStrength.Dbm;
+            // Divides by the count of registered cells; with none registered the average
+            // stays 0 and the switch is still reached.
+            int average = len > 0 ? sum / len : 0;
+            int dBmsignalStrength = tel.AllCellInfo.Count > 0 ? tel.AllCellInfo[0].CellSignalStrength.Dbm : 0;
 
             // 2G families map to GPRS, 3G families to TGPRS, and NR to NrNsa whatever the
             // deployment mode.
