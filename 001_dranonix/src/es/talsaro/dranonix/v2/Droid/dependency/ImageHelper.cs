@@ -130,10 +130,9 @@ namespace es.talsaro.dranonix.v2.Droid.dependency
 
                 DateTime now = DateTime.Now;
 
-                // The parts are not zero-padded: hour 9 and minute 7 give "_97". Names have only
-                // minute resolution.
-                string filename = now.Year.ToString() + now.Month.ToString() + now.Day.ToString()
-                + "_" + now.Hour.ToString() + now.Minute.ToString() + ".png";
+                // The parts are zero-padded, and names have millisecond resolution.
+                string filename = now.ToString("yyyyMMdd_HHmmssfff", System.Globalization.CultureInfo.InvariantCulture)
+                + ".png";
 
 
                 Java.IO.File file = null;
@@ -159,7 +158,7 @@ namespace es.talsaro.dranonix.v2.Droid.dependency
                 }
 
                 // CreateNew throws if the file exists, so a second copy in the same folder within
-                // the same minute fails silently.
+                // the same millisecond fails silently.
                 using (var os = new FileStream(file.AbsolutePath, FileMode.CreateNew))
                 {
                     bitmap.Compress(Bitmap.CompressFormat.Png, 100, os);
