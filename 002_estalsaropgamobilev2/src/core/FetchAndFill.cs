@@ -526,6 +526,8 @@ namespace es.talsaro.pgamobile.v2.core
                                         UpdateLabels(xaml_labels, "Actualizando información del parte " + to_update_item.Address);
 
                                         DTOAppointment updated_appointment = await ffhelper.GetAppointmentFromAPIAsync(to_update_item.IDRemote, to_update_item.UIDProvider, false);
+                                        if (updated_appointment == null)
+                                            continue;
                                         updated_appointment.ID = to_update_item.ID;
                                         updated_appointment.RequireUpdate = false;
                                         await ahelper.modifyLocalAsync(updated_appointment);                                        
@@ -885,6 +887,9 @@ namespace es.talsaro.pgamobile.v2.core
                 }
                 catch { return null; };
             }
+
+            if (new_version_appointment == null)
+                return null;
 
             //If CANCEL
             if (!await cancel.HaveControl())
