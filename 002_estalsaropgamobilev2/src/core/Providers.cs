@@ -77,7 +77,7 @@ namespace es.talsaro.pgamobile.v2.core
                                     WebServiceWebAPI ws = await WebServiceWebAPI.create(provider.Endpoint, provider.IdProvider, true);
                                     // Lets the client renew its token through the shared lock if
                                     // the provider rejects the current one during the status call.
-                                    ws.CreateNewTokenEvent = async delegate { return await forceUpdateTokenFromProvider(item, item.Uid, user.User, user.Password); };
+                                    ws.CreateNewTokenEvent = async delegate { return await forceUpdateTokenFromProvider(item, user.Identifier, user.User, user.Password); };
                                     provider.APIVersion = (await ws.getAPIStatus()).response.Status.Version;
                                 }
                                 catch
@@ -100,7 +100,7 @@ namespace es.talsaro.pgamobile.v2.core
                                 try
                                 {
                                     WebServiceWebAPI ws = await WebServiceWebAPI.create(item.Endpoint, item.IdProvider,true);
-                                    ws.CreateNewTokenEvent = async delegate { return await forceUpdateTokenFromProvider(item, item.Uid, user.User, user.Password); };
+                                    ws.CreateNewTokenEvent = async delegate { return await forceUpdateTokenFromProvider(item, user.Identifier, user.User, user.Password); };
 
                                     item.APIVersion = (await ws.getAPIStatus()).response.Status.Version;
                                 }
