@@ -52,7 +52,7 @@ namespace es.talsaro.pgamobile.v2.core
 
             var info = await ws.modifyUser(userold.User, userold.Password, u);
 
-            result = true;
+            result = info != null && info.response != null;
 
             if (result)
             {
@@ -246,7 +246,7 @@ namespace es.talsaro.pgamobile.v2.core
             
             DTOResponse<DTOUserRegistration> dtour = await ws.getUser(user, password);
 
-            bool resultado = true;
+            bool resultado = dtour != null && dtour.response != null;
 
             if (resultado)
             {
