@@ -33,9 +33,9 @@ namespace es.talsaro.pgamobile.v2.core
                     {
                         DTOGoogleGeoCode info = new DTOGoogleGeoCode();
                         WebServiceGoogle helper_google = new WebServiceGoogle();
-                        // The coordinates are turned into text with ToString under the current
+                        // The coordinates are turned into text with ToString under the invariant
                         // culture.
-                        info = await helper_google.MapURL(position.Latitude.ToString(), position.Longitude.ToString());
+                        info = await helper_google.MapURL(position.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture), position.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture));
                         // Reads results[1], so a response with fewer than two results throws. The
                         // general catch then logs it and returns null.
                         adress_string = info.results[1].formatted_address;
