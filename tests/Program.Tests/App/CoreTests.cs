@@ -176,6 +176,15 @@ namespace Program.Tests.App
         }
 
         [Fact]
+        public void Appointment_dates_read_with_the_date_before_the_hour()
+        {
+            var date = es.talsaro.utils.serialize.JSon.deserializeJSON<DTOAppointmentDate>("{\"idclaim\":1,\"idmasterdetail\":1,\"appointmentdate\":\"05/03/2024\",\"hour\":\"09:30\"}");
+            Assert.Equal(new DateTime(2024, 3, 5, 9, 30, 0), date.FromDateTime);
+            var appointment = new DTOAppointment { FromDateAppointment = "05/03/2024", FromHourAppointment = "09:30" };
+            Assert.Equal((new DateTime(2024, 3, 5, 9, 30, 0), new DateTime(2024, 3, 5, 10, 30, 0)), (appointment.FromDateTime, appointment.ToDateTime));
+        }
+
+        [Fact]
         public async Task Scales_FilteredByTypeCompanyGuildAndInternalScale()
         {
             var a = new DTOAppointment { UIDProvider = "SCP", IDRemoteGuild = 3 };

@@ -219,8 +219,26 @@ namespace es.talsaro.pgamobile.v2.core.dto
         }
         #endregion
 
+        private string fromHourAppointment;
+        private string fromDateAppointment;
+
         [DataMember(Name = "hour", IsRequired = true)]
-        public string FromHourAppointment { get; set; }
+        public string FromHourAppointment
+        {
+            get
+            {
+                return fromHourAppointment;
+            }
+            set
+            {
+                fromHourAppointment = value;
+                // A date deserialized before the hour is combined with it now.
+                if (fromDateAppointment != null)
+                {
+                    FromDateAppointment = fromDateAppointment;
+                }
+            }
+        }
 
         [DataMember(Name = "appointmentdate", IsRequired = true)]
 
@@ -235,11 +253,15 @@ namespace es.talsaro.pgamobile.v2.core.dto
             set
             {
                 // Parses the "appointmentdate" text in the fixed "dd/MM/yyyy HH:mm" format
-                // combined with FromHourAppointment, so the hour must be set before the date;
-                // otherwise the hour part is null or stale and ParseExact throws or uses the wrong
-                // time. Example: "05/03/2024" with "09:30" gives 09:30, and ToDateTime becomes
-                // 10:30.
-                FromDateTime = DateTime.ParseExact(value + " " + FromHourAppointment, "dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+                // combined with FromHourAppointment; before the hour is set, the date is kept and
+                // parsed when the hour arrives. Example: "05/03/2024" with "09:30" gives 09:30,
+                // and ToDateTime becomes 10:30.
+                fromDateAppointment = value;
+                if (fromHourAppointment == null)
+                {
+                    return;
+                }
+                FromDateTime = DateTime.ParseExact(value + " " + fromHourAppointment, "dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
                 // The end time is always derived as one hour after the start whenever the date is
                 // set from the server; a separately stored ToDateTime is overwritten.
                 ToDateTime = FromDateTime.AddHours(1);

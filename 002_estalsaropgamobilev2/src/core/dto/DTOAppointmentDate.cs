@@ -16,8 +16,25 @@ namespace es.talsaro.pgamobile.v2.core.dto
 
         public DateTime FromDateTime { set; get; }
 
+        private String fromHourAppointment;
+        private String fromDateAppointment;
+
         [DataMember(Name = "hour", IsRequired = true)]
-        public String FromHourAppointment { set; get; }
+        public String FromHourAppointment
+        {
+            set
+            {
+                fromHourAppointment = value;
+                if (fromDateAppointment != null)
+                {
+                    FromDateTime = DateTime.ParseExact(fromDateAppointment + " " + value, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
+                }
+            }
+            get
+            {
+                return fromHourAppointment;
+            }
+        }
 
 
         [DataMember(Name = "appointmentdate", IsRequired = true)]
@@ -25,17 +42,20 @@ namespace es.talsaro.pgamobile.v2.core.dto
         {
             set
             {
-                // Relies on FromHourAppointment being set first. If the date member is
-                // deserialized before the hour, the text ends in a space and ParseExact throws.
+                // If the date member is deserialized before the hour, the date is kept and
+                // FromDateTime is combined when the hour arrives.
                 // Example: "05/03/2024" and "09:30" become 5 March 2024 09:30.
-                FromDateTime = DateTime.ParseExact(value + " " + FromHourAppointment, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
+                fromDateAppointment = value;
+                if (fromHourAppointment != null)
+                {
+                    FromDateTime = DateTime.ParseExact(value + " " + fromHourAppointment, "dd/MM/yyyy HH:mm", CultureInfo.InvariantCulture);
+                }
             }
             get
             {
 
-                // Returns the date in the current culture's short format, not the dd/MM/yyyy form
-                // that was parsed, and it drops the hour.
-                return FromDateTime.ToShortDateString();
+                // Returns the date in the same dd/MM/yyyy form that is parsed, and it drops the hour.
+                return FromDateTime.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
             }
         }
     }
