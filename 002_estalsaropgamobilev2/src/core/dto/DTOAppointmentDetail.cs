@@ -153,9 +153,14 @@ namespace es.talsaro.pgamobile.v2.core.dto
                 {
                     Valor = JSon.serializeJSON<DTOAppointmentDetailEvralioMilestone>((DTOAppointmentDetailEvralioMilestone)ObjectValue);
                 }
+                else if (Type == EAppointmentDetailType.Header)
+                {
+                    // Header keeps the raw input exactly as the setter stored it.
+                    return (String)ObjectValue;
+                }
                 else
                 {
-                    // Types with no serializer here, such as Header and Observations, give null
+                    // Types with no serializer here, such as Observations, give null
                     // even when ObjectValue is set.
                     return null;
                 }
