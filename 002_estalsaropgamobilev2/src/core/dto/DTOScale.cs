@@ -176,10 +176,10 @@ namespace es.talsaro.pgamobile.v2.core.dto
             DTOScale localObject = obj as DTOScale;
             if (localObject == null) return false;
 
-            // Code, Description and UIDProvider are dereferenced without a null check, so a null
-            // in any of them on this object throws.
-            return ((Code.Equals(localObject.Code)) && (Description.Equals(localObject.Description))
-                    && (UIDProvider.Equals(localObject.UIDProvider)) && (IDRemote.Equals(localObject.IDRemote)));
+            // Code, Description and UIDProvider are compared with string.Equals, so two nulls are
+            // equal and a null against a value is not.
+            return ((string.Equals(Code, localObject.Code)) && (string.Equals(Description, localObject.Description))
+                    && (string.Equals(UIDProvider, localObject.UIDProvider)) && (IDRemote.Equals(localObject.IDRemote)));
         }
 
         /// <summary>
