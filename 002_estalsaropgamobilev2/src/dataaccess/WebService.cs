@@ -182,6 +182,12 @@ namespace es.talsaro.pgamobile.v2.dataaccess
             this.TimeOut = seconds;
         }
 
+        private static bool isHostNotFound(Exception ex)
+        {
+            SocketException se = ex as SocketException ?? ex.InnerException as SocketException;
+            return se != null && se.SocketErrorCode == SocketError.HostNotFound;
+        }
+
         /// <summary>
         /// Wait to next connection
         /// </summary>
@@ -252,9 +258,12 @@ namespace es.talsaro.pgamobile.v2.dataaccess
                     {
                         foreach (KeyValuePair<string, string> header in p.Headers)
                         {
-                            // Custom headers are added to the content headers. A name that is not
-                            // a content header, such as Accept, makes Add throw.
-                            content.Headers.Add(header.Key, header.Value);
+                            // Request headers go on the client, so every method sends them. Names
+                            // the client refuses, such as content headers, go on the content.
+                            if (!_connection.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value))
+                            {
+                                content.Headers.Add(header.Key, header.Value);
+                            }
                         }
                     }
 
@@ -335,11 +344,11 @@ namespace es.talsaro.pgamobile.v2.dataaccess
                             exit = true;
                         }
 
-                        catch (SocketException ex)
+                        catch (Exception ex) when (ex is SocketException || isHostNotFound(ex))
                         {
-                            // DNS failure is recognised by its message text, so the test depends
-                            // on the runtime's wording and language.
-                            if (ex.Message == "No such host is known")
+                            // DNS failure is recognised by the socket error code, also when it is
+                            // wrapped in another exception.
+                            if (isHostNotFound(ex))
                             {
                                 if (taskpackage.Count >= taskpackage.Parameters.NumberOfAttemptsDNSError) //Last time
                                 {
@@ -515,16 +524,21 @@ namespace es.talsaro.pgamobile.v2.dataaccess
                                     LastIsOnLineCheck[i] = DateTime.Now;
                                 }
                             }
-                            // The result is set on the first attempt, so a later loop pass would
-                            // call SetResult again and throw.
-                            tcs.SetResult(result);
+                            // The result is set once, on success or on the last attempt.
+                            if (result || attempts + 1 >= NumberOfAttemptsToCheckOnLine)
+                            {
+                                tcs.SetResult(result);
+                            }
 
                         }
                         catch (Exception ex)
                         {
                             await Log.WriteAsync(ETypeLog.ERROR, TAG, "Ha ocurrido en error en WebService: " + ex.Message, true);
                             result = false;
-                            tcs.SetResult(false);
+                            if (attempts + 1 >= NumberOfAttemptsToCheckOnLine)
+                            {
+                                tcs.SetResult(false);
+                            }
                         }
 
                         //Aumentamos la cantidad de intentos
