@@ -408,10 +408,16 @@ namespace es.talsaro.pgamobile.v2.ui
 							// against the stale session; UnlockItems runs before PopAsync so the
 							// page is not left disabled.
 							LockItems();
-							Providers providers = new Providers();
-							await providers.downloadUpdateEndpoints(new DTOProvidersOptions() { RemoveTokens = true });
-							await DisplayAlert("Mensaje de ayuda", "Su sesión actual ya no esta vinculada con su proveedor: " + dtoprovider.Name + ", se vuelve al listado de partes en curso.", "Cerrar");
-							UnlockItems();
+							try
+							{
+								Providers providers = new Providers();
+								await providers.downloadUpdateEndpoints(new DTOProvidersOptions() { RemoveTokens = true });
+								await DisplayAlert("Mensaje de ayuda", "Su sesión actual ya no esta vinculada con su proveedor: " + dtoprovider.Name + ", se vuelve al listado de partes en curso.", "Cerrar");
+							}
+							finally
+							{
+								UnlockItems();
+							}
 							await Navigation.PopAsync();
 
 						}
