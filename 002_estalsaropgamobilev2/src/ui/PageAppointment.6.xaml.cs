@@ -62,6 +62,7 @@ namespace es.talsaro.pgamobile.v2.ui
             // Only the date part of time is ever compared, so the 06:00 offset does not move a
             // visit to another day. A first visit on 3 March at 09:15 gives time = 3 March 06:00.
             time = timestart.Date.AddHours(6);
+            InterventionDao previous = null;
             // The list must be in ascending date order. The cursor time only moves forward, so
             // each visit has to fall on or after the current day.
             foreach (var l in listInterventions)
@@ -77,7 +78,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     {
                         firsttime = l.InterventionDate.Value.ToShortTimeString();
                     }
-                    else if (l.InterventionDate.Value.ToShortTimeString().CompareTo(firsttime) < 0)
+                    else if (l.InterventionDate.Value.TimeOfDay < DateTime.Parse(firsttime).TimeOfDay)
                     {
                         firsttime = l.InterventionDate.Value.ToShortTimeString();
                     }
@@ -86,7 +87,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     {
                         lasttime = l.InterventionDate.Value.ToShortTimeString();
                     }
-                    else if (l.InterventionDate.Value.ToShortTimeString().CompareTo(lasttime) > 0)
+                    else if (l.InterventionDate.Value.TimeOfDay > DateTime.Parse(lasttime).TimeOfDay)
                     {
                         lasttime = l.InterventionDate.Value.ToShortTimeString();
                     }
@@ -102,11 +103,13 @@ namespace es.talsaro.pgamobile.v2.ui
                         {
                             Color = Color.SlateGray,
                             BorderColor = Color.LightGray,
-                            MessageString = l.ClientCodeNavigation.ClientName,
+                            MessageString = previous.ClientCodeNavigation.ClientName,
                             IconType = "FontAwesome.fa-cog",
                             LabelVisible = time.Date.ToLongDateString() + "\n" + firsttime +"-"+ lasttime,
-                            ImageVisible = l.ImageUri
+                            ImageVisible = previous.ImageUri
                         });
+                        time = time.Date.AddDays(1);
+                        time = time.AddHours(6);
                     }
 
                     // This moves the cursor one day at a time until it reaches this visit's day,
@@ -136,6 +139,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     lasttime = l.InterventionDate.Value.ToShortTimeString();
 
                 }
+                previous = l;
             }
 
             // The loop adds a day's card only when the day changes, so the last day is never
