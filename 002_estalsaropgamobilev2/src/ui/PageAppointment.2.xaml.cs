@@ -345,7 +345,7 @@ namespace es.talsaro.pgamobile.v2.ui
 						deleteAppointment = true;
 					}
 				}
-				else if (Appointment.Detail.Count > 0)
+				else if (Appointment.Detail?.Count > 0)
                 {
 					await DisplayAlert("Mensaje de ayuda", "No se puede eliminar este parte, ya que, tiene mensajes asociados.", "Aceptar");
 				}

@@ -452,7 +452,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     ocListDTOAppointmentDetail.Add(d);
                 }
             }
-            foreach (DTOAppointmentDetail dtoad in Appointment.Detail)
+            foreach (DTOAppointmentDetail dtoad in Appointment.Detail ?? Enumerable.Empty<DTOAppointmentDetail>())
             {
                 // When group appointments are active, only Budget details are shown; every other
                 // detail type is hidden.
