@@ -421,7 +421,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     {
                         // A lone dot is turned into the decimal comma. Example: "2.5" becomes
                         // "2,5".
-                        eUnity.Text = e.NewTextValue.Replace(".", ","); //change .(punto) for ,(coma)
+                        eUnity.Text = ValidateDecimal(e.NewTextValue.Replace(".", ",")) ? e.NewTextValue.Replace(".", ",") : e.OldTextValue; //change .(punto) for ,(coma)
                     }
                     else if (ValidateDecimal(e.NewTextValue))
                     {
@@ -457,7 +457,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
                     else if (!eAmount.Text.Contains(",") && eAmount.Text.Contains("."))
                     {
-                        eAmount.Text = e.NewTextValue.Replace(".", ","); //change .(punto) for ,(coma)
+                        eAmount.Text = ValidateDecimal(e.NewTextValue.Replace(".", ",")) ? e.NewTextValue.Replace(".", ",") : e.OldTextValue; //change .(punto) for ,(coma)
                     }
                     else if (ValidateDecimal(e.NewTextValue))
                     {
