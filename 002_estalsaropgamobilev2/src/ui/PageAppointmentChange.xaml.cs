@@ -66,8 +66,9 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {
-                await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error,
-                    "Ha ocurrido un problema durante la carga de la ventana de cambio de cita: " + ex.Message);
+                if (this.dtou != null)
+                    await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error,
+                        "Ha ocurrido un problema durante la carga de la ventana de cambio de cita: " + ex.Message);
                 await DisplayAlert("Mensaje de error", "Ha ocurrido un problema durante la carga de la ventana de cambio de cita: " + ex.Message + ". Inténtelo de nuevo", "Cerrar");
             }
         }
@@ -91,7 +92,7 @@ namespace es.talsaro.pgamobile.v2.ui
             // chose by hand.
             if (e.PropertyName.Equals(TimePicker.TimeProperty.PropertyName))
             {
-                this.dtUtc = new DateTime();
+                this.dtUtc = new DateTime(0, DateTimeKind.Local);
                 this.timeNowFinish = this.dtUtc.AddHours(this.tpTime.Time.Hours + 1).AddMinutes(this.tpTime.Time.Minutes).ToLocalTime().TimeOfDay;
                 this.tpTimeFinish.Time = this.timeNowFinish;
             }
@@ -113,7 +114,8 @@ namespace es.talsaro.pgamobile.v2.ui
                 if (this.tpTimeFinish.Time <= this.tpTime.Time)
                 {
                     await DisplayAlert("Mensaje de ayuda", "No es posible poner en hora fin un valor menor o igual a la hora de inicio. Se cambiará la hora fin de manera automática", "Aceptar");
-                    this.dtUtc = new DateTime();
+                    allowsAppointmentChange = false;
+                    this.dtUtc = new DateTime(0, DateTimeKind.Local);
                     this.timeNowFinish = this.dtUtc.AddHours(this.tpTime.Time.Hours + 1).AddMinutes(this.tpTime.Time.Minutes).ToLocalTime().TimeOfDay;
                     this.tpTimeFinish.Time = this.timeNowFinish;
                 }
@@ -147,8 +149,9 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
                     else
                     {
-                        await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error, 
-                            "No ha sido posible cambiar la fecha de la cita, ya que, actualmente tiene otra cita con esa fecha y hora.");
+                        if (this.dtou != null)
+                            await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error, 
+                                "No ha sido posible cambiar la fecha de la cita, ya que, actualmente tiene otra cita con esa fecha y hora.");
                         await DisplayAlert("Mensaje de ayuda", 
                             "No ha sido posible cambiar la fecha de la cita, ya que, actualmente tiene otra cita con esa fecha y hora.", "Cerrar");
                     }
@@ -156,8 +159,10 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {
-                await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error, 
-                    "Ha ocurrido el siguiente error al cambiar la fecha y hora de la cita: " + ex.Message);
+                allowsAppointmentChange = false;
+                if (this.dtou != null)
+                    await this.ws.SendDataToManager(this.dtou.User, this.dtou.Password, ETypeMessageManager.Error, 
+                        "Ha ocurrido el siguiente error al cambiar la fecha y hora de la cita: " + ex.Message);
                 await DisplayAlert("Mensaje de error", "Ha ocurrido el siguiente error al cambiar la fecha y hora de la cita: " + ex.Message + ". Inténtelo de nuevo", "Cerrar");
             }
             finally
@@ -166,8 +171,8 @@ namespace es.talsaro.pgamobile.v2.ui
                 NavigationPage.SetHasBackButton(this, true);
                 this.IsEnabled = true;
 
-                // The page closes whenever no clash was found, including after an exception or
-                // after the end time was corrected automatically.
+                // The page closes only after the change was saved; it stays open after a clash, an
+                // exception or an automatic correction of the end time.
                 if (allowsAppointmentChange)
                 {
                     await this.Navigation.PopAsync();

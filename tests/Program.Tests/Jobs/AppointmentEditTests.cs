@@ -8,18 +8,26 @@ namespace Program.Tests.Droid
     {
         static readonly Lazy<string> run = new Lazy<string>(() => Phone.Run(Phone.NewStorage(), Phone.Register("edits@example.com") +
             "answer De acuerdo\nanswer Recuerdamelo en 7 dias\nanswer Aceptar\nrow lvAppointments 0\nanswer No\n" +
-            "tap btattached\ntap btAppointmentChange\npick dpDate 2027-01-20\npick tpTime 10:00\npick tpTimeFinish 12:00\ntype eObservations Otro día\ntap tiAccept\n" +
+            "tap btattached\ntap btAppointmentChange\npick dpDate 2027-01-20\npick tpTime 10:00\npick tpTimeFinish 09:00\nanswer Aceptar\ntap tiAccept\nanswer Aceptar\nscreen\npick tpTimeFinish 12:00\ntype eObservations Otro día\ntap tiAccept\n" +
             "tap btattached\ntap btInjure\ntap btAddInjured\nanswer Cerrar\ntype eInjuredName Luis Gómez\ntype eInjuredIdentityCard 12345678Z\ntype eInjuredMobile 699000111\ntap btAddInjured\nscreen\nback\n" +
             "tap tiVehicle\ntap btVehicle\nanswer Cerrar\npick pkVehicles 0\ntap btVehicle\nback\n" +
             "tap btattached\ntap btScale\nanswer Descripción trabajo realizado\ntap tiAccept\nanswer Aceptar\ntype eText Cambiado el latiguillo\ntap tiAccept\n" +
             "tap btattached\ntap btScale\nanswer Insertar baremos (mano de obra)\nscreen\npick pkScales 0\ntap btAddScaleProvider\nanswer Aceptar\n" +
-            "type eUnityScaleProvider 2\ntap btAddScaleProvider\ntap tiUploadCloud\nanswer Aceptar\nrow lstTypeScales 0\nanswer Cerrar\nback\nscreen\n"));
+            "type eUnityScaleProvider 2\ntap btAddScaleProvider\ntap tiUploadCloud\nanswer Aceptar\nrow lstTypeScales 0\nanswer Cerrar\nback\nscreen\n", ("TZ", "Europe/Madrid")));
 
         [Fact]
         public void Date_change_is_sent_and_moves_the_work_order()
         {
             Assert.Contains("Cambio de cita solicitado para la siguiente fecha y hora: 01/20/2027 10:00.", run.Value);
             Assert.Contains("Fecha: 20/01/2027, 10:00", run.Value);
+        }
+
+        [Fact]
+        public void An_end_time_corrected_on_accept_is_an_hour_after_the_start_and_the_page_stays_open_to_send_it()
+        {
+            string corrected = run.Value.Substring(run.Value.IndexOf("Se cambiará la hora fin"));
+            Assert.StartsWith("[PageAppointmentChange] Cambio de cita", corrected.Substring(corrected.IndexOf("> screen") + 9));
+            Assert.Contains("TimePicker tpTimeFinish: 11:00", corrected);
         }
 
         [Fact]
