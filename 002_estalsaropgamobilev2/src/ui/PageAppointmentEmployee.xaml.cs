@@ -124,8 +124,12 @@ namespace es.talsaro.pgamobile.v2.ui
                     {
                         _selected_employees.Remove(e);
                         // Remove matches by reference. A worker loaded from an earlier detail is
-                        // not in _detail_employees, so this line leaves that detail unchanged.
+                        // not in _detail_employees, so it is also removed from the detail holding it.
                         _detail_employees.Employees.Remove(e);
+                        foreach (var item in PageAppointment.Appointment.Detail.Where(reg => reg.Type == EAppointmentDetailType.Employee && reg.Direction == EAppointmentDetailDirection.Out))
+                        {
+                            item.ValueDetailEmployee?.Employees?.Remove(e);
+                        }
                     }
                 }
             }
@@ -386,10 +390,10 @@ namespace es.talsaro.pgamobile.v2.ui
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     pkEmployee.ItemsSource = _employees;
+                    // This runs on the main thread after the picker's source is set, so it counts
+                    // the items of the new list.
+                    CheckExistsEmployees();
                 });
-                // This runs right after the picker's source is queued to the main thread, so it
-                // may count the items before the new list is in place.
-                CheckExistsEmployees();
             }
             catch (Exception ex)
             {
