@@ -360,6 +360,7 @@ namespace es.talsaro.pgamobile.v2.ui
                         case 1:
                             if (l[t].Count > 0)
                             {
+                                var slotImages = new List<DTOAppointmentDetailImage>();
                                 foreach (DTOAppointmentDetail dtoad in l[t])
                                 {
                                     // The entries in slots 0 and 1 are expected to carry a
@@ -368,6 +369,7 @@ namespace es.talsaro.pgamobile.v2.ui
                                     var dtoadi = dtoad.ObjectValue as DTOAppointmentDetailImage;
                                     dtoadi.LocalPath = p.ImagePath + dtoadi.Name;
                                     ocdtodi.Add(dtoadi);
+                                    slotImages.Add(dtoadi);
                                 }
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
@@ -381,7 +383,7 @@ namespace es.talsaro.pgamobile.v2.ui
                                     }
                                     else
                                     {
-                                        foreach (var detailImage in ocdtodi)
+                                        foreach (var detailImage in slotImages)
                                         {
                                             var img = new Image()
                                             {
