@@ -23,6 +23,8 @@ namespace es.talsaro.pgamobile.v2.ui
 
         private bool isFirstBoot;
 
+        private DTOInjured dtoInjuredEdit;
+
         /// <summary>
         /// Each construction appends a new, empty Injured detail to the shared appointment, so
         /// opening this page again adds another detail even if nothing is entered.
@@ -81,9 +83,9 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {
-                // If the user lookup itself failed, dtou is still null here and building this
-                // report throws before the alert or the pop are reached.
-                await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido el siguiente error durante la carga de los perjudicados: " + ex.Message);
+                // If the user lookup itself failed, dtou is still null here and no report is sent.
+                if (dtou != null)
+                    await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido el siguiente error durante la carga de los perjudicados: " + ex.Message);
                 await DisplayAlert("Mensaje de error", "Ha ocurrido el siguiente error durante la carga de los perjudicados: " + ex.Message, "Cerrar");
                 await Navigation.PopAsync();
             }
@@ -152,19 +154,19 @@ namespace es.talsaro.pgamobile.v2.ui
                     //Eliminamos el perjudicado
                     if (!action)
                     {
-                        // Removal only touches this page's detail list, so an unlocked person from
-                        // another earlier detail disappears from the screen but stays in that
-                        // detail.
-                        dtoAppointmentDetail.ValueDetailInjured.Injureds.Remove(dtoinjured);
+                        // Removal touches every Injured detail list, so an unlocked person from
+                        // an earlier detail is removed from that detail too.
+                        RemoveInjuredFromDetails(dtoinjured);
                         ocdtoi.Remove(dtoinjured);
                     }
                     //Modificamos los datos
                     else if (action)
                     {
-                        // Editing takes the person out of both lists and copies their data back
-                        // into the form; they return only when the add button is pressed again, so
-                        // leaving the page first loses them.
-                        dtoAppointmentDetail.ValueDetailInjured.Injureds.Remove(dtoinjured);
+                        // Editing takes the person off the screen and copies their data back into
+                        // the form; they stay in their detail until the add button replaces them.
+                        if (dtoInjuredEdit != null && !ocdtoi.Contains(dtoInjuredEdit))
+                            ocdtoi.Add(dtoInjuredEdit);
+                        dtoInjuredEdit = dtoinjured;
                         ocdtoi.Remove(dtoinjured);
                         eInjuredIdentityCard.Text = dtoinjured.IdentityCard;
                         eInjuredAddress.Text = dtoinjured.Address;
@@ -211,6 +213,12 @@ namespace es.talsaro.pgamobile.v2.ui
                         Mobile = eInjuredMobile.Text
                     };
 
+                    if (dtoInjuredEdit != null)
+                    {
+                        RemoveInjuredFromDetails(dtoInjuredEdit);
+                        dtoInjuredEdit = null;
+                    }
+
                     // The person goes into both the on-screen list and the detail sent with the
                     // appointment, so the two stay in step.
                     ocdtoi.Add(dtdoi);
@@ -236,6 +244,12 @@ namespace es.talsaro.pgamobile.v2.ui
                 btAddInjured.IsEnabled = true;
                 slInjuredNew.IsEnabled = true;
             }
+        }
+
+        private void RemoveInjuredFromDetails(DTOInjured dtoinjured)
+        {
+            foreach (var reg in PageAppointment.Appointment.Detail.Where(reg => reg.Type == EAppointmentDetailType.Injured))
+                reg.ValueDetailInjured.Injureds.Remove(dtoinjured);
         }
 
         private void ClearData()
