@@ -219,11 +219,9 @@ namespace es.talsaro.pgamobile.v2.ui
                 IsEnabled = false;
                 if(pkScales.SelectedItem != null)
                 {
-                    // The emptiness and greater-than-zero check uses Convert.ToDecimal with the
-                    // current culture, while the stored value is parsed with es-ES. On a device
-                    // with a different locale, "1,5" may pass one parse and give a different
-                    // number in the other.
-                    if(!System.String.IsNullOrWhiteSpace(eUnityScaleProvider.Text) && Convert.ToDecimal(eUnityScaleProvider.Text) > 0m)
+                    // The emptiness and greater-than-zero check and the stored value both parse
+                    // with es-ES, after a dot is taken as the decimal separator.
+                    if(!System.String.IsNullOrWhiteSpace(eUnityScaleProvider.Text) && Convert.ToDecimal(eUnityScaleProvider.Text.Replace(".", ","), culture) > 0m)
                     {
                         IDTOArticle article = pkScales.SelectedItem as IDTOArticle;
                         // This writes the page type onto the shared article in listIDTOArticle,
@@ -232,7 +230,7 @@ namespace es.talsaro.pgamobile.v2.ui
                         // The value is rounded to 2 decimals and a comma is forced as the
                         // separator. For example, "2,345" becomes 2.35 and is stored as "2,35".
                         // Edit mode writes this string back into the entry as it is.
-                        string value = decimal.Round(Convert.ToDecimal(eUnityScaleProvider.Text, culture), 2).ToString().Replace(culture.NumberFormat.CurrencyDecimalSeparator, ",");
+                        string value = decimal.Round(Convert.ToDecimal(eUnityScaleProvider.Text.Replace(".", ","), culture), 2).ToString().Replace(culture.NumberFormat.CurrencyDecimalSeparator, ",");
                         DTOMasterDetailLine dtoLine = new DTOMasterDetailLine()
                         {
                             Code = article.Code,
@@ -284,12 +282,12 @@ namespace es.talsaro.pgamobile.v2.ui
             {
                 NavigationPage.SetHasBackButton(this, false);
                 IsEnabled = false;
-                if (!System.String.IsNullOrWhiteSpace(eUnity.Text) && Convert.ToDecimal(eUnity.Text) > 0m)
+                if (!System.String.IsNullOrWhiteSpace(eUnity.Text) && Convert.ToDecimal(eUnity.Text, culture) > 0m)
                 {
                     if (!System.String.IsNullOrWhiteSpace(eWriteScale.Text))
                     {
                         
-                        if (!System.String.IsNullOrWhiteSpace(eAmount.Text) && Convert.ToDecimal(eAmount.Text) > 0m)
+                        if (!System.String.IsNullOrWhiteSpace(eAmount.Text) && Convert.ToDecimal(eAmount.Text, culture) > 0m)
                         {
                             string code = "";
                             if (!System.String.IsNullOrWhiteSpace(eCodeScale.Text))
@@ -426,15 +424,15 @@ namespace es.talsaro.pgamobile.v2.ui
                                     {
                                         int result = 0;
                                         // This matches picker entries by their display text
-                                        // containing the description. When several match, the last
-                                        // match wins. result stops counting after the first hit,
-                                        // so later matches can select the wrong index.
+                                        // containing the description. When several match, the
+                                        // first match is selected.
                                         foreach (string name in pkScales.Items)
                                         {
                                             if (name.Contains(lineScale.Description))
                                             {
                                                 pkScales.SelectedIndex = result;
                                                 eUnityScaleProvider.Text = lineScale.QuantityStr;
+                                                break;
                                             }
                                             else
                                             {
@@ -446,9 +444,9 @@ namespace es.talsaro.pgamobile.v2.ui
                                     {
                                         eCodeScale.Text = lineScale.Code;
                                         eWriteScale.Text = lineScale.Description;
-                                        // The amount is formatted with the current culture here,
-                                        // while it is parsed back with es-ES.
-                                        eAmount.Text = lineScale.TotalAmount.ToString();
+                                        // The amount is formatted with es-ES here, the same way
+                                        // it is parsed back.
+                                        eAmount.Text = lineScale.TotalAmount.ToString(culture);
                                         eUnity.Text = lineScale.QuantityStr;
                                     }
                                     break;
@@ -615,11 +613,10 @@ namespace es.talsaro.pgamobile.v2.ui
         {
             try
             {
-                // Only a detail in the default DeliveryStatus is reused. A new detail starts as
-                // PendingToGrab, so until its status changes, each reload that finds no
-                // default-status detail creates another one.
+                // A detail in the default or PendingToGrab DeliveryStatus is reused. A new detail
+                // is created only when no such detail exists.
                 dtoad = PageAppointment.Appointment.Detail
-                             .Where(delegate (DTOAppointmentDetail reg) { return ((reg.DeliveryStatus == default(EDeliveryStatus)) && (reg.Type == EAppointmentDetailType.Scales)); })
+                             .Where(delegate (DTOAppointmentDetail reg) { return ((reg.DeliveryStatus == default(EDeliveryStatus) || reg.DeliveryStatus == EDeliveryStatus.PendingToGrab) && (reg.Type == EAppointmentDetailType.Scales)); })
                              .Where(delegate (DTOAppointmentDetail reg) { return reg.ValueDetailScale.LineType == eTypeActionScale; })
                              .FirstOrDefault();
 
