@@ -126,8 +126,11 @@ namespace es.talsaro.pgamobile.v2.ui
                         // lo eliminamos del oc
                         ocDtoVehicle.Remove(dtoVehicle);
 
-                        // lo eliminamos de la lista
-                        dtoAppointmentDetail.ValueDetailVehicle.Vehicles.Remove(dtoVehicle);
+                        // lo eliminamos de la lista de cada detalle de vehículos
+                        foreach (DTOAppointmentDetail detail in PageAppointment.Appointment.Detail.Where(d => d.Type == EAppointmentDetailType.Vehicle))
+                        {
+                            detail.ValueDetailVehicle.Vehicles.Remove(dtoVehicle);
+                        }
                     }
                 }
             }
