@@ -138,9 +138,9 @@ namespace es.talsaro.pgamobile.v2.ui
 
         private void GoToAppointmentDetail(object sender, EventArgs e)
         {
-            // SelectedItem is cast without a null check; if the selection is cleared, ItemSelected
-            // fires with null and this line throws.
+            // If the selection is cleared, ItemSelected fires with null and nothing is opened.
             AppointmentPendingDO appointmentPendingDO = (AppointmentPendingDO) lstAppointments.SelectedItem;
+            if (appointmentPendingDO == null) return;
             App.currentIdAppoiment = appointmentPendingDO.orderNumber;
             App.currentAppointment = appointmentPendingDO;
             Navigation.PushAsync(new PageAppointmentDetail());
@@ -149,6 +149,7 @@ namespace es.talsaro.pgamobile.v2.ui
         private void GoToAppointmentDetailNoDate(object sender, EventArgs e)
         {
             AppointmentPendingNoDateDO AppointmentPendingDO = (AppointmentPendingNoDateDO) lstAppointmentsNoDate.SelectedItem;
+            if (AppointmentPendingDO == null) return;
             App.currentIdAppoiment = AppointmentPendingDO.idOrder;
             App.currentAppointmentNoDate = AppointmentPendingDO;
             Navigation.PushAsync(new PageAppointmentDetailNoDate());
@@ -380,7 +381,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
                 // With no matching text, number keeps its default value and the service receives
                 // that.
-                if (pkSeePartBySelecctionNoDate.SelectedItem.Equals(App.translations.GetString("title_partos_mostrar_6")))
+                if (pkSeePartBySelecctionNoDate.SelectedItem == null || pkSeePartBySelecctionNoDate.SelectedItem.Equals(App.translations.GetString("title_partos_mostrar_6")))
                     requestAppointments.number = 6;
                 else if (pkSeePartBySelecctionNoDate.SelectedItem.Equals(App.translations.GetString("title_partos_mostrar_12")))
                     requestAppointments.number = 12;
@@ -577,7 +578,7 @@ namespace es.talsaro.pgamobile.v2.ui
             try { 
                 // Picker options 6, 12 and 22 map to limits 5, 10 and 20, which RefreshListNodate
                 // turns into 6, 11 and 21 items.
-                if (pkSeePartBySelecctionNoDate.SelectedItem.Equals(App.translations.GetString("title_partos_mostrar_6")))
+                if (pkSeePartBySelecctionNoDate.SelectedItem == null || pkSeePartBySelecctionNoDate.SelectedItem.Equals(App.translations.GetString("title_partos_mostrar_6")))
                 {
 
                     List<AppointmentPendingNoDateDO> appointments = (List<AppointmentPendingNoDateDO>)App.prefs.appointmentsNoDateList;
@@ -765,7 +766,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     DateTime parsedDate10;
                     if (DateTime.TryParse(item.dateOrder, out parsedDate9) && DateTime.TryParse(item.bestHour, out parsedDate10))
                     {
-                        within30 = isData30(date30, now, parsedDate9);
+                        within30 = days == 365 || isData30(date30, now, parsedDate9);
                         if (within30)
                             appointments.Add(item);
                     }
