@@ -22,6 +22,7 @@ namespace es.talsaro.pgamobile.v2.ui
         DTOUserData MyUser;
         List<DTOAppointment> MyAppointments;
         List<DTOAppointment> MyAppointmentsNoDate;
+        bool IsLoadingAppointments;
 
         public PageDashboard()
         {
@@ -33,6 +34,9 @@ namespace es.talsaro.pgamobile.v2.ui
 
         private void GetAppointments()
         {
+            if (IsLoadingAppointments)
+                return;
+            IsLoadingAppointments = true;
             ChangeAppointmentScreenStatus("IsActive", true);
             var DAOAppointment = new MasterDAO();
             var DAOAppointment1 = new MasterDAO();
@@ -59,14 +63,14 @@ namespace es.talsaro.pgamobile.v2.ui
                     // storage still land in date order.
                     MarkUnsynchronized();
                     SortListsByOrder();
-                    // This rebuilds the map pins from the merged lists on this background thread
-                    // rather than inside the main-thread block below.
-                    ShowInMap();
+                    // The map pins are rebuilt from the merged lists inside the main-thread block below.
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        IsLoadingAppointments = false;
                         try
                         {
+                            ShowInMap();
                             ShowListForRedAppointments();
                             ChangeAppointmentScreenStatus("IsVisible", true);
                             ChangeAppointmentScreenStatus("IsActive", false);
@@ -102,6 +106,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     // progress indicators are stopped, so the user can retry.
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        IsLoadingAppointments = false;
                         ChangeAppointmentScreenStatus("IsVisible", true);
                         ChangeAppointmentScreenStatus("IsActive", false);
                     });
@@ -697,8 +702,8 @@ namespace es.talsaro.pgamobile.v2.ui
         }
 
         /// <summary>
-        /// Together with the constructor's SetBehavior call, the first display can start two loads
-        /// and push two loading popups.
+        /// Together with the constructor's SetBehavior call, the first display can push two loading
+        /// popups; a load is not started while another is still running.
         /// </summary>
         protected override void OnAppearing()
         {
