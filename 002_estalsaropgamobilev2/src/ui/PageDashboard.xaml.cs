@@ -88,6 +88,7 @@ namespace es.talsaro.pgamobile.v2.ui
             {
                 // The page stays disabled until UnlockItems runs at the end of the first fetch.
                 this.IsEnabled = false;                
+                this.lstAppointmentsNoDate.IsEnabled = true;
                 // Awaited before the fetch starts, so listDTOIssue is loaded before UnlockItems
                 // reads it.
                 await this.CheckItemToolbarIssue();
@@ -97,8 +98,12 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {                
-                await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido un problema durante la carga del listado de partes: " + ex.Message);
+                if (dtou != null)
+                {
+                    await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido un problema durante la carga del listado de partes: " + ex.Message);
+                }
                 await DisplayAlert("Mensaje de error", "Ha ocurrido un problema durante la carga del listado de partes: " + ex.Message + ". Inténtelo de nuevo", "Cerrar");
+                this.IsEnabled = true;
             }
         }
         async Task CheckItemToolbarIssue()
@@ -272,7 +277,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 this.tiHelp.IsEnabled = true;
                 // tiIssues is enabled again only when at least one issue has a defined type, which
                 // matches the rule used to show it in the toolbar.
-                if (listDTOIssue.Where(reg => reg.Type != EIssueType.Unknown).Count() > 0)
+                if (listDTOIssue != null && listDTOIssue.Where(reg => reg.Type != EIssueType.Unknown).Count() > 0)
                 {                    
                     this.tiIssues.IsEnabled = true;
                 }
@@ -482,8 +487,10 @@ namespace es.talsaro.pgamobile.v2.ui
                     if (force_online)
                         await new FetchAndFill().SynchronizeAsync();
                     _list = await new core.Appointments().GetAllAppointments();
-                    // The collections are cleared again here, because LockItems clears them
-                    // through a queued main-thread call that may not have run yet.
+                    // The collections are cleared again here on the main thread, after the queued
+                    // main-thread clear from LockItems.
+                    await Device.InvokeOnMainThreadAsync(() =>
+                    {
                     listIDTO_Locations.Clear();
                     Appointments.Clear();
                     AppointmentsNoDate.Clear();
@@ -509,6 +516,7 @@ namespace es.talsaro.pgamobile.v2.ui
                             }
                         }
                     }
+                    });
                     await Task.Delay(1);
                     await onTerminateFetch();
                     tcs.SetResult(true);
@@ -529,6 +537,7 @@ namespace es.talsaro.pgamobile.v2.ui
             // they are removed here to avoid repeated handlers.
             MessagingCenter.Unsubscribe<DTODisplayMessage>(this, "showDisplayAlert");
             MessagingCenter.Unsubscribe<DTOEmpty>(this, "reloadAppointmentsList");
+            MessagingCenter.Unsubscribe<DTOPushParameters>(this, "receiveNotification");
         }
 
         private void GoToAppointmentsTerminate(object sender, EventArgs e)
