@@ -373,7 +373,7 @@ namespace es.talsaro.pgamobile.v2.core
 							Providers providers = new Providers();
 							// Endpoints must be downloaded before the per-provider parameters
 							// below, which loop over the local active endpoints.
-							await providers.downloadUpdateEndpoints(new DTOProvidersOptions { RemoveTokens = true });
+							await providers.downloadUpdateEndpoints(new DTOProvidersOptions { RemoveTokens = removeTokens });
 
 							// Descargamos los parámetros del empleado si tiene pasado más de un dia de la última vez.
 							DateTime last;

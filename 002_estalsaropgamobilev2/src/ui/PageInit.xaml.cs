@@ -45,8 +45,18 @@ namespace es.talsaro.pgamobile.v2.ui
             // jump to the dashboard.
             Task task = new Task(async () =>
             {
-                _loaded = false;
-                await loadFirstPage();
+                try
+                {
+                    _loaded = false;
+                    await loadFirstPage();
+                }
+                catch (Exception ex)
+                {
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await DisplayAlert("Mensaje de error", "Ha ocurrido el siguiente error: " + ex.Message, "Cerrar");
+                    });
+                }
             });
             task.Start();
         }
@@ -93,7 +103,15 @@ namespace es.talsaro.pgamobile.v2.ui
             {
                 // The store is queried only while the option is set. The option is then cleared
                 // whatever the answer, so the check happens once.
-                newVersionNeeded = !(await CrossLatestVersion.Current.IsUsingLatestVersion());
+                try
+                {
+                    newVersionNeeded = !(await CrossLatestVersion.Current.IsUsingLatestVersion());
+                }
+                catch (Exception ex)
+                {
+                    newVersionNeeded = false;
+                    await Log.WriteAsync(ETypeLog.Error, "PageInit", "PageInit.promptIfNewUpdateAvailable: " + ex.Message, true);
+                }
 
                 using (Options option = new Options())
                 {
@@ -218,9 +236,9 @@ namespace es.talsaro.pgamobile.v2.ui
             init.TextLabel = lInfo;
             init.PermissionsStatus = PermisssionsStatus;
 
-            // Init is always told to remove tokens. The page flag is cleared so that a later load
+            // Init is told whether to remove tokens. The page flag is cleared so that a later load
             // does not force reinitialisation again.
-            init.RemoveTokens = true;
+            init.RemoveTokens = RemoveTokens;
             RemoveTokens = false;
 
             // 1 opens the dashboard, 0 first-time access, 2 initial settings. Any other value
