@@ -78,6 +78,9 @@ namespace es.talsaro.pgamobile.v2.ui
                 this.IsEnabled = false;
                 NavigationPage.SetHasBackButton(this, false);
 
+                if (dtou == null)
+                    dtou = await users.getUserLocalAsync(true);
+
                 // The selected item is read here, not e.Item, so the tapped row is the one that
                 // gets resolved or ignored.
                 DTOIssue dtoi = lvIssues.SelectedItem as DTOIssue;
@@ -144,7 +147,8 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {
-                await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido un problema durante la reparación del problema en la cita: " + ex.Message);
+                if (dtou != null)
+                    await ws.SendDataToManager(dtou.User, dtou.Password, ETypeMessageManager.Error, "Ha ocurrido un problema durante la reparación del problema en la cita: " + ex.Message);
                 await DisplayAlert("Mensaje de error", "Ha ocurrido un problema durante la reparación del problema en la cita: " + ex.Message, "Cerrar");
             }
             finally
