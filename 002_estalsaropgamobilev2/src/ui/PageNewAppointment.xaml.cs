@@ -221,7 +221,7 @@ namespace es.talsaro.pgamobile.v2.ui
                                         PostalCode = eCP.Text.ToUpper(),
                                         Province = pkProvince.SelectedItem.ToString().ToUpper(),
                                         ClaimCode = eNumberSinister.Text.ToUpper(),
-                                        GuildDescription = pGuild.SelectedItem.ToString().ToUpper(),
+                                        GuildDescription = (selectedGuild ?? pGuild.SelectedItem).ToString().ToUpper(),
                                         FromDateTime = fromDateTime,
                                         ToDateTime =  fromDateTime.AddHours(1),
                                         ProviderName = eCompanySinister.Text.ToUpper(),
