@@ -204,6 +204,7 @@ namespace es.talsaro.pgamobile.v2.ui
             }
             catch (Exception ex)
             {
+                lstSessions.IsRefreshing = false;
                 // Carga el mensaje de error que ha ocurrido al intentar actualizar las sesiones.
                 await DisplayAlert("Mensaje de error", "Ha ocurrido el siguiente error al actualizar las sesiones: " + ex.Message, "Cerrar");
             }
