@@ -146,37 +146,42 @@ namespace es.talsaro.utils.app
             }
         }
         /// <summary>
-        /// Read and write take the lock apart, so another caller can write between them.
+        /// Read and write are done under one lock hold, so no other caller in this process can
+        /// write between them.
         /// </summary>
         public async Task<bool> TakeControl()
         {
             string strjson = "";
             string file = System.IO.Path.Combine(this.Path, BuildFilename());
             await s.WaitAsync();
-            strjson = await TextFile.get(file);
-            s.Release();
-            CancelToken local;
-            if (string.IsNullOrEmpty(strjson))
+            try
             {
-                // With no file, any token with a positive key takes control.
-                local = new CancelToken(this.Path) { Token = "", TemporaryKey = 0 };
+                strjson = await TextFile.get(file);
+                CancelToken local;
+                if (string.IsNullOrEmpty(strjson))
+                {
+                    // With no file, any token with a positive key takes control.
+                    local = new CancelToken(this.Path) { Token = "", TemporaryKey = 0 };
+                }
+                else
+                {
+                    local = JsonSerializer.Deserialize<CancelToken>(strjson);
+                }
+                // Strictly greater: an equal key, such as from a Duplicate copy, cannot take control.
+                if (this.TemporaryKey > local.TemporaryKey)
+                {
+                    await TextFile.set(JsonSerializer.Serialize(this), file);
+                    this.Finished = false;
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
             }
-            else
+            finally
             {
-                local = JsonSerializer.Deserialize<CancelToken>(strjson);
-            }
-            // Strictly greater: an equal key, such as from a Duplicate copy, cannot take control.
-            if (this.TemporaryKey > local.TemporaryKey)
-            {
-                await s.WaitAsync();
-                await TextFile.set(JsonSerializer.Serialize(this), file);
                 s.Release();
-                this.Finished = false;
-                return true;
-            }
-            else
-            {
-                return false;
             }
         }
         public async Task<bool> RemoveControl()
