@@ -86,14 +86,12 @@ namespace es.talsaro.utils.app.resolutiontree
             _Text = text;
             Type = type;
             InsertedValue = false;
-            // Title is always empty here; the title argument is not stored.
-            Title = "";
+            // Title stores the title argument.
+            Title = title ?? "";
             Destination = EDestinationType.Without;
             IsFinalNode = is_final_node;
             _IsOptionalNode = is_optional_mode;
             IsUnconfirmedNode = false;
-            // ID is overwritten with int.MinValue after being set above.
-            ID = int.MinValue;
         }
 
         protected NodeBase pushData(NodeBase n)
