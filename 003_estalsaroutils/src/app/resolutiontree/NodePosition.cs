@@ -102,7 +102,7 @@ namespace es.talsaro.utils.app.resolutiontree
             NodeBase node = getLastStepPosition();
             if (node != null)
             {
-                if (node.IsFinalNode) return true;
+                return node.IsFinalNode;
             }
             return ret;
         }
