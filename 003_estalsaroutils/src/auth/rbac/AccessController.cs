@@ -364,17 +364,18 @@ namespace es.talsaro.utils.auth.rbac
         }
 
         /// <summary>
-        /// The owner parameter s is not read; the owner is always taken from the loaded
-        /// permissions.
+        /// The owner is s when given; otherwise it is taken from the loaded permissions.
         /// </summary>
         public async Task<long> associateRecordToOwnerAsync(IRecord r, Subject s = null)
         {
-            // The UID and entity tasks start before getSubject runs and are awaited later, so both
-            // run at the same time.
+            // getSubject returns null when no permissions are loaded, and then no UID is taken.
+            var my = s ?? this.getSubject();
+            if (my == null)
+                throw new RBACException("Record owner not known");
+            // The UID and entity tasks start here and are awaited later, so both run at the same
+            // time.
             var tuid = this.getNewUIDAsync();
             var tref_ent = this.getIdFromEntityAsync(r.EntityType.Name);
-            // getSubject returns null when no permissions are loaded, and then my.ID throws.
-            var my = this.getSubject();
             Record rec = new Record
             {
                 RefEntity = await tref_ent,
