@@ -155,9 +155,10 @@ namespace es.talsaro.utils.crypt
         public static int getRandomNumber()
         {
 
-            // The seed is the millisecond part of the clock (0-999). The first Next() value of
-            // that sequence is returned.
-            return new Random(DateTime.Now.Millisecond).Next();
+            // Drawn from a cryptographic generator in [0, int.MaxValue), the same range as
+            // Random.Next().
+            using (var r = RandomNumberGenerator.Create())
+                return nextInt(r, 0, int.MaxValue);
 
         }
 
