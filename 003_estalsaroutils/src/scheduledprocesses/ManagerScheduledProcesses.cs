@@ -241,9 +241,9 @@ namespace es.talsaro.utils.scheduledprocesses
                 // gives the next due time, e.g. 10:00 plus 30 minutes is due at 10:30.
                 fecha = (await kv.getOrCreateAsync(p.Name)).ValueDateTime;
 
-                fecha = fecha.Value.AddDays(p.Days);
-                fecha = fecha.Value.AddHours(p.Hours);
-                fecha = fecha.Value.AddMinutes(p.Minutes);
+                fecha = fecha.Value.AddDays(Math.Max(0, p.Days));
+                fecha = fecha.Value.AddHours(Math.Max(0, p.Hours));
+                fecha = fecha.Value.AddMinutes(Math.Max(0, p.Minutes));
             }
             finally
             {
