@@ -83,7 +83,7 @@ namespace dranonix.Droid
                     notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
                     // 10001 equals TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, so this
                     // replaces the one ongoing status notification that SyncWorker also updates.
-                    notificationManager.Notify(10001, notification_builder.Build());
+                    notificationManager.Notify(TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, notification_builder.Build());
                 }
                     
                 // Passing false means the scheduler does not reschedule this run, whether or not

@@ -81,10 +81,10 @@ namespace dranonix.Droid
 
                     // Updates the shared status notification with id 10001, the same one
                     // SyncJobService updates.
-                    TasksLauncher.UpdateListTask(99_999_999);
+                    TasksLauncher.UpdateListTask(TasksLauncher.TASK_SYNC_ALL_PENDING);
                     NotificationManager mNotificationManager = (NotificationManager)GetSystemService(Context.NotificationService);
                     notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
-                    mNotificationManager.Notify(10001, notification_builder.Build());
+                    mNotificationManager.Notify(TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, notification_builder.Build());
                 }
             });
 

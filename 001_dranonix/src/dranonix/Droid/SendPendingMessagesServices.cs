@@ -44,7 +44,7 @@ namespace dranonix.Droid
                         if ( await ahelper.ExistsStoredMessagesToSendV2() )
                         {
                             await ahelper.sendStoredMessagesAsync(cancelToken);
-                            TasksLauncher.UpdateListTask(99999999);
+                            TasksLauncher.UpdateListTask(TasksLauncher.TASK_SYNC_ALL_PENDING);
                             MessagingCenter.Send(es.talsaro.utils.dataaccess.EmptyArgs.instance, "TasksUpdated");
                         }
                     }

@@ -57,13 +57,13 @@ namespace dranonix.Droid
                         if (await ahelper.ExistsStoredMessagesToSendV2())
                         {
                             await ahelper.sendStoredMessagesAsync(cancelToken);
-                            TasksLauncher.UpdateListTask(99999999);
+                            TasksLauncher.UpdateListTask(TasksLauncher.TASK_SYNC_ALL_PENDING);
 
                             AndroidApp.NotificationManager NotificationManager = ApplicationContext.GetSystemService(Context.NotificationService) as AndroidApp.NotificationManager;
                             notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
                             // Posted only when messages were actually sent; the text is the task
                             // log.
-                            NotificationManager.Notify(10001, notification_builder.Build());
+                            NotificationManager.Notify(TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, notification_builder.Build());
                         }
                     }
                     catch

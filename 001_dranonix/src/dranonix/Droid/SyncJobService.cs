@@ -90,10 +90,10 @@ namespace dranonix.Droid
 
                             // Refreshes the task log shown in the ongoing status notification with id
                             // 10001, the same id SendPendingMessagesService updates.
-                            TasksLauncher.UpdateListTask(99_999_997);
+                            TasksLauncher.UpdateListTask(TasksLauncher.TASK_SYNC);
                             NotificationManager mNotificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
                             notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
-                            mNotificationManager.Notify(10001, notification_builder.Build());
+                            mNotificationManager.Notify(TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, notification_builder.Build());
                         }
                         catch (Exception)
                         {

@@ -86,7 +86,7 @@ namespace dranonix.Droid
 
                     var notificationManager = ApplicationContext.GetSystemService(Context.NotificationService) as NotificationManager;
                     notification_builder.SetContentText(TasksLauncher.GetTaskLogs());
-                    notificationManager.Notify(10001, notification_builder.Build());
+                    notificationManager.Notify(TasksLauncher.JOB_TASK_LAUNCHER_NOTIFICATION_ID, notification_builder.Build());
                 }
 
             })
