@@ -506,7 +506,7 @@ namespace es.talsaro.pgamobile.v2.ui
             {
                 Users users = new Users(null);
 
-                DTOUserRegistration fakeUser = await users.getUserLocalAsync(true);
+                DTOUserRegistration localUser = await users.getUserLocalAsync(true);
                 WebServiceWebManager webServiceWebManager = new WebServiceWebManager();
 
                 string report = "El usuario realiza una sincronización manual";
@@ -518,7 +518,7 @@ namespace es.talsaro.pgamobile.v2.ui
                 else
                     report += $"{Environment.NewLine}Nuevas citas: {Environment.NewLine}{newSummary}";
 
-                await webServiceWebManager.SendDataToManager(fakeUser.User, fakeUser.Password, ETypeMessageManager.Send, report);
+                await webServiceWebManager.SendDataToManager(localUser.User, localUser.Password, ETypeMessageManager.Send, report);
             }, Stats.DownloadSummary);
         }
 

@@ -11,7 +11,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using System.Diagnostics;
-using SifeAppointment = es.talsaro.pgamobile.v2.core.Appointments;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -26,7 +25,7 @@ namespace es.talsaro.pgamobile.v2.ui
 
         internal static DTOAppointment AppointmentToSendMessages { get; set; }
 
-        SifeAppointment appointments;
+        Appointments appointments;
         Providers providers;
         Issues issues;
 
@@ -60,7 +59,7 @@ namespace es.talsaro.pgamobile.v2.ui
             lvAppointmentsNoDate.ItemTemplate = new DataTemplate(new AppointmentsNoDateTemplate { root = this }.LoadDataTemplate);
             lvAppointmentsFinished.ItemTemplate = new DataTemplate(new AppointmentsFinishedTemplate { root = this }.LoadDataTemplate);
 
-            appointments = new SifeAppointment();
+            appointments = new Appointments();
             providers = new Providers();
 
             listDTOIssueNotResolve = new List<DTOIssue>();
@@ -204,9 +203,9 @@ namespace es.talsaro.pgamobile.v2.ui
                 // start a second concurrent fetch into the same collections.
                 if (!isRefreshingLists) await FetchLists(force_auto_sync ? FetchType.UpgradeFromAPIsAndForceLoad : FetchType.UpgradeFromAPIsAndLoad);
 
-                // Subscribed after the first fetch; SubscribeEvents2 comes later still, so a push
+                // Subscribed after the first fetch; SubscribeNotificationMessages comes later still, so a push
                 // notification cannot trigger a fetch before the initial one has been issued.
-                SubscribeEvents1();
+                SubscribeAlertAndPopupMessages();
 
                 // Taken from the appointment page each time the dashboard appears; a non-null
                 // value means that page left messages to send.
@@ -299,7 +298,7 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
                 }
 
-                SubscribeEvents2();
+                SubscribeNotificationMessages();
 
                 // Location is pushed to each active provider on every platform except Android;
                 // this runs in the background and is not awaited to completion.
@@ -369,7 +368,7 @@ namespace es.talsaro.pgamobile.v2.ui
         }
 
         /// <summary>
-        /// Removes the three subscriptions made by SubscribeEvents1 and SubscribeEvents2;
+        /// Removes the three subscriptions made by SubscribeAlertAndPopupMessages and SubscribeNotificationMessages;
         /// MessagingCenter keys them on this page and the message name.
         /// </summary>
         private void UnSubscribeEvents()
@@ -379,7 +378,7 @@ namespace es.talsaro.pgamobile.v2.ui
             MessagingCenter.Unsubscribe<DTOPopUp>(this, "showPopUp");
         }
 
-        private void SubscribeEvents1()
+        private void SubscribeAlertAndPopupMessages()
         {
             MessagingCenter.Subscribe<DTODisplayMessage>(this, "showDisplayAlert", (m) =>
             {
@@ -414,7 +413,7 @@ namespace es.talsaro.pgamobile.v2.ui
             });
         }
 
-        private void SubscribeEvents2()
+        private void SubscribeNotificationMessages()
         {
             MessagingCenter.Subscribe<DTOPushParameters>(this, "receiveNotification", async (DTOPushParameters sender) =>
             {
