@@ -31,7 +31,7 @@ namespace es.talsaro.pgamobile.v2.core
                 // so their changes are persisted.
                 foreach (DTOAppointmentDetail reg in a.Detail.Where(reg => reg.DeliveryStatus == EDeliveryStatus.Stored))
                 {
-                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScale)reg.ValueDetailScale).ListDTOScales.Count > 0)
+                    if (reg.Type == EAppointmentDetailType.Scales && reg.ValueDetailScale.ListDTOScales.Count > 0)
                     {
                         list_to_update.Add(reg);
                     }
@@ -41,22 +41,22 @@ namespace es.talsaro.pgamobile.v2.core
                 // including images and other types, is queued to be grabbed.
                 foreach (DTOAppointmentDetail reg in a.Detail.Where(reg => reg.DeliveryStatus == EDeliveryStatus.PendingToGrab))
                 {
-                    if (reg.Type == EAppointmentDetailType.Scales && ((DTOAppointmentDetailScale)reg.ValueDetailScale).ListDTOScales.Count == 0)
+                    if (reg.Type == EAppointmentDetailType.Scales && reg.ValueDetailScale.ListDTOScales.Count == 0)
                     {
                         list_to_delete.Add(reg);
                     }
                     else
-                    if (reg.Type == EAppointmentDetailType.Vehicle && ((DTOAppointmentDetailVehicle)reg.ValueDetailVehicle).Vehicles.Count == 0)
+                    if (reg.Type == EAppointmentDetailType.Vehicle && reg.ValueDetailVehicle.Vehicles.Count == 0)
                     {
                         list_to_delete.Add(reg);
                     }
                     else
-                    if (reg.Type == EAppointmentDetailType.Employee && ((DTOAppointmentDetailEmployee)reg.ValueDetailEmployee).Employees.Count == 0)
+                    if (reg.Type == EAppointmentDetailType.Employee && reg.ValueDetailEmployee.Employees.Count == 0)
                     {
                         list_to_delete.Add(reg);
                     }
                     else
-                    if (reg.Type == EAppointmentDetailType.Injured && ((DTOAppointmentDetailInjured)reg.ValueDetailInjured).Injureds.Count == 0)
+                    if (reg.Type == EAppointmentDetailType.Injured && reg.ValueDetailInjured.Injureds.Count == 0)
                     {
                         list_to_delete.Add(reg);
                     }
@@ -96,7 +96,7 @@ namespace es.talsaro.pgamobile.v2.core
                                 EGrabType grt = grab_Type;
                                 // Signature images are only saved locally here, whatever grab type
                                 // the caller asked for. Every other detail uses grab_Type.
-                                if (reg.Type == EAppointmentDetailType.Image && ((DTOAppointmentDetailImage)reg.ValueDetailImage).Type == EImageType.Sign)
+                                if (reg.Type == EAppointmentDetailType.Image && reg.ValueDetailImage.Type == EImageType.Sign)
                                 {
                                     grt = EGrabType.JustSave;
                                 }
@@ -198,7 +198,7 @@ namespace es.talsaro.pgamobile.v2.core
             }
             if (requierePhotography && a.Detail != null)
             {
-                if ((a.Detail.Where(reg => reg.Type == EAppointmentDetailType.Image).Where(reg => ((DTOAppointmentDetailImage)reg.ValueDetailImage).Type == EImageType.Photo)).Count()<3)
+                if ((a.Detail.Where(reg => reg.Type == EAppointmentDetailType.Image).Where(reg => reg.ValueDetailImage.Type == EImageType.Photo)).Count()<3)
                 {
                     return false;
                 }

@@ -181,7 +181,7 @@ namespace es.talsaro.dranonix.v2.Droid.dependency
             var intent = new Intent();
             intent.SetType("image/*");
             intent.SetAction(Intent.ActionGetContent);
-            ((Activity)MainActivity.Instance).StartActivityForResult(Intent.CreateChooser(intent, "Seleccione una imagen"), MainActivity.PickImageId);
+            MainActivity.Instance.StartActivityForResult(Intent.CreateChooser(intent, "Seleccione una imagen"), MainActivity.PickImageId);
 
             MainActivity.Instance.PickImageTaskCompletionSource = new TaskCompletionSource<Stream>();
             return MainActivity.Instance.PickImageTaskCompletionSource.Task;
