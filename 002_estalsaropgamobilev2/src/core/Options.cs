@@ -84,7 +84,7 @@ namespace es.talsaro.pgamobile.v2.core
         /// <summary>
         /// Options to see in informe PHP LastStrokeSize
         /// </summary>
-        public int LastStrokeSize { get { return getOption(OPTION_LAST_STROKE_SIZE, "").ValueInt == 0 ? (int)StrokeSizes.List[0].Type : getOption(OPTION_LAST_STROKE_SIZE, "").ValueInt; } set { var oo = getOption(OPTION_LAST_STROKE_SIZE, ""); if (oo == null) { oo = new DTOOption() { Key = OPTION_LAST_STROKE_SIZE }; }; oo.ValueInt = value; modify(oo); } }
+        public int LastStrokeSize { get { return getOption(OPTION_LAST_STROKE_SIZE, "").ValueInt == 0 ? (int)StrokeSizes.List[0].Width : getOption(OPTION_LAST_STROKE_SIZE, "").ValueInt; } set { var oo = getOption(OPTION_LAST_STROKE_SIZE, ""); if (oo == null) { oo = new DTOOption() { Key = OPTION_LAST_STROKE_SIZE }; }; oo.ValueInt = value; modify(oo); } }
 
         /// <summary>
         /// Allow to store value if changelog was done

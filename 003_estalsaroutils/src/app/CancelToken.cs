@@ -43,7 +43,7 @@ namespace es.talsaro.utils.app
         /// Static, so it only orders file access inside this process; other processes are not
         /// locked out.
         /// </summary>
-        private static SemaphoreSlim s = new SemaphoreSlim(1);
+        private static SemaphoreSlim fileLock = new SemaphoreSlim(1);
 
         public CancelToken() { }
 
@@ -110,10 +110,10 @@ namespace es.talsaro.utils.app
         {
             string strjson = "";
             string file = System.IO.Path.Combine(this.Path, BuildFilename());
-            await s.WaitAsync();
+            await fileLock.WaitAsync();
             // If reading throws, Release is skipped and the semaphore stays taken.
             strjson = await TextFile.get(file);
-            s.Release();
+            fileLock.Release();
             if (string.IsNullOrEmpty(strjson))
             {
                 return false;
@@ -139,10 +139,10 @@ namespace es.talsaro.utils.app
             {
                 string file = System.IO.Path.Combine(this.Path, BuildFilename());
                 this.Finished = true;
-                await s.WaitAsync();
+                await fileLock.WaitAsync();
                 // Writes key 0, so any token can take control afterwards.
                 await TextFile.set(JsonSerializer.Serialize(new CancelToken(this.Path) { TemporaryKey = 0, Token = "", Tag = this.Tag }), file);
-                s.Release();
+                fileLock.Release();
             }
         }
         /// <summary>
@@ -153,7 +153,7 @@ namespace es.talsaro.utils.app
         {
             string strjson = "";
             string file = System.IO.Path.Combine(this.Path, BuildFilename());
-            await s.WaitAsync();
+            await fileLock.WaitAsync();
             try
             {
                 strjson = await TextFile.get(file);
@@ -181,7 +181,7 @@ namespace es.talsaro.utils.app
             }
             finally
             {
-                s.Release();
+                fileLock.Release();
             }
         }
         public async Task<bool> RemoveControl()
@@ -190,11 +190,11 @@ namespace es.talsaro.utils.app
             if (can)
             {
                 string file = System.IO.Path.Combine(this.Path, BuildFilename());
-                await s.WaitAsync();
+                await fileLock.WaitAsync();
                 // Keeps this key, so only a newer token can take over, unlike MarkAsFinished which
                 // writes 0.
                 await TextFile.set(JsonSerializer.Serialize(new CancelToken(this.Path) { TemporaryKey = this.TemporaryKey, Token = "", Tag = this.Tag }), file);
-                s.Release();
+                fileLock.Release();
                 return true;
             }
             else

@@ -55,10 +55,10 @@ namespace dranonix.Droid
         {
             Task.Factory.StartNew(async () =>
             {
-                Providers by = new Providers();
+                Providers providersHelper = new Providers();
                 Appointments ahelper = new Appointments();
 
-                List<DTOProvider> providers = await by.getActiveEndpointsLocal();
+                List<DTOProvider> providers = await providersHelper.getActiveEndpointsLocal();
                 foreach (DTOProvider provider in providers)
                 {
                     try

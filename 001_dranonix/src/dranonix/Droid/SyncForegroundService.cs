@@ -92,11 +92,11 @@ namespace dranonix.Droid
                     notification_builder.SetContentText("Sincronizando");
                     StatusNotificationManager.Notify(SYNC_FOREGROUND_NOTIFICATION_ID, notification_builder.Build());
 
-                    FetchAndFill task = new FetchAndFill();
+                    FetchAndFill fetchAndFill = new FetchAndFill();
                     DTOFetchAndFillStats stats = new DTOFetchAndFillStats();
 
                     // Pending messages are left to the send-pending jobs.
-                    await task.SynchronizeAsync(new DTOFetchAndFillOptions() { Cancellation = CancelToken,
+                    await fetchAndFill.SynchronizeAsync(new DTOFetchAndFillOptions() { Cancellation = CancelToken,
                                                                                NotFetchCompleteSync = true,
                                                                                SendPendingMessages = false
                                                                                }, stats);

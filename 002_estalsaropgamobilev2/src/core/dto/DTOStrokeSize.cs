@@ -1,12 +1,9 @@
 namespace es.talsaro.pgamobile.v2.core.dto
 {
-    /// <summary>
-    /// Type holds the stroke width, not an enum.
-    /// </summary>
     internal class DTOStrokeSize
     {
         public string Text { get; set; }
-        public float Type { get; set; }
+        public float Width { get; set; }
 
         public override string ToString()
         {
@@ -21,11 +18,11 @@ namespace es.talsaro.pgamobile.v2.core.dto
         /// </summary>
         public static DTOStrokeSize[] List { get; } = new DTOStrokeSize[]
         {
-            new DTOStrokeSize { Text = "Lápiz Micro", Type = 1.0f},
-            new DTOStrokeSize { Text = "Lápiz Pequeño", Type = 2.0f},
-            new DTOStrokeSize { Text = "Lápiz Mediano", Type = 4.0f},
-            new DTOStrokeSize { Text = "Lápiz Grande", Type = 10.0f},
-            new DTOStrokeSize { Text = "Lápiz Gigante", Type = 20.0f},
+            new DTOStrokeSize { Text = "Lápiz Micro", Width = 1.0f},
+            new DTOStrokeSize { Text = "Lápiz Pequeño", Width = 2.0f},
+            new DTOStrokeSize { Text = "Lápiz Mediano", Width = 4.0f},
+            new DTOStrokeSize { Text = "Lápiz Grande", Width = 10.0f},
+            new DTOStrokeSize { Text = "Lápiz Gigante", Width = 20.0f},
         };
     }
 }

@@ -16,8 +16,8 @@ namespace es.talsaro.utils.dataaccess.http
     {
 
         private KeyValuePair<AuthorizationType, string> _authorizationValues;
-        private HttpClient _c;
-        private string _n;
+        private HttpClient _client;
+        private string _name;
         private SemaphoreSlim _semaphore;
 
         public readonly static int METHOD_POST = 0;
@@ -27,9 +27,9 @@ namespace es.talsaro.utils.dataaccess.http
         /// <summary>
         /// Reported in milliseconds, for example 30000 for a 30-second timeout.
         /// </summary>
-        public long TimeOut { get => (long)_c.Timeout.TotalMilliseconds; }
+        public long TimeOut { get => (long)_client.Timeout.TotalMilliseconds; }
 
-        public string Name { get => _n; }
+        public string Name { get => _name; }
 
 
         /// <summary>
@@ -56,14 +56,14 @@ namespace es.talsaro.utils.dataaccess.http
 
         private void initializate(string name, int timeout)
         {
-            _c = new HttpClient();
+            _client = new HttpClient();
             // ExpectContinue is turned off only when an explicit timeout is given.
             if (timeout > 0)
             {
-                _c.Timeout = TimeSpan.FromMilliseconds(timeout);
-                _c.DefaultRequestHeaders.ExpectContinue = false;
+                _client.Timeout = TimeSpan.FromMilliseconds(timeout);
+                _client.DefaultRequestHeaders.ExpectContinue = false;
             }
-            _n = name;
+            _name = name;
             _semaphore = new SemaphoreSlim(1);
         }
 
@@ -97,20 +97,20 @@ namespace es.talsaro.utils.dataaccess.http
                 // clears it.
                 if (_authorizationValues.Key == AuthorizationType.Basic)
                 {
-                    _c.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", _authorizationValues.Value);
+                    _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", _authorizationValues.Value);
                 }
                 else if (_authorizationValues.Key == AuthorizationType.Bearer)
                 {
-                    _c.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _authorizationValues.Value);
+                    _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _authorizationValues.Value);
                 }
                 else if (_authorizationValues.Key == AuthorizationType.Key)
                 {
                     // Uses scheme "key" with a parameter of "=" followed by the value.
-                    _c.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("key", "=" + _authorizationValues.Value);
+                    _client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("key", "=" + _authorizationValues.Value);
                 }
                 else
                 {
-                    _c.DefaultRequestHeaders.Authorization = null;
+                    _client.DefaultRequestHeaders.Authorization = null;
                 }
 
 
@@ -122,15 +122,15 @@ namespace es.talsaro.utils.dataaccess.http
                 {
                     if (p.Method == METHOD_PUT)
                     {
-                        response = await _c.PutAsync(p.URL, content);
+                        response = await _client.PutAsync(p.URL, content);
                     }
                     else if (p.Method == METHOD_POST)
                     {
-                        response = await _c.PostAsync(p.URL, content);
+                        response = await _client.PostAsync(p.URL, content);
                     }
                     else
                     {
-                        response = await _c.GetAsync(p.URL);
+                        response = await _client.GetAsync(p.URL);
                     }
 
                     // The body is read before the response is disposed in finally. Non-success
@@ -180,12 +180,12 @@ namespace es.talsaro.utils.dataaccess.http
             {
                 if (disposing)
                 {
-                    _c.Dispose();
+                    _client.Dispose();
                     _semaphore.Dispose();
                 }
                 _semaphore = null;
-                _c = null;
-                _n = null;
+                _client = null;
+                _name = null;
 
                 disposedValue = true;
             }
