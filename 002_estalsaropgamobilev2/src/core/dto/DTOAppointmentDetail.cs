@@ -169,7 +169,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
                 {
                     // With EncodeType 1, the stored or sent text is the Base64 of the JSON, and
                     // the setter reverses it.
-                    if (EncodeType == 1)
+                    if (EncodeType == EEncodeType.Base64string64)
                     {
                         Valor = es.talsaro.utils.crypt.Base64.Encode(Valor);
                     }
@@ -197,7 +197,7 @@ namespace es.talsaro.pgamobile.v2.core.dto
                 else
                     valueString = value;
 
-                if (EncodeType == 1)
+                if (EncodeType == EEncodeType.Base64string64)
                 {
                     valueString = es.talsaro.utils.crypt.Base64.Decode(valueString);
                 }
@@ -734,21 +734,15 @@ namespace es.talsaro.pgamobile.v2.core.dto
                 }
                 else if (this.Type == EAppointmentDetailType.Text)
                 {
-                    String strOut = this.ValueString;
-
-                    return strOut;
+                    return this.ValueString;
                 }
                 else if (this.Type == EAppointmentDetailType.Header)
                 {
-                    String strOut = this.ValueString;
-
-                    return strOut;
+                    return this.ValueString;
                 }
                 else if (this.Type == EAppointmentDetailType.RequestToUnassignAppointment)
                 {
-                    String strOut = this.ValueString;
-
-                    return strOut;
+                    return this.ValueString;
                 }
                 else if (this.Type == EAppointmentDetailType.Location)
                 {
@@ -825,25 +819,21 @@ namespace es.talsaro.pgamobile.v2.core.dto
                 }
                 else if (this.Type == EAppointmentDetailType.CloseAppointment)
                 {
-                    var Salida = "Parte finalizado correctamente";
-                    return Salida;
+                    return "Parte finalizado correctamente";
                 }
                 else if (this.Type == EAppointmentDetailType.SendReceivedStatus)
                 {
-                    var Salida = "Enviada confirmación de parte recibido";
-                    return Salida;
+                    return "Enviada confirmación de parte recibido";
 
                 }
                 else if (this.Type == EAppointmentDetailType.CheckIn)
                 {
                     // The check-in wording depends on the location's address.
-                    var Salida = this.ValueDetailAppointmentCheckin.ToString();
-                    return Salida;
+                    return this.ValueDetailAppointmentCheckin.ToString();
                 }
                 else if (this.Type == EAppointmentDetailType.Error)
                 {
-                    var Salida = this.ValueDetailAppointmentError.Text;
-                    return Salida;
+                    return this.ValueDetailAppointmentError.Text;
                 }
                 else if (this.Type == EAppointmentDetailType.EvralioMilestone)
                 {
