@@ -384,10 +384,10 @@ namespace es.talsaro.pgamobile.v2.core
                             // The background variant awaits only the start of the task, not the
                             // send. A fresh Appointments instance is used for it.
                             await Task.Factory.StartNew(async () => {
-                                Appointments web = new Appointments();
+                                Appointments sender = new Appointments();
                                 // A successfully sent close broadcasts "refresh" through
                                 // MessagingCenter so the screens reload.
-                                try { if (await web.sendMessageFromAppointmentV2(d, a)) if (d.Type == EAppointmentDetailType.CloseAppointment) MessagingCenter.Send(Parameters.get(), "refresh"); } catch {}
+                                try { if (await sender.sendMessageFromAppointmentV2(d, a)) if (d.Type == EAppointmentDetailType.CloseAppointment) MessagingCenter.Send(Parameters.get(), "refresh"); } catch {}
                                 return;
                             });
 
@@ -395,8 +395,8 @@ namespace es.talsaro.pgamobile.v2.core
                         }
                         else
                         {
-                            Appointments web = new Appointments();
-                            try { if (await web.sendMessageFromAppointmentV2(d, a)) if (d.Type == EAppointmentDetailType.CloseAppointment) MessagingCenter.Send(Parameters.get(), "refresh"); } catch { }
+                            Appointments sender = new Appointments();
+                            try { if (await sender.sendMessageFromAppointmentV2(d, a)) if (d.Type == EAppointmentDetailType.CloseAppointment) MessagingCenter.Send(Parameters.get(), "refresh"); } catch { }
                         }
                     }
 

@@ -340,18 +340,18 @@ namespace es.talsaro.pgamobile.v2.ui
                     document.Add(new Phrase("\n"));
 
 
-                    Paragraph firmTitle = new Paragraph("Firma del cliente", fontLine);
+                    Paragraph signatureTitle = new Paragraph("Firma del cliente", fontLine);
 
-                    firmTitle.Alignment = Element.ALIGN_RIGHT;
+                    signatureTitle.Alignment = Element.ALIGN_RIGHT;
 
-                    document.Add(firmTitle);
+                    document.Add(signatureTitle);
 
                     // The PNG from the pad is 150×150 with a white background.
-                    Image firm = Image.GetInstance(image);
+                    Image signatureImage = Image.GetInstance(image);
 
-                    firm.Alignment = Image.ALIGN_RIGHT;
+                    signatureImage.Alignment = Image.ALIGN_RIGHT;
 
-                    document.Add(firm);
+                    document.Add(signatureImage);
 
                     //close document
                     document.Close();

@@ -144,19 +144,19 @@ namespace es.talsaro.pgamobile.v2.ui
         {
             try
             {
-                List<DTOAppointmentDetail>[] olda = await this.appointments.getSummary(PageAppointment.Appointment);
+                List<DTOAppointmentDetail>[] summaryGroups = await this.appointments.getSummary(PageAppointment.Appointment);
                 
                 Path p = new Path();
                 // The summary array is read by position: 0 and 1 are photos and sketches shown
                 // together, 2 holds price items, 3 holds work done; any further entries are
                 // ignored.
-                for (int i = 0; i < olda.Length; i++)
+                for (int i = 0; i < summaryGroups.Length; i++)
                 {
                     if (i == 0 || i == 1)
                     {
-                        if (olda[i].Count > 0)
+                        if (summaryGroups[i].Count > 0)
                         {
-                            foreach (DTOAppointmentDetail dtoad in olda[i])
+                            foreach (DTOAppointmentDetail dtoad in summaryGroups[i])
                             {
                                 DTOAppointmentDetailImage dtoadi = dtoad.ObjectValue as DTOAppointmentDetailImage;
                                 // The local path is the image folder followed by the stored name,
@@ -173,11 +173,11 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
                     else if (i == 2)
                     {
-                        if (olda[i].Count > 0)
+                        if (summaryGroups[i].Count > 0)
                         {
                             ObservableCollection<DTOMasterDetailLine> olddtomdl =
                                 new ObservableCollection<DTOMasterDetailLine>();
-                            foreach (DTOAppointmentDetail dtoad in olda[i])
+                            foreach (DTOAppointmentDetail dtoad in summaryGroups[i])
                             {
                                 foreach (DTOMasterDetailLine dtomdl in ((DTOAppointmentDetailScale)dtoad.ObjectValue).ListDTOScales)
                                 {
@@ -193,12 +193,12 @@ namespace es.talsaro.pgamobile.v2.ui
                     }
                     else if (i == 3)
                     {
-                        if (olda[i].Count > 0)
+                        if (summaryGroups[i].Count > 0)
                         {
                             ObservableCollection<DTOAppointmentDetail> olddtomdl =
                                  new ObservableCollection<DTOAppointmentDetail>();
                             
-                            foreach (DTOAppointmentDetail dtom in olda[i])
+                            foreach (DTOAppointmentDetail dtom in summaryGroups[i])
                             {
                                 olddtomdl.Add(dtom);
                                 // The work-done text sent on closing is one "* " bullet per entry,

@@ -234,8 +234,8 @@ namespace es.talsaro.pgamobile.v2.ui
                     //Get user login to send the message to the app manager
                     Users userGetData = new Users(null);
                     DTOUserRegistration dtoUser = await userGetData.getUserLocalAsync(true);
-                    WebServiceWebManager send = new WebServiceWebManager();
-                    await send.SendDataToManager(dtoUser.User, dtoUser.Password, ETypeMessageManager.Login, "Ha realizado un inicio de sesión el usuario: " + dtoUser.Name + " " + dtoUser.Surname);
+                    WebServiceWebManager managerService = new WebServiceWebManager();
+                    await managerService.SendDataToManager(dtoUser.User, dtoUser.Password, ETypeMessageManager.Login, "Ha realizado un inicio de sesión el usuario: " + dtoUser.Name + " " + dtoUser.Surname);
 
                     //All is ok, go to the next page.
                     Device.BeginInvokeOnMainThread(() =>

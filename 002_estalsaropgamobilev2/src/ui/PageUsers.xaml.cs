@@ -107,12 +107,12 @@ namespace es.talsaro.pgamobile.v2.ui
                     // The whole file is read into memory first, so the file is no longer open when
                     // the image is decoded later.
                     byte[] bytesArrayImage = File.ReadAllBytes(pathImgProfile);
-                    MemoryStream msImgPath = new MemoryStream(bytesArrayImage);
+                    MemoryStream imageStream = new MemoryStream(bytesArrayImage);
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         // The lambda returns the same MemoryStream every time, positioned wherever
                         // the last read left it.
-                        iProfilePhoto.Source = ImageSource.FromStream(() => msImgPath);
+                        iProfilePhoto.Source = ImageSource.FromStream(() => imageStream);
                         iProfilePhoto.IsVisible = true;
                         btProfileData.IsVisible = false;
                     });

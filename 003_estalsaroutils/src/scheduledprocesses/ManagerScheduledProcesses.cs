@@ -370,8 +370,8 @@ namespace es.talsaro.utils.scheduledprocesses
                                     {                                        
                                         var dc = initializateDBConnection();
                                         try {
-                                            var autorun = new KeyValueTable<LastExecutionProcess>(dc.DataBase.Statement);
-                                            await autorun.modifyAsync(new LastExecutionProcess()
+                                            var lastRuns = new KeyValueTable<LastExecutionProcess>(dc.DataBase.Statement);
+                                            await lastRuns.modifyAsync(new LastExecutionProcess()
                                             {
                                                 Key = item.Name,
                                                 ValueDateTime = DateTime.Now,
