@@ -185,6 +185,13 @@ namespace Program.Tests.App
         }
 
         [Fact]
+        public void Weather_reply_keeps_its_fractional_wind_speed()
+        {
+            var weather = es.talsaro.utils.serialize.JSon.deserializeJSON<DTOOpenWeatherCode>("{\"cod\":200,\"main\":{\"temp\":12.5},\"wind\":{\"speed\":3.6}}");
+            Assert.Equal((12.5, 3.6), (weather.Main.CurrentTemp, weather.Wind.WindSpeed));
+        }
+
+        [Fact]
         public async Task Scales_FilteredByTypeCompanyGuildAndInternalScale()
         {
             var a = new DTOAppointment { UIDProvider = "SCP", IDRemoteGuild = 3 };

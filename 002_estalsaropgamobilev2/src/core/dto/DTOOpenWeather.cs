@@ -63,11 +63,8 @@ namespace es.talsaro.pgamobile.v2.core.dto
     [DataContract]
     public class DTOWeatherWinds
     {
-        /// <summary>
-        /// Declared as int, so a fractional speed in the payload may fail to deserialize.
-        /// </summary>
         [DataMember(Name = "speed", IsRequired = false)]
-        public int WindSpeed
+        public double WindSpeed
         {
             get;
             set;
@@ -91,12 +88,8 @@ namespace es.talsaro.pgamobile.v2.core.dto
             set;
         }
 
-        /// <summary>
-        /// "wind" is mapped to DTOWeatherTemps, so WindSpeed from DTOWeatherWinds is never filled
-        /// here.
-        /// </summary>
         [DataMember(Name = "wind", IsRequired = false)]
-        public DTOWeatherTemps Wind
+        public DTOWeatherWinds Wind
         {
             get;
             set;
