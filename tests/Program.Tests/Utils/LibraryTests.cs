@@ -101,7 +101,7 @@ namespace Program.Tests.Utils
             using (var db = t.Open())
             {
                 await db.Statement.createUpdateTableAsync<NodeRegistry>();
-                await db.Statement.insertAsync(new NodeRegistry { ID = 1, Type = ENodeType.Boolean, Title = "Leak", Text = "Water leak?" });
+                await db.Statement.insertAsync(new NodeRegistry { ID = 1, IDRoot = 1, IDGoTo = 9, Type = ENodeType.Boolean, Title = "Leak", Text = "Water leak?" });
                 await db.Statement.insertAsync(new NodeRegistry { ID = 2, IDFather = 1, Order = 1, Type = ENodeType.End, Text = "Done", IsFinal = true });
                 var empty = NodePosition.buildTree(new NodePositionBuilder { Raw = new List<NodeRegistry>() });
                 Assert.Equal(EPositionState.Error, empty.next());
@@ -109,7 +109,7 @@ namespace Program.Tests.Utils
                 Assert.Null(p.CurrentPosition);
                 Assert.Equal(EPositionState.NewPositionAcquired, p.next());
                 Assert.Equal((ENodeType.Boolean, "Water leak?"), (p.Type, p.Text));
-                Assert.Equal((1, "Leak"), (p.CurrentPosition.ID, p.CurrentPosition.Title));
+                Assert.Equal((1, 1, "Leak"), (p.CurrentPosition.ID, p.CurrentPosition.IDRoot, p.CurrentPosition.Title));
                 Assert.False(p.cursorIsFinalNode());
                 Assert.Equal(EPositionState.NoData, p.next());
                 Assert.Equal(EPositionState.NewPositionAcquired, p.previous());

@@ -161,22 +161,21 @@ namespace es.talsaro.utils.app.resolutiontree
             switch (n.Type)
             {
                 case ENodeType.Array: throw new NotImplementedException();
-                // The IDGoTo column is passed as the root ID for every node type.
-                case ENodeType.Boolean: ret = new NodeBoolean(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
-                case ENodeType.BooleanStr: ret = new NodeBooleanString(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.Boolean: ret = new NodeBoolean(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.BooleanStr: ret = new NodeBooleanString(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
                 case ENodeType.CumulativeSelectiveStr: throw new NotImplementedException();
-                case ENodeType.End: ret = new NodeEnd(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
-                case ENodeType.GoTo: ret = new NodeGoTo(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.End: ret = new NodeEnd(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.GoTo: ret = new NodeGoTo(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
                 case ENodeType.Image: throw new NotImplementedException();
-                case ENodeType.Information: ret = new NodeInfo(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
-                case ENodeType.NextBlock: ret = new NodeNewBlock(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.Information: ret = new NodeInfo(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.NextBlock: ret = new NodeNewBlock(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
                 case ENodeType.PropertyType: throw new NotImplementedException();
                 case ENodeType.ResolutionType: throw new NotImplementedException();
                 case ENodeType.Scale: throw new NotImplementedException();
                 case ENodeType.Selective: throw new NotImplementedException();
                 case ENodeType.SelectiveStr: throw new NotImplementedException();
                 case ENodeType.Text: throw new NotImplementedException();
-                case ENodeType.Time: ret = new NodeDateTime(n.ID, n.IDFather, n.IDGoTo, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
+                case ENodeType.Time: ret = new NodeDateTime(n.ID, n.IDFather, n.IDRoot, n.Title, n.Text, n.IsFinal, n.IsOptional); break;
             }
             return ret;
         }
