@@ -76,6 +76,8 @@ namespace es.talsaro.utils.app
         private void initialize(SQLStatement statement, bool createdbschema, bool createfirstloadparameter)
         {
             _statement = statement;
+            DBTableAttribute attr = new T().GetType().GetTypeInfo().GetCustomAttribute<DBTableAttribute>();
+            Table = attr.Name;
             if (createdbschema == true && _schema_created == false
                 && statement != null)
             {
@@ -90,8 +92,6 @@ namespace es.talsaro.utils.app
                     _statement.insert(new T() { Key = PARAM_FIRST_LOAD, ValueBool = true });
                 }
             }
-            DBTableAttribute attr = new T().GetType().GetTypeInfo().GetCustomAttribute<DBTableAttribute>();
-            Table = attr.Name;
         }
 
         protected async Task createDBSchema()
