@@ -228,10 +228,10 @@ public partial class Appointments : Base
 							to_send_images_tasks.Clear();
 						}
 
-						// A cancellation here returns without waiting for the images still in
-						// to_send_images_tasks, and the using block then disposes the connection
-						// they share.
+						// A cancellation here waits for the images still in to_send_images_tasks
+						// before the using block disposes the connection they share.
 						if (!await cancellationToken.HaveControl ()) {
+							Task.WaitAll(to_send_images_tasks.ToArray());
 							MessagingCenter.Send(new DTONotificationStatus() { Message = "Inactivo" }, "sendLocalNotification");
 							return;
 						}
