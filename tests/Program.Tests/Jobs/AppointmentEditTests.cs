@@ -8,7 +8,7 @@ namespace Program.Tests.Droid
     {
         static readonly Lazy<string> run = new Lazy<string>(() => Phone.Run(Phone.NewStorage(), Phone.Register("edits@example.com") +
             "answer De acuerdo\nanswer Recuerdamelo en 7 dias\nanswer Aceptar\nrow lvAppointments 0\nanswer No\n" +
-            "tap btattached\ntap btAppointmentChange\npick dpDate 2027-01-20\npick tpTime 10:00\npick tpTimeFinish 09:00\nanswer Aceptar\ntap tiAccept\nanswer Aceptar\nscreen\npick tpTimeFinish 12:00\ntype eObservations Otro día\ntap tiAccept\n" +
+            "tap btattached\ntap btAppointmentChange\npick dpDate 2037-01-20\npick tpTime 10:00\npick tpTimeFinish 09:00\nanswer Aceptar\ntap tiAccept\nanswer Aceptar\nscreen\npick tpTimeFinish 12:00\ntype eObservations Otro día\ntap tiAccept\n" +
             "tap btattached\ntap btInjure\ntap btAddInjured\nanswer Cerrar\ntype eInjuredName Luis Gómez\ntype eInjuredIdentityCard 12345678Z\ntype eInjuredMobile 699000111\ntap btAddInjured\nscreen\nback\n" +
             "tap tiVehicle\ntap btVehicle\nanswer Cerrar\npick pkVehicles 0\ntap btVehicle\nback\n" +
             "tap btattached\ntap btScale\nanswer Descripción trabajo realizado\ntap tiAccept\nanswer Aceptar\ntype eText Cambiado el latiguillo\ntap tiAccept\n" +
@@ -18,8 +18,8 @@ namespace Program.Tests.Droid
         [Fact]
         public void Date_change_is_sent_and_moves_the_work_order()
         {
-            Assert.Contains("Cambio de cita solicitado para la siguiente fecha y hora: 01/20/2027 10:00.", run.Value);
-            Assert.Contains("Fecha: 20/01/2027, 10:00", run.Value);
+            Assert.Contains("Cambio de cita solicitado para la siguiente fecha y hora: 01/20/2037 10:00.", run.Value);
+            Assert.Contains("Fecha: 20/01/2037, 10:00", run.Value);
         }
 
         [Fact]

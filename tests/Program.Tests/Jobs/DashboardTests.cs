@@ -12,7 +12,7 @@ namespace Program.Tests.Droid
         public void Dashboards_count_filter_search_and_open_work_orders_and_the_classic_one_maps_them()
         {
             string storage = Phone.NewStorage();
-            int lapsed = new[] { new DateTime(2026, 12, 15), new DateTime(2026, 12, 17), new DateTime(2026, 12, 15) }.Count(d => d < DateTime.Today);
+            int lapsed = new[] { new DateTime(2036, 12, 15), new DateTime(2036, 12, 17), new DateTime(2036, 12, 15) }.Count(d => d < DateTime.Today);
             string screen = Phone.Run(storage, Phone.Register("dash@example.com") + "answer De acuerdo\nanswer Recuerdamelo en 7 dias\nanswer Aceptar\nscreen\n"
                 + "pick pkSeePartBySelecction Partes caducados\nscreen\npick pkSeePartBySelecction 0\ntype sbSearchAppointment sierpes\nscreen\ntap Sin citar\nrow lvAppointmentsNoDate 0\n");
             Assert.Contains("¿Desea leer la guia de buenas practicas con la aplicación?", screen);
